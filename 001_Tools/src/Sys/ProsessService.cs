@@ -1,0 +1,51 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Diagnostics;
+
+namespace Tools.Sys
+{
+    /// <summary>
+    /// Finds and brings forward another running copy of the same executable, so a second start can
+    /// hand over to the first.
+    /// </summary>
+    public class ProsessService
+    {
+        const int WS_SHOWNORMAL = 1;
+
+        [DllImport("User32.dll")]
+        static extern bool ShowWindow(IntPtr hWnd, int state);
+
+        [DllImport("User32.dll")]
+        static extern bool SetForegroundWindow(IntPtr hWnd);
+
+        public static Process GetEqualProcess(Process currentProcess)
+        {
+            if (currentProcess == null)
+                return null;
+
+            foreach (Process p in Process.GetProcessesByName(currentProcess.ProcessName))
+            {
+                // Matching on the full module path as well as the name keeps a different program
+                // with the same process name from being picked; the Id check skips the caller
+                // itself.
+                if (p.Id != currentProcess.Id && p.MainModule.FileName == currentProcess.MainModule.FileName)
+                {
+                    return p;
+                }
+            }
+            return null;
+        }
+
+        public static bool FocusRunningProcess(Process process)
+        {
+            if (process == null)
+                return false;
+
+            // Restores the window before focusing it; a minimised window would otherwise stay
+            // minimised.
+            ShowWindow(process.MainWindowHandle, WS_SHOWNORMAL);
+            SetForegroundWindow(process.MainWindowHandle);
+            return true;
+        }
+    }
+}

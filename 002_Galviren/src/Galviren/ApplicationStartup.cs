@@ -1,0 +1,118 @@
+using Microsoft.Win32;
+using System;
+using System.Runtime.InteropServices;
+using System.Windows.Forms;
+using Forms = System.Windows.Forms;
+using Galviren.Classes;
+using Galviren.Controls;
+using Galviren.Core;
+using Galviren.Dataset;
+using Galviren.Forms2;
+using System.Diagnostics;
+
+namespace Galviren
+{
+    [System.Runtime.InteropServices.ComVisible(false)]
+    public class ApplicationStartup
+    {
+        [DllImport("User32.dll")]
+        private static extern bool ShowWindowAsync(IntPtr hWnd);
+        [DllImport("User32.dll")]
+        private static extern bool SetForegroundWindow(IntPtr hWnd);
+
+        public static void StartApplication(string[] param, CountryCode country)
+        {
+            try
+            {
+                Country.SetCurrentCountry(country);
+
+                Application.EnableVisualStyles();
+                Application.SetCompatibleTextRenderingDefault(false);
+
+
+                GlobalGalviren.PortControl = new PortControl();
+
+                Boolean debugMode = false;
+                Boolean minimalizeMode = false;
+                Boolean updateFlag = false;
+                Boolean noUpdateFlag = false;
+
+                //Kontrola, ci je zadany debug modus alebo minimalizovane zobrazenie alebo update flag.
+                foreach (string itemParam in param)
+                {
+                    if (itemParam.ToLower() == "-min")
+                    {
+                        minimalizeMode = true;
+                    }
+                    if (itemParam.ToLower() == "-debug")
+                    {
+                        debugMode = true;
+                    }
+                    if (itemParam.ToLower() == "-update")
+                    {
+                        updateFlag = true;
+                    }
+                    if (itemParam.ToLower() == "-noupdate")
+                    {
+                        noUpdateFlag = true;
+                    }
+                }
+
+                var existingInstance = RunningInstance();
+
+                if (updateFlag || existingInstance == null)
+                {
+                    GlobalGalviren.ParentForm = new frmFrontManager(minimalizeMode);
+
+                    if (debugMode)
+                        GlobalGalviren.IsDebugMode = debugMode;
+
+                    if (!noUpdateFlag && GlobalGalviren.Config.CheckAutoUpdate)
+                    {
+                        GlobalGalviren.CleanOldVersion();
+                        GlobalGalviren.Updater.StartMonitoring();
+                    }
+
+                    Application.Run(GlobalGalviren.ParentForm);
+                }
+                else
+                {
+                    HandleRunningInstance(existingInstance);
+                }
+            }
+            catch (Exception ex)
+            {
+                Classes.GlobalGalviren.HandleException(ex, true);
+            }
+        }
+
+        public static Process RunningInstance()
+        {
+            Process current = Process.GetCurrentProcess();
+            Process[] processes = Process.GetProcessesByName(current.ProcessName);
+
+            foreach (Process process in processes)
+            {
+                if (process.Id != current.Id)
+                {
+                    try
+                    {
+                        if (process.MainModule.FileName == current.MainModule.FileName)
+                            return process;
+                    }
+                    catch (System.ComponentModel.Win32Exception)
+                    {
+                        throw new MessageException(Properties.Resources.ApplicationIsAlreadyRunning, TraceEventType.Information);
+                    }
+                }
+            }
+            return null;
+        }
+
+        public static void HandleRunningInstance(Process instance)
+        {
+            ShowWindowAsync(instance.MainWindowHandle);
+            SetForegroundWindow(instance.MainWindowHandle);
+        }
+    }
+}

@@ -1,0 +1,96 @@
+namespace Galviren.Classes.Device.Pegas
+{
+   partial class UIPegasFM06Config
+   {
+      /// <summary>
+      /// Required designer variable.
+      /// </summary>
+      private System.ComponentModel.IContainer components = null;
+
+      #region Windows Form Designer generated code
+      /// <summary>
+      /// Clean up any resources being used.
+      /// </summary>
+      /// <param name="disposing">true if managed resources should be disposed; otherwise, false.</param>
+      protected override void Dispose( bool disposing )
+      {
+         if ( disposing && (components != null) )
+         {
+            components.Dispose();
+         }
+         base.Dispose( disposing );
+      }
+
+      /// <summary> 
+      /// Required method for Designer support - do not modify 
+      /// the contents of this method with the code editor.
+      /// </summary>
+      private void InitializeComponent()
+      {
+         this.components = new System.ComponentModel.Container();
+         this.btnTest = new System.Windows.Forms.Button();
+         this.prgProperties = new global::Tools.Windows.Forms.PropertyGrid();
+         this.toolTip1 = new System.Windows.Forms.ToolTip( this.components );
+         this.btnTextTemplatePrint = new System.Windows.Forms.Button();
+         this.SuspendLayout();
+         // 
+         // btnTest
+         // 
+         this.btnTest.Anchor = ((System.Windows.Forms.AnchorStyles) ((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)));
+         this.btnTest.ForeColor = System.Drawing.SystemColors.ControlText;
+         this.btnTest.Location = new System.Drawing.Point( 4, 249 );
+         this.btnTest.Margin = new System.Windows.Forms.Padding( 4 );
+         this.btnTest.Name = "btnTest";
+         this.btnTest.Size = new System.Drawing.Size( 100, 28 );
+         this.btnTest.TabIndex = 1;
+         this.btnTest.Text = "Test kom.";
+         this.toolTip1.SetToolTip( this.btnTest, "Test komunikácie so zariadením" );
+         this.btnTest.UseVisualStyleBackColor = true;
+         this.btnTest.Click += new System.EventHandler( this.btnTest_Click );
+         // 
+         // prgProperties
+         // 
+         this.prgProperties.Anchor = ((System.Windows.Forms.AnchorStyles) ((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom)
+                     | System.Windows.Forms.AnchorStyles.Left)
+                     | System.Windows.Forms.AnchorStyles.Right)));
+         this.prgProperties.CommandsBackColor = System.Drawing.SystemColors.Control;
+         this.prgProperties.Font = new System.Drawing.Font( "Arial", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte) ((238))) );
+         this.prgProperties.Location = new System.Drawing.Point( 0, 0 );
+         this.prgProperties.Margin = new System.Windows.Forms.Padding( 4 );
+         this.prgProperties.Name = "prgProperties";
+         this.prgProperties.PropertySort = System.Windows.Forms.PropertySort.Categorized;
+         this.prgProperties.Size = new System.Drawing.Size( 348, 241 );
+         this.prgProperties.TabIndex = 0;
+         // 
+         // btnTextTemplatePrint
+         // 
+         this.btnTextTemplatePrint.Anchor = ((System.Windows.Forms.AnchorStyles) ((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)));
+         this.btnTextTemplatePrint.ForeColor = System.Drawing.SystemColors.ControlText;
+         this.btnTextTemplatePrint.Location = new System.Drawing.Point( 112, 249 );
+         this.btnTextTemplatePrint.Margin = new System.Windows.Forms.Padding( 4 );
+         this.btnTextTemplatePrint.Name = "btnTextTemplatePrint";
+         this.btnTextTemplatePrint.Size = new System.Drawing.Size( 100, 28 );
+         this.btnTextTemplatePrint.TabIndex = 5;
+         this.btnTextTemplatePrint.Text = "Tlač textov";
+         this.toolTip1.SetToolTip( this.btnTextTemplatePrint, "Vytlačí predlohu textov pre konfiguráciu formátovania." );
+         this.btnTextTemplatePrint.UseVisualStyleBackColor = true;
+         this.btnTextTemplatePrint.Click += new System.EventHandler( this.btnTextTemplatePrint_Click );
+         // 
+         // UIPegasFM06Config
+         // 
+         this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Inherit;
+         this.Controls.Add( this.btnTextTemplatePrint );
+         this.Controls.Add( this.btnTest );
+         this.Controls.Add( this.prgProperties );
+         this.Margin = new System.Windows.Forms.Padding( 4 );
+         this.Name = "UIPegasFM06Config";
+         this.Size = new System.Drawing.Size( 351, 281 );
+         this.ResumeLayout( false );
+      }
+      #endregion
+      private System.Windows.Forms.Button btnTest;
+      private System.Windows.Forms.ToolTip toolTip1;
+      private Tools.Windows.Forms.PropertyGrid prgProperties;
+      private System.Windows.Forms.Button btnTextTemplatePrint;
+   }
+}
