@@ -200,6 +200,16 @@ namespace Tools.Diagnostics
         /// <param name="eventId">Id udalosti.</param>
         /// <param name="categoryId">Kategória udalosti.</param>
         /// <param name="rawData">Raw data udalosti (napr. čo sa nepodarilo uložiť do db).</param>
+        public void WriteEvent(string source, string message, EventLogEntryType type)
+        {
+            WriteEvent(source, message, type, 0);
+        }
+
+        public void WriteEvent(string source, string message, EventLogEntryType type, int eventId)
+        {
+            WriteEvent(source, message, type, eventId, 0, null);
+        }
+
         public void WriteEvent(string source,string message,EventLogEntryType type,int eventId,int categoryId, string rawData)
 		{
 			try

@@ -7,7 +7,7 @@ namespace Tools.Xml
     /// <summary>
     /// Predstavuje rozsirujuce metody pre pracu s objektami xml.
     /// </summary>
-    public class XmlExtensions
+    public static class XmlExtensions
     {
         /// <summary>
         /// A null element is treated like a missing attribute, so every getter below returns its
@@ -24,7 +24,7 @@ namespace Tools.Xml
             return attr;
         }
 
-        public static bool GetAttributeBool(XmlElement element, string name)
+        public static bool GetAttributeBool(this XmlElement element, string name)
         {
             XmlAttribute attr = ElementAttribute(element, name);
             if (attr == null)
@@ -37,7 +37,7 @@ namespace Tools.Xml
             return attr.Value.ToBool(false);
         }
 
-        public static bool GetAttributeBool(XmlElement element, string name, bool defaultValue)
+        public static bool GetAttributeBool(this XmlElement element, string name, bool defaultValue)
         {
             XmlAttribute attr = ElementAttribute(element, name);
             if (attr == null)
@@ -48,7 +48,7 @@ namespace Tools.Xml
             return attr.Value.ToBool(defaultValue);
         }
 
-        public static bool? GetAttributeBoolNullable(XmlElement element, string name)
+        public static bool? GetAttributeBoolNullable(this XmlElement element, string name)
         {
             XmlAttribute attr = ElementAttribute(element, name);
             if (attr == null)
@@ -61,7 +61,7 @@ namespace Tools.Xml
             return attr.Value.ToBool();
         }
 
-        public static int? GetAttributeInt(XmlElement element, string name)
+        public static int? GetAttributeInt(this XmlElement element, string name)
         {
             XmlAttribute attr = ElementAttribute(element, name);
             if (attr == null)
@@ -79,7 +79,7 @@ namespace Tools.Xml
         /// <param name="name">Názov atribútu.</param>
         /// <returns>Null, ak element nebol nájdený, alebo neexistuje hľadaný atribút v elemente, inak Hodnota atribútu konvertovaná do objektu typu Decimal, alebo Null, 
         /// ak nie je možné hodnotu atribútu v elemente konvertovať na Decimal.</returns>
-        public static decimal? GetAttributeDecimal(XmlElement element, string name)
+        public static decimal? GetAttributeDecimal(this XmlElement element, string name)
         {
             XmlAttribute attr = ElementAttribute(element, name);
             if (attr == null)
@@ -98,7 +98,7 @@ namespace Tools.Xml
         /// <param name="format">Formát.</param>
         /// <returns>Null, ak element nebol nájdený, alebo neexistuje hľadaný atribút v elemente, inak Hodnota atribútu konvertovaná do objektu typu DateTime, alebo Null, 
         /// ak nie je možné hodnotu atribútu v elemente konvertovať na DateTime.</returns>
-        public static DateTime? GetAttributeDate(XmlElement element, string name, string format)
+        public static DateTime? GetAttributeDate(this XmlElement element, string name, string format)
         {
             XmlAttribute attr = ElementAttribute(element, name);
             if (attr == null)
@@ -116,7 +116,7 @@ namespace Tools.Xml
         /// <param name="name">Názov atribútu.</param>
         /// <returns>Null, ak element nebol nájdený, alebo neexistuje hľadaný atribút v elemente, inak Hodnota atribútu konvertovaná do objektu typu DateTime, alebo Null, 
         /// ak nie je možné hodnotu atribútu v elemente konvertovať na DateTime.</returns>
-        public static DateTime? GetAttributeDate(XmlElement element, string name)
+        public static DateTime? GetAttributeDate(this XmlElement element, string name)
         {
             XmlAttribute attr = ElementAttribute(element, name);
             if (attr == null)

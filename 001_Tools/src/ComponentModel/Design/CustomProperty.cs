@@ -136,7 +136,7 @@ namespace Tools.ComponentModel.Design
 		/// Copies the array into a new list, so later changes to the array do not show in the pick
 		/// list.
 		/// </summary>
-		public ListPropertyAttribute(object[] objects)
+		public ListPropertyAttribute(params object[] objects)
 		{
 			this.objects = new List<object>(objects);
 		}

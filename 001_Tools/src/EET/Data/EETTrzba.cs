@@ -146,10 +146,12 @@ namespace Tools.EET.Data
 				CspParameters cp = new CspParameters(info.ProviderType, info.ProviderName, containerName);
 				cp.Flags = cp.Flags | CspProviderFlags.NoPrompt;
 
-				using (RSACryptoServiceProvider safeRsa = new RSACryptoServiceProvider(cp))
+				// Mono neotvori kluc certifikatu cez meno kontajnera (vytvoril by novy kluc), podpisuje sa priamo klucom certifikatu.
+				bool mono = Type.GetType("Mono.Runtime") != null;
+				using (RSACryptoServiceProvider safeRsa = mono ? null : new RSACryptoServiceProvider(cp))
 				{
 					byte[] data = Encoding.Default.GetBytes(ss);
-					byte[] sign = safeRsa.SignData(data, CryptoConfig.MapNameToOID("SHA256"));
+					byte[] sign = (safeRsa ?? rsa).SignData(data, CryptoConfig.MapNameToOID("SHA256"));
 					pkp = Convert.ToBase64String(sign);
 					bkp = (BitConverter.ToString(SH1HashService.GetSH1Hash(sign))).Replace("-", "").ToLower();
 					bkp = System.Text.RegularExpressions.Regex.Replace(bkp, "^(........)(........)(........)(........)(........)$", "$1-$2-$3-$4-$5");

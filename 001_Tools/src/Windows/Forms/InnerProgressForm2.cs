@@ -279,6 +279,7 @@ namespace Tools.Windows.Forms
                         System.Windows.Forms.MessageBoxDefaultButton.Button2) != DialogResult.Yes)
                     return;
                 InnerProgress2.Progress.ProgressRequestToClose = true;
+                if (this is InnerProgressForm) InnerProgress.ProgressRequestToClose = true;
 
             }
             catch (Exception ex)

@@ -1,0 +1,14 @@
+#!/bin/bash
+# Builds every project; `./build.sh test` also runs the tests under Mono (Xvfb for the windows).
+set -e
+cd "$(dirname "$0")"
+dotnet build Galviren.sln -c Release -nologo
+[ "$1" = "test" ] || exit 0
+export MONO_IOMAP=all
+RUNNER=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe)
+if [ -z "$DISPLAY" ] && command -v xvfb-run >/dev/null; then XVFB="xvfb-run -a"; fi
+set +e
+$XVFB mono "$RUNNER" tests/bin/Release/net48/Tests.dll -parallel none | tee /tmp/test-output.txt
+rc=${PIPESTATUS[0]}
+grep -E "Total: [0-9]+" /tmp/test-output.txt | tail -1 | sed -E 's/.*Total: ([0-9]+), Errors: ([0-9]+), Failed: ([0-9]+).*/\1 \2 \3/' | awk '{print $1-$3-$2 " passed, " $3+$2 " failed"}'
+exit $rc
