@@ -1363,8 +1363,8 @@ namespace JalbeTia
                                         {
                                             Command com1 = ECtask.XmlTask.Bill.Commands[0].Command;
                                             Command com2 = ECtaskNext.XmlTask.Bill.Commands[0].Command;
-                                            if ((com1 == Command.VizualizeCustomer || com1 == Command.VizualizeClear || com1 == Command.VizualizeMessage || com1 == Command.VizualizeTotal || com1 == Command.VizualizeItem) &&
-                                                (com2 == Command.VizualizeCustomer || com2 == Command.VizualizeClear || com2 == Command.VizualizeMessage || com2 == Command.VizualizeTotal || com2 == Command.VizualizeItem))
+                                            if ((com1 == Command.DisplayRunDemo || com1 == Command.DisplayClear || com1 == Command.DisplayShowText || com1 == Command.DisplayTotal || com1 == Command.DisplaySaleItem) &&
+                                                (com2 == Command.DisplayRunDemo || com2 == Command.DisplayClear || com2 == Command.DisplayShowText || com2 == Command.DisplayTotal || com2 == Command.DisplaySaleItem))
                                             {
                                                 if (GlobalGalviren.IsDebugMode)
                                                     GlobalGalviren.ServerManager.LogAction("Úloha preskočená - zobrazenie na displej je aj ďalšia.");

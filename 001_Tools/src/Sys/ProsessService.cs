@@ -43,8 +43,12 @@ namespace Tools.Sys
 
             // Restores the window before focusing it; a minimised window would otherwise stay
             // minimised.
-            ShowWindow(process.MainWindowHandle, WS_SHOWNORMAL);
-            SetForegroundWindow(process.MainWindowHandle);
+            try
+            {
+                ShowWindow(process.MainWindowHandle, WS_SHOWNORMAL);
+                SetForegroundWindow(process.MainWindowHandle);
+            }
+            catch (Exception ex) when (ex is DllNotFoundException || ex is EntryPointNotFoundException) { return false; } // no user32 (Mono on Linux)
             return true;
         }
     }

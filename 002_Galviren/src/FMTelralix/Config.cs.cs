@@ -448,7 +448,7 @@ namespace FMTelralix
                         DrawerConnectorType =
                             PrinterType == Galviren.Classes.PrinterType.Epson4_5 ||
                             PrinterType == Galviren.Classes.PrinterType.Star4_5
-                            ? DrawerConnectorType.Socket1 : DrawerConnectorType.Printer
+                            ? DrawerConnectorType.Pin45 : DrawerConnectorType.Pin42
 
                         ,
                         FontBLineLength = 54

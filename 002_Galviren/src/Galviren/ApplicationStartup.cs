@@ -9,6 +9,9 @@ using Galviren.Core;
 using Galviren.Dataset;
 using Galviren.Forms2;
 using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
 
 namespace Galviren
 {
@@ -16,7 +19,7 @@ namespace Galviren
     public class ApplicationStartup
     {
         [DllImport("User32.dll")]
-        private static extern bool ShowWindowAsync(IntPtr hWnd);
+        private static extern bool ShowWindowAsync(IntPtr hWnd, int nCmdShow);
         [DllImport("User32.dll")]
         private static extern bool SetForegroundWindow(IntPtr hWnd);
 
@@ -90,6 +93,9 @@ namespace Galviren
         {
             Process current = Process.GetCurrentProcess();
             Process[] processes = Process.GetProcessesByName(current.ProcessName);
+            // Under Mono other instances are listed under the runtime's name; their command line names the exe.
+            if (File.Exists("/proc/self/cmdline"))
+                processes = Process.GetProcessesByName(Path.GetFileName(current.MainModule.FileName)).Where(RunsThisExe).ToArray();
 
             foreach (Process process in processes)
             {
@@ -109,10 +115,23 @@ namespace Galviren
             return null;
         }
 
+        private static bool RunsThisExe(Process process)
+        {
+            try { return File.ReadAllText("/proc/" + process.Id + "/cmdline").Split('\0').Skip(1).Any(x => Path.GetFileName(x) == Path.GetFileName(Assembly.GetEntryAssembly().Location)); }
+            catch (IOException) { return false; }
+        }
+
         public static void HandleRunningInstance(Process instance)
         {
-            ShowWindowAsync(instance.MainWindowHandle);
-            SetForegroundWindow(instance.MainWindowHandle);
+            try
+            {
+                ShowWindowAsync(instance.MainWindowHandle, 9);
+                SetForegroundWindow(instance.MainWindowHandle);
+            }
+            catch (Exception ex) when (ex is DllNotFoundException || ex is EntryPointNotFoundException)
+            {
+                throw new MessageException(Properties.Resources.ApplicationIsAlreadyRunning, TraceEventType.Information);
+            }
         }
     }
 }

@@ -17,7 +17,7 @@ namespace Galviren
         None = 0,
 
         /// <summary>
-        /// Values start at 6 and 14 is skipped; unlisted numbers are not valid types.
+        /// Values start at 6; unlisted numbers are not valid types.
         /// </summary>
         [Browsable(true)]
         [Description("Telbetec - EFox")]
@@ -50,6 +50,12 @@ namespace Galviren
         [Browsable(true)]
         [Description("Elektronická Evidence Tržeb")]
         EET = 13,
+
+        /// <summary>
+        /// Printer on the network; no longer offered, no driver.
+        /// </summary>
+        [Browsable(false)]
+        IPPrinter = 14,
 
         [Browsable(true)]
         [Description("A3Soft - FiskalPRO")]

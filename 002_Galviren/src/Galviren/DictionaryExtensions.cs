@@ -4,13 +4,13 @@ namespace Galviren
 {
     using System.Collections.Generic;
     using System.Linq;
-    public class DictionaryExtensions
+    public static class DictionaryExtensions
     {
         /// <summary>
         /// Returns the stored value, or the fallback when the key is absent; with no fallback,
         /// default(T) is returned. This lookup takes no lock.
         /// </summary>
-        public static T TryGetValue<K, T>(IDictionary<K, T> dic, K key, System.Func<T> defaultValue = null)
+        public static T TryGetValue<K, T>(this IDictionary<K, T> dic, K key, System.Func<T> defaultValue = null)
         {
             if (!dic.ContainsKey(key))
             {
@@ -23,7 +23,7 @@ namespace Galviren
         /// The first check runs without the lock; only on a miss is the key checked again under the
         /// lock, so create runs at most once per key among callers that also lock the dictionary.
         /// </summary>
-        public static T TryGetOrAdd<K, T>(IDictionary<K, T> dic, K key, System.Func<T> create)
+        public static T TryGetOrAdd<K, T>(this IDictionary<K, T> dic, K key, System.Func<T> create)
         {
             return TryGetValue(dic, key, () =>
             {
@@ -42,7 +42,7 @@ namespace Galviren
         /// The key check and the replacement both happen under one lock, so update sees the current
         /// value; absent keys are left untouched.
         /// </summary>
-        public static void TryUpdate<K, T>(IDictionary<K, T> dic, K key, System.Func<T, T> update)
+        public static void TryUpdate<K, T>(this IDictionary<K, T> dic, K key, System.Func<T, T> update)
         {
             lock (dic)
             {
@@ -53,7 +53,7 @@ namespace Galviren
         /// <summary>
         /// Removes every entry matching the predicate while holding the dictionary's lock.
         /// </summary>
-        public static void TryRemove<K, T>(IDictionary<K, T> dic, System.Func<KeyValuePair<K, T>, bool> predicte)
+        public static void TryRemove<K, T>(this IDictionary<K, T> dic, System.Func<KeyValuePair<K, T>, bool> predicte)
         {
             lock(dic)
             {

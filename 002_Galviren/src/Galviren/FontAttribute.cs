@@ -140,6 +140,14 @@ namespace Galviren
             return m < 0 ? new FontAttribute() : new FontAttribute(m);
         }
 
+        /// <summary>
+        /// Plain style (no bits set), a new instance on every read.
+        /// </summary>
+        public static FontAttribute DefaultFontAtt
+        {
+            get { return new FontAttribute(); }
+        }
+
         public static List<FontAttribute> GetTemplateList(bool alternativeFont, bool alternativeColor)
         {
             var list = new List<FontAttribute>();

@@ -82,7 +82,7 @@ namespace Galviren
         /// Shared instance: its fields other than PayMode, suma and Font stay writable, so changing
         /// one affects every user of Empty.
         /// </summary>
-        public static readonly PayData Empty = new PayData(PayMode.Debit, FontAttribute.NORMAL, "", 0, "", DateTime.MinValue, null, null, null, null, null, null, null, null);
+        public static readonly PayData Empty = new PayData(PayMode.Debit, FontAttribute.DefaultFontAtt, "", 0, "", DateTime.MinValue, null, null, null, null, null, null, null, null);
         public static PayData Get(XElement e)
         {
             // pay_mod is required: a missing attribute makes .Value throw. Missing suma reads as 0

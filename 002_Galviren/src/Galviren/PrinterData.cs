@@ -65,6 +65,10 @@ namespace Galviren
         {
         }
 
+        public TextItem(string text) : this(text, null)
+        {
+        }
+
         public TextItem(string text, FontAttribute fa)
         {
             this.Text = text;

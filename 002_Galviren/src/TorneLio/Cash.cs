@@ -22,7 +22,7 @@ namespace TorneLio
     [Guid("EFFC6C60-1CE1-34BD-A471-9F91242E7CC0")]
     [ProgId("Vendorix.Galviren.TorneLioRegister")]
     [ComSourceInterfaces(typeof(IEvents))]
-    public class Cash
+    public class Cash : IDisposable
     {
         #region private variables
 

@@ -195,6 +195,32 @@ namespace TorneLio
         [System.ComponentModel.Description("Euro 50 Cash")]
         [System.ComponentModel.Browsable(true)]
         EuroF50Cash = 10003,
+
+        /// <summary>
+        /// Kódy typu zariadenia 22..30; ConfigRegTelbetec.CashType ich prevedie na podporovaný model.
+        /// </summary>
+        [System.ComponentModel.Browsable(false)]
+        FP22OT = 22,
+        [System.ComponentModel.Browsable(false)]
+        FP23 = 23,
+        [System.ComponentModel.Browsable(false)]
+        FP26KTR54 = 26,
+        [System.ComponentModel.Browsable(false)]
+        FP27KTR54 = 27,
+        [System.ComponentModel.Browsable(false)]
+        FP28 = 28,
+        [System.ComponentModel.Browsable(false)]
+        FP29KTR54 = 29,
+        [System.ComponentModel.Browsable(false)]
+        FP30KTR54 = 30,
+
+        /// <summary>
+        /// Euro 130T F / Euro 102T F (kódy 27, 30 / 28 z Cash.ConvertCashType)
+        /// </summary>
+        [System.ComponentModel.Browsable(false)]
+        EuroF130T = FP27KTR54,
+        [System.ComponentModel.Browsable(false)]
+        EuroF102T = FP28,
     }
 
     /// <summary>

@@ -86,7 +86,10 @@ namespace TorneLio
         Paid = 5,
 
         ///=pecí příkaz EC1_Void
-        StornoPLU = 6
+        StornoPLU = 6,
+
+        ///=pecí příkaz predaj faktúry (posledný bajt balíka OnLine)
+        SaleInvoice = 7
     }
 
 

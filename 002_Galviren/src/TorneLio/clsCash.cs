@@ -230,7 +230,7 @@ namespace TorneLio
                                 decimal quantity = Round(item.Quantity ?? 0, DecimalsQuantity);
                                 if (bill.BillType != BillType.PaperPayment)
                                 {
-                                    if (item.SpecificationSale == SaleItemTask.Sale)
+                                    if (item.SpecificationSale == SaleItemTask.Normal)
                                         quantity = Math.Abs(quantity);
                                     else if (item.SpecificationSale == SaleItemTask.Storno || item.SpecificationSale == SaleItemTask.NegativeItem)
                                         quantity = -Math.Abs(quantity);
@@ -294,7 +294,7 @@ namespace TorneLio
                             totalPaid += billItem.UnitPrice ?? (billItem.Quantity ?? 0) * 0;
 						}
 						else
-						    if (billItem.SpecificationSale == SaleItemTask.Sale)
+						    if (billItem.SpecificationSale == SaleItemTask.Normal)
 						    {
 						        EuroPacket.SalePLU(billItem.Name, billItem.UnitText, billItem.Dpt, billItem.Dph.Value ?? 0, billItem.UnitPrice ?? 0, billItem.Quantity ?? 0, billItem.PLU ?? 0, DecimalsDispPrice, DecimalsQuantity, CommandType.SalePLU, billItem.ReturnableContainer);
 						        totalPaid += billItem.UnitPrice ?? (billItem.Quantity ?? 0) * 0;
@@ -398,7 +398,7 @@ namespace TorneLio
 			if (payment.PaymentValue <= 0) return;
 			// A payment whose currency symbol matches the primary currency goes as Primary. Any
 			// other symbol goes as Secondary.
-			EuroPacket.SendPaid(payment.MediumOfPayment, payment.PaymentValue, (payment.CurrencySymbol == GlobalGalviren.PrimaryCurrencySymbol ? CurrencyCommand.Primary : CurrencyCommand.Secondary), bill.CreditCardNo, DecimalsShowPrice);
+			EuroPacket.SendPaid(payment.MediumOfPayment, payment.PaymentValue, (payment.CurrencySymbol == GlobalGalviren.PrimaryCurrencySymbol ? CurrencyCommand.Basic : CurrencyCommand.Second), bill.CreditCardNo, DecimalsShowPrice);
 			payed = payed + payment.PaymentValue;
 			wasSend = true;
 		}

@@ -10,7 +10,7 @@ namespace Tools.EET.Response
 		{
 			TemporaryNotAvaible = -1,
 			TestEnviromentOk = 0,
-			SuccessWithWarning = 1,
+			SuccessWithWarning = 0,
 			WrongXmlEncode = 2,
 			NotValidateXml = 3,
 			NotValidateSoapSign = 4,

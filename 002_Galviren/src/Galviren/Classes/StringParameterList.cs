@@ -63,6 +63,11 @@ namespace Galviren.Classes
         /// With removePrevious set, every earlier entry for the key is dropped first, so the key
         /// ends up appearing once.
         /// </summary>
+        public void Add(string key, string value)
+        {
+            Add(key, value, false);
+        }
+
         public void Add(string key, string value, bool removePrevious)
         {
             if (removePrevious) RemoveKey(key);

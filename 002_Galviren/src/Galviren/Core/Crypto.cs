@@ -12,7 +12,7 @@ namespace Galviren.Core
         {
             get
             {
-                return Convert.FromBase64String("BASE64_CRYPT_KEY_PLACEHOLDER");
+                return Convert.FromBase64String("mrnRYtnrCmMHX8wp5K4raZiB5ZKNcTNrimtJFck87OU=");
             }
         }
 
@@ -20,7 +20,7 @@ namespace Galviren.Core
         {
             get
             {
-                return Convert.FromBase64String("BASE64_CRYPT_IV_PLACEHOLDER");
+                return Convert.FromBase64String("3mVBuq6IdBLhF22hcm4QBg==");
             }
         }
 

@@ -597,7 +597,7 @@ namespace Galviren.Forms2 {
                 Config.PomAccessToken = txtPomAccessToken.Text.Trim();
                 Config.PomServerUrl = txtPomURL.Text.Trim();
 
-                Config.BillType = chkBillType.Checked ? GalvirenBillType.GermanBilZenrolia : GalvirenBillType.Common;
+                Config.BillType = chkBillType.Checked ? GalvirenBillType.GermanBilZenrolia : GalvirenBillType.Default;
                 Config.AllowReports = chkAllowReports.Checked;
                 Config.FileWatcher = rbtnFileWatcher.Checked;
 

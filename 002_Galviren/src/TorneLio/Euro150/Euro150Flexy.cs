@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text;
 using Ionic.Zip;
 using Galviren.Classes;
+using ProcessingData = Galviren.Classes.ProcessingData;
 using System.Windows.Forms;
 using Galviren;
 using System.Web;
@@ -2003,7 +2004,7 @@ namespace TorneLio.Euro150
                 {
                     if (item != null && item.ItemType == ItemType.Normal)
                     {
-                        if (item.SpecificationSale == SaleItemTask.Invoice)
+                        if (item.SpecificationSale == SaleItemTask.Normal)
                             isNormal = true;
                         if (item.SpecificationSale == SaleItemTask.Storno)
                             isStorno = true;

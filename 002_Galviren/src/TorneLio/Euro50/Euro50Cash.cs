@@ -345,9 +345,16 @@ namespace TorneLio.Euro50
         {
             get
             {
-                return (int)CashOptions.GetCountPLU(CashType.EuroF50Cash, false);
+                return (int)CashOptions.GetCountPLU(this.Model, false);
             }
         }
+
+        /// <summary>
+        /// Model pokladnice; od neho sa odvodzujú kapacity (PLU, DPT, dĺžka názvu).
+        /// </summary>
+        protected virtual CashType Model { get { return CashType.EuroF50Cash; } }
+
+        private CashOptions ModelOptions { get { return new CashOptions(new ConfigRegTelbetec { CashType = this.Model }); } }
 
         #endregion
 
@@ -701,7 +708,7 @@ namespace TorneLio.Euro50
         {
             StringParameterList parameters = this.LowGetRecord(Table.PLU, recId);
 
-            PLU plu = new PLU(CashType.EuroF50Cash);
+            PLU plu = new PLU(this.Model);
             plu.Price = (decimal)parameters.GetValue("PLU_PRICE", typeof(decimal), 0);
             plu.Name = parameters.GetValue("PLU_NAME", typeof(string), "").ToString();
             plu.BarCode = parameters.GetValue("PLU_BARCODE", typeof(string), "").ToString();
@@ -740,8 +747,9 @@ namespace TorneLio.Euro50
                     // The decimal separator is forced to a dot whatever the current culture, as
                     // the device expects.
                     parameters.Add("PLU_PRICE", plu.Price.ToString().Replace(',', '.'), false);
-                    // Names are cut to 24 characters and barcodes to 18 before sending.
-                    parameters.Add("PLU_NAME", plu.Name.Length > 24 ? plu.Name.Substring(0, 24) : plu.Name, false);
+                    // Names are cut to the model name length (24 on Euro 50 Cash) and barcodes to 18 before sending.
+                    int nameLength = this.ModelOptions.LengthName;
+                    parameters.Add("PLU_NAME", plu.Name.Length > nameLength ? plu.Name.Substring(0, nameLength) : plu.Name, false);
                     string bc = plu.BarCode.Length > 18 ? plu.BarCode.Substring(0, 18) : plu.BarCode;
                     // An empty barcode is sent as thirteen zeros, so the field is never blank.
                     parameters.Add("PLU_BARCODE", string.IsNullOrEmpty(bc) ? "0000000000000" : bc, false);
@@ -1641,8 +1649,8 @@ namespace TorneLio.Euro50
 
                     Progress.ProgressForm.ProgressValue = counter;
 
-                    //posielajú sa len DPT 1 a 2, pre ostatné sa hodí exception
-                    if (dpt.DPTNumber > 2)
+                    //posielajú sa len DPT do kapacity modelu (Euro 50 Cash: 1 a 2), pre ostatné sa hodí exception
+                    if (dpt.DPTNumber > this.ModelOptions.CountDPT)
                     {
                         plusException = true;
                         continue;
@@ -1737,7 +1745,7 @@ namespace TorneLio.Euro50
         {
             get
             {
-                return EnumTypeConverter.GetDescription(CashType.EuroF50Cash);
+                return EnumTypeConverter.GetDescription(this.Model);
             }
         }
         /// <summary>
@@ -1784,7 +1792,7 @@ namespace TorneLio.Euro50
                     TimeSpan difference = DateTime.Now - deviceTime;
                     if (Math.Abs(difference.TotalMinutes) > this.Config.CheckDateTimeTolerance)
                     {
-                        throw new MessageException("Na zariadení je nastavený nesprávny čas. Aktuálny čas je: {0}, čas na zariadení je: {1}.".FormatString(DateTime.Now.ToString("dd.MM.yyy HH:mm:ss"), deviceTime.ToString("dd.MM.yyy HH:mm:ss")));
+                        throw new MessageException(string.Format("Na zariadení je nastavený nesprávny čas. Aktuálny čas je: {0}, čas na zariadení je: {1}.", DateTime.Now.ToString("dd.MM.yyy HH:mm:ss"), deviceTime.ToString("dd.MM.yyy HH:mm:ss")));
                     }
                     this.datetimeControledOnce = true;
                 }
@@ -1796,7 +1804,7 @@ namespace TorneLio.Euro50
                 bool No_Storno = false;
                 foreach (BillItem billItem in bill.BillItems.Where(x => x != null && x.ItemType == ItemType.Normal))
                 {
-                    if (billItem.SpecificationSale == Galviren.Classes.SaleItemTask.No_Storno)
+                    if (billItem.SpecificationSale == Galviren.Classes.SaleItemTask.Normal)
                     {
                         No_Storno = true;
                     }

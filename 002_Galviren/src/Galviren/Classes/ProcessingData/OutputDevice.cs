@@ -1104,7 +1104,7 @@ namespace Galviren.Classes.ProcessingData
                 {
                     return new odpoved(Command.PrintCopyDocument, String.Format(Resources.CommandPrintCopyDocumentArgumentFormatError, commandText));
                 }
-                if (documentType == (int)DocumentType.Sale)
+                if (documentType == (int)DocumentType.Bill)
                 {
                     if (args.Length < 5)
                     {

@@ -116,7 +116,7 @@ namespace Galviren.Classes.Device.CashPrinter
                 return Encoding.GetEncoding(textConvertCodePage ?? 1250).GetBytes(val).ToList();
             }
 
-            if (textConvertType == CashPrinterTextConvertType.Utf8) {
+            if (textConvertType == CashPrinterTextConvertType.None) {
                 return Encoding.UTF8.GetBytes(val).ToList();
             }
 
@@ -255,7 +255,7 @@ namespace Galviren.Classes.Device.CashPrinter
             // The code table command is sent only in single-byte modes and never in the FM4000
             // dialect. It must go before any text so the printer decodes the bytes that follow
             // with the right table.
-            if (Config.TextConvertType != CashPrinterTextConvertType.Utf8 && !Config.PrinterProtocolFM4000)
+            if (Config.TextConvertType != CashPrinterTextConvertType.None && !Config.PrinterProtocolFM4000)
                 OnPreparePrinterCommandBytesAndAdd(bytesToSend, GetCharTablePacket(Config.TextConvertType));
 
             if (!string.IsNullOrEmpty(Config.LogoSequence) && Config.Logo == LogoPosition.Top)
@@ -867,7 +867,7 @@ namespace Galviren.Classes.Device.CashPrinter
 
             // The bar code's own type takes priority over the config. Types with no mode number in
             // this switch are skipped and nothing is printed for them, Code128 included.
-            var barType = t.BarCode.CodeType == BarCodeType.Undefined ? Config.BarCodeType : t.BarCode.CodeType;
+            var barType = t.BarCode.CodeType == BarCodeType.None ? Config.BarCodeType : t.BarCode.CodeType;
             var m = 0;
             switch (barType) {
                 case BarCodeType.UPCA: m = 0; break;
@@ -891,13 +891,13 @@ namespace Galviren.Classes.Device.CashPrinter
             var width = new byte[] { 0x1D, 0x77, (byte)(t.BarCode.WidthIndex ?? Config.BarCodeWidth) };
             OnPrepareTextBytesAndAdd(dataToSend, width.ToList());
 
-            var labelSettings = t.BarCode.CodeStringPosition == BarCodeStringPosition.Undefined ? Config.BarCodeStringPosition : t.BarCode.CodeStringPosition;
+            var labelSettings = t.BarCode.CodeStringPosition == BarCodeStringPosition.None ? Config.BarCodeStringPosition : t.BarCode.CodeStringPosition;
             int labelPosition = 0;
             switch (labelSettings) {
                 case BarCodeStringPosition.AboveCode: labelPosition = 1; break;
                 case BarCodeStringPosition.BelowCode: labelPosition = 2; break;
-                case BarCodeStringPosition.NotPrinted:
-                case BarCodeStringPosition.Undefined:
+                case BarCodeStringPosition.Hide:
+                case BarCodeStringPosition.None:
                 default: labelPosition = 0; break;
             }
 

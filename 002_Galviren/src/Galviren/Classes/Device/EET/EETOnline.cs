@@ -39,7 +39,7 @@ namespace Galviren.Classes.Device.EET
             if (bill.NonFiscal || bill.EETData == null || !string.IsNullOrEmpty(bill.EETData.FIK))
                 return PrintBill(bill, false);
 
-            if (EETConfig.OnlineMode == EETOnlineMode.Disable)
+            if (EETConfig.OnlineMode == EETOnlineMode.Disabled)
                 throw new MessageException(Properties.Resources.EETOnline_EETDisabledError);
 
             var eetData = bill.EETData;
@@ -120,7 +120,7 @@ namespace Galviren.Classes.Device.EET
         /// </summary>
         internal EETData SendEETData(EETData data, bool firstSentDefault)
         {
-            if (EETConfig.OnlineMode == EETOnlineMode.Disable)
+            if (EETConfig.OnlineMode == EETOnlineMode.Disabled)
                 throw new MessageException(Properties.Resources.EETOnline_EETDisabledError);
 
             // Skips the send when a FIK already exists, since the bill-issuing function may call

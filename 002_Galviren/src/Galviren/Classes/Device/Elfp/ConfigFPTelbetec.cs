@@ -4,7 +4,7 @@ using Galviren;
 using System.Xml.Serialization;
 using Tools.ComponentModel.Design;
 using System.ComponentModel;
-using GlobalGalviren;
+using Galviren.Classes;
 
 
 namespace Galviren.Classes.Device.Elfp
@@ -997,7 +997,7 @@ namespace Galviren.Classes.Device.Elfp
             }
             catch (Exception ex)
             {
-                GalvirenMsg.ShowErrorBox(ex.Message);
+                GlobalGalviren.GalvirenMsg.ShowErrorBox(ex.Message);
             }
         }
         #endregion

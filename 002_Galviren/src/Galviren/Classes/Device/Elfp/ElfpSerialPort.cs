@@ -1,4 +1,3 @@
-using Galviren.Exceptions;
 using Galviren.Properties;
 using System;
 using System.Collections.Generic;

@@ -629,7 +629,7 @@ namespace Galviren.Classes.Device.PayTermEcr
         /// </summary>
         public void Open()
         {
-            if (commType == PtcCommType.COM)
+            if (commType == PtcCommType.RS232)
                 SerialPort.OpenPort();
         }
 

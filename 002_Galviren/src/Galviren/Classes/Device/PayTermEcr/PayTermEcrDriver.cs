@@ -56,7 +56,7 @@ namespace Galviren.Classes.Device.PayTermEcr
 
                 // On a serial link the terminal gets a pause after the ACK before the result is
                 // read; other link types read straight away.
-                if (Config.BankCommType == BankCommTypeEnum.RS232)
+                if (Config.CommunicationType == PtcCommType.RS232)
                 {
                     System.Threading.Thread.Sleep(1500);
                 }
@@ -417,7 +417,7 @@ namespace Galviren.Classes.Device.PayTermEcr
                 try
                 {
                     errCount++;
-                    Comm.SendData(ENQ);
+                    Comm.SendData(new byte[] { ENQ });
                     retCode = Comm.ReadByte();
                 }
                 catch (Exception)

@@ -450,7 +450,7 @@ namespace Galviren.Classes.Device.ServerService
 
             // This bill format answers with a two-line ".in" file: bill number and sale time in
             // this success path, "-1" and the error text in the error path.
-            if (GlobalGalviren.Config.BillType == GalvirenBillType.GermanBilSchomburg)
+            if (GlobalGalviren.Config.BillType == GalvirenBillType.GermanBilZenrolia)
             {
                 if (!GlobalGalviren.Config.CreateOutputFile)
                 {
@@ -478,7 +478,7 @@ namespace Galviren.Classes.Device.ServerService
         private void CreateReturnFileError(string fileFullName, string error, Bill bill)
         {
             FileInfo fi = new FileInfo(fileFullName);
-            if (GlobalGalviren.Config.BillType == GalvirenBillType.GermanBilSchomburg)
+            if (GlobalGalviren.Config.BillType == GalvirenBillType.GermanBilZenrolia)
             {
                 if (!GlobalGalviren.Config.CreateOutputFile)
                 {
@@ -491,7 +491,7 @@ namespace Galviren.Classes.Device.ServerService
             }
             else
             {
-                if ((GlobalGalviren.Config.BillType == GalvirenBillType.StandarXml))
+                if ((GlobalGalviren.Config.BillType == GalvirenBillType.Default))
                 {
                     DateTime dt = DateTime.Now;
                     AnswerCollection answerCollection = bill != null ? bill.ReturnedAnswerCollection : new AnswerCollection();
@@ -594,7 +594,7 @@ namespace Galviren.Classes.Device.ServerService
         {
             get
             {
-                if (GlobalGalviren.Config.BillType != GalvirenBillType.StandarXml)
+                if (GlobalGalviren.Config.BillType != GalvirenBillType.Default)
                 {
                     return ".out";
                 }
@@ -633,7 +633,7 @@ namespace Galviren.Classes.Device.ServerService
                 i++;
                 try
                 {
-                    if (GlobalGalviren.Config.BillType == GalvirenBillType.StandarXml)
+                    if (GlobalGalviren.Config.BillType == GalvirenBillType.Default)
                     {
 
                         sr = new FileStreamServices().GetStreamReader(fileFullName, Encoding.GetEncoding(1250), 1000);
@@ -663,7 +663,7 @@ namespace Galviren.Classes.Device.ServerService
                     Thread.Sleep(timeout);
                 }
             }
-            if (GlobalGalviren.Config.BillType == GalvirenBillType.StandarXml)
+            if (GlobalGalviren.Config.BillType == GalvirenBillType.Default)
             {
                 bill = Bill.BillFromXml(xml, fileFullName);
             }

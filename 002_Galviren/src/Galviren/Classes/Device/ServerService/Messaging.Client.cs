@@ -174,7 +174,7 @@ namespace Galviren.Classes.Device.ServerService
                 {
                     // An answer without a message but with a known command shows that command's
                     // title.
-                    if (string.IsNullOrEmpty(a.Message) && a.Command != Command.Unknown)
+                    if (string.IsNullOrEmpty(a.Message) && a.Command != Command.None)
                     {
                         CommandAttribute att = GlobalGalviren.GetAtt<CommandAttribute>(a.Command);
                         if (att != null)

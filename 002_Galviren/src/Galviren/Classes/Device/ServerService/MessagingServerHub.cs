@@ -433,10 +433,10 @@ namespace Galviren.Classes.Device.ServerService
                     }
                     return;
                 }
-                MessagingSystemException msException = packet.Data["mss-exception"] as MessagingSystemException;
+                MessagingSystemException msException = DictionaryExtensions.TryGetValue(packet.Data, "mss-exception") as MessagingSystemException;
                 GalvirenJob job = GalvirenJob.DeserializeFromBase64(GlobalGalviren.ToStringOrDefault(packet.Data["job"]), Encoding.Default);
 
-                GalvirenMirovikException sarException = GalvirenMirovikException.DeserializeFromBase64(GlobalGalviren.ToStringOrDefault(packet.Data["galviren-exception"]), Encoding.Default);
+                GalvirenMirovikException sarException = GalvirenMirovikException.DeserializeFromBase64(GlobalGalviren.ToStringOrDefault(DictionaryExtensions.TryGetValue(packet.Data, "galviren-exception")), Encoding.Default);
                 if (msException != null && sarException == null)
                 {
                     sarException = new GalvirenMirovikException() { EventType = msException.EventType, Message = msException.Message };
@@ -656,7 +656,7 @@ namespace Galviren.Classes.Device.ServerService
             Packet packet = NewPacket(destinationClientKey);
             packet.CommandText = "galviren-exception";
             packet.Data.Add("job", job.SerializeToBase64(Encoding.Default));
-            packet.Data.Add("exception", ex.SerializeToBase64(Encoding.Default));
+            packet.Data.Add("galviren-exception", ex.SerializeToBase64(Encoding.Default));
 
             InvokeSendPacket(packet);
         }

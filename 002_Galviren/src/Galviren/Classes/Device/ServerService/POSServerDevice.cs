@@ -361,7 +361,7 @@ namespace Galviren.Classes.Device.ServerService {
 		#endregion // POSServerAnswer SendCommand(String command,Boolean showMessage,Boolean throwEx)
 		#region ShowProgressMethod(int progress)
 		public delegate void ShowProgressEventHandler(int progress);
-		public event ShowProgressEventHandler ShowProgress;
+		public event Galviren.Classes.ShowProgressEventHandler ShowProgress;
 
 		private void ShowProgressMethod(int progress) {
 			if (ShowProgress != null) {

@@ -78,8 +78,8 @@ namespace Galviren.Classes.Device.ServerService
                         }
                     case "galviren-exception":
                         {
-                            // This reads the "galviren-exception" key, while
-                            // PomServerHub.SendException writes the exception under "exception".
+                            // PomServerHub.SendException writes the exception under the
+                            // same "galviren-exception" key.
                             var ex = GalvirenMirovikException.DeserializeFromBase64(packet.Data["galviren-exception"].ToStringOrDefault()) as GalvirenMirovikException;
                             GlobalGalviren.HandleMessage(ex.EventType, ex.Message, false, false, packet);
                             break;

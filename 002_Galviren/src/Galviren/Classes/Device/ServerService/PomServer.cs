@@ -288,7 +288,7 @@ namespace Galviren.Classes.Device.ServerService
                 // state always exists and starts as stopped.
                 if (this.serverState == null)
                 {
-                    this.serverState = new ListeningServerState(Resources.MSS_ServerStopped, System.Diagnostics.TraceEventType.Error, serverType: ListeningServerType.PomServer);
+                    this.serverState = new ListeningServerState(Resources.MSS_ServerStopped, System.Diagnostics.TraceEventType.Error, false, serverType: ListeningServerType.PomServer);
                     this.serverState.ChangeState += serverState_ChangeState;
                 }
                 return this.serverState;

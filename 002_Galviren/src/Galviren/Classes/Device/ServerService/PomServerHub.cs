@@ -655,7 +655,7 @@ namespace Galviren.Classes.Device.ServerService
             Packet newPacket = NewPacket(destinationClientKey);
             newPacket.CommandText = "galviren-exception";
             newPacket.Data.Add("job", job.SerializeToBase64());
-            newPacket.Data.Add("exception", ex.SerializeToBase64());
+            newPacket.Data.Add("galviren-exception", ex.SerializeToBase64());
             InvokeSendPacket(newPacket);
         }
 

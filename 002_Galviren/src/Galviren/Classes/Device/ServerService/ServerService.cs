@@ -27,7 +27,8 @@ namespace Galviren.Classes.Device.ServerService
         Online,
         Offline,
         Deaktive,
-        Block
+        Block,
+        NotSet
     }
 
     [System.CodeDom.Compiler.GeneratedCode("System.ServiceModel", "3.0.0.0")]
