@@ -13,14 +13,12 @@ namespace Galviren.Classes
     /// Sériový port aplikácie: obal System.IO.Ports.SerialPort s podporou nastavenia
     /// "nechaj port otvorený". Mimo Windows sa meno "COMn" mapuje na cestu zariadenia
     /// (premenná prostredia GALVIREN_COMn, inak /dev/ttyS(n-1)); cesta sa použije bez zmeny.
-    /// Keď Mono port neotvorí (pseudo-terminál nemá modemové signály), číta sa cez libc.
     /// </summary>
     [ComVisible(false)]
     public class GalvirenSerialPort
     {
         private readonly System.IO.Ports.SerialPort serialPort;
         private string portName;
-        private PosixLink posix;
 
         public GalvirenSerialPort(string portName, int baudRate, Parity parity, int dataBits, StopBits stopBits)
         {
@@ -57,24 +55,14 @@ namespace Galviren.Classes
 
         public bool DtrEnable { get { return serialPort.DtrEnable; } set { serialPort.DtrEnable = value; } }
 
-        public bool IsOpen { get { return posix != null || serialPort.IsOpen; } }
+        public bool IsOpen { get { return serialPort.IsOpen; } }
 
-        public int BytesToRead { get { return posix != null ? posix.BytesToRead : serialPort.BytesToRead; } }
+        public int BytesToRead { get { return serialPort.BytesToRead; } }
 
         public void OpenPort()
         {
             if (IsOpen) return;
-            try
-            {
-                serialPort.Open();
-            }
-            catch (IOException)
-            {
-                if (IsWindows) throw;
-                // Mono requires modem signals (TIOCMGET); a pseudo-terminal has none.
-                posix = PosixLink.Open(serialPort.PortName);
-                if (posix == null) throw;
-            }
+            serialPort.Open();
         }
 
         public void ClosePort()
@@ -88,18 +76,17 @@ namespace Galviren.Classes
         public void ClosePort(bool controlKeepOpenSettings)
         {
             if (controlKeepOpenSettings && KeepSerialPortOpen) return;
-            if (posix != null) { posix.Close(); posix = null; }
             if (serialPort.IsOpen) serialPort.Close();
         }
 
         public void DiscardInBuffer()
         {
-            if (posix != null) posix.Discard(); else serialPort.DiscardInBuffer();
+            serialPort.DiscardInBuffer();
         }
 
         public void Write(byte[] buffer, int offset, int count)
         {
-            if (posix != null) posix.Write(buffer, offset, count); else serialPort.Write(buffer, offset, count);
+            serialPort.Write(buffer, offset, count);
         }
 
         /// <summary>
@@ -107,7 +94,7 @@ namespace Galviren.Classes
         /// </summary>
         public int ReadByte()
         {
-            return posix != null ? posix.ReadByte(ReadTimeout) : serialPort.ReadByte();
+            return serialPort.ReadByte();
         }
 
         /// <summary>
@@ -130,12 +117,7 @@ namespace Galviren.Classes
 
         public string ReadLine()
         {
-            if (posix == null) return serialPort.ReadLine();
-            var newLine = Encoding.GetBytes(NewLine);
-            var data = new List<byte>();
-            while (data.Count < newLine.Length || !data.Skip(data.Count - newLine.Length).SequenceEqual(newLine))
-                data.Add((byte)posix.ReadByte(ReadTimeout));
-            return Encoding.GetString(data.ToArray(), 0, data.Count - newLine.Length);
+            return serialPort.ReadLine();
         }
 
         #region Port names
@@ -204,74 +186,5 @@ namespace Galviren.Classes
             public ReadBytesTimeoutException(string message, Exception inner) : base(message, inner) { }
         }
 
-        /// <summary>
-        /// Priamy prístup k zariadeniu cez libc (Linux), keď ho Mono SerialPort neotvorí.
-        /// </summary>
-        private class PosixLink
-        {
-            [StructLayout(LayoutKind.Sequential)]
-            struct PollFd { public int fd; public short events; public short revents; }
-
-            [DllImport("libc", SetLastError = true)] static extern int open(string path, int flags);
-            [DllImport("libc")] static extern int close(int fd);
-            [DllImport("libc", SetLastError = true)] static extern IntPtr read(int fd, byte[] buf, IntPtr count);
-            [DllImport("libc", SetLastError = true)] static extern IntPtr write(int fd, byte[] buf, IntPtr count);
-            [DllImport("libc", SetLastError = true)] static extern int poll([In, Out] PollFd[] fds, uint nfds, int timeout);
-            [DllImport("libc")] static extern int ioctl(int fd, uint request, out int value);
-            [DllImport("libc")] static extern int tcflush(int fd, int queue);
-            [DllImport("libc")] static extern int tcgetattr(int fd, byte[] termios);
-            [DllImport("libc")] static extern int tcsetattr(int fd, int action, byte[] termios);
-            [DllImport("libc")] static extern void cfmakeraw(byte[] termios);
-
-            const int O_RDWR = 2, O_NOCTTY = 0x100;
-            const uint FIONREAD = 0x541B;
-            int fd;
-
-            public static PosixLink Open(string path)
-            {
-                try
-                {
-                    int fd = open(path, O_RDWR | O_NOCTTY);
-                    if (fd < 0) return null;
-                    var termios = new byte[256];
-                    if (tcgetattr(fd, termios) == 0) { cfmakeraw(termios); tcsetattr(fd, 0, termios); }
-                    return new PosixLink { fd = fd };
-                }
-                catch (Exception) { return null; }
-            }
-
-            public int BytesToRead { get { int n; return ioctl(fd, FIONREAD, out n) == 0 ? n : 0; } }
-
-            public void Discard() { tcflush(fd, 0); }
-
-            public void Close() { close(fd); }
-
-            public void Write(byte[] buffer, int offset, int count)
-            {
-                var data = buffer.Skip(offset).Take(count).ToArray();
-                for (int done = 0; done < data.Length;)
-                {
-                    var part = data.Skip(done).ToArray();
-                    long n = (long)write(fd, part, (IntPtr)part.Length);
-                    if (n < 0) throw new IOException("Zápis na port zlyhal (errno " + Marshal.GetLastWin32Error() + ").");
-                    done += (int)n;
-                }
-            }
-
-            public int ReadByte(int timeout)
-            {
-                const int EINTR = 4;
-                var fds = new[] { new PollFd { fd = fd, events = 1 } };
-                int ready;
-                while ((ready = poll(fds, 1, timeout < 0 ? -1 : timeout)) < 0 && Marshal.GetLastWin32Error() == EINTR) { }
-                if (ready == 0) throw new TimeoutException("Vypršal čas čítania zo sériového portu.");
-                var buf = new byte[1];
-                long n;
-                while ((n = (long)read(fd, buf, (IntPtr)1)) < 0 && Marshal.GetLastWin32Error() == EINTR) { }
-                if (ready < 0 || n != 1)
-                    throw new IOException("Čítanie z portu zlyhalo (errno " + Marshal.GetLastWin32Error() + ").");
-                return buf[0];
-            }
-        }
     }
 }
