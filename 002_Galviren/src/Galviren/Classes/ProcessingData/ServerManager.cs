@@ -260,7 +260,7 @@ namespace Galviren.Classes.ProcessingData
             catch (Exception ex)
             {
                 GlobalGalviren.HandleException(ex, false);
-                bill.ReturnedAnswerCollection.Add(new odpoved(isSale ? Command.Sale : Command.None, ex.Message));
+                bill.ReturnedAnswerCollection.Add(new odpoved(xmlTask.Command ?? Command.None, ex.Message));
                 OnErrorSale(bill, ex.Message);
             }
             finally
