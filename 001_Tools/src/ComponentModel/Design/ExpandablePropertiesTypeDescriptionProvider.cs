@@ -131,9 +131,8 @@ namespace Tools.ComponentModel.Design
 				props = new PropertyDescriptorCollection(null);
 
 					
-				// Only public instance properties are listed, since the parameterless
-				// GetProperties is used.
-				foreach (PropertyInfo subProp in _objectType.GetProperties())
+				// Only public instance properties are listed.
+				foreach (PropertyInfo subProp in _objectType.GetProperties(BindingFlags.Public | BindingFlags.Instance))
 				{
 					subProp.PropertyType.GetProperties();
 					PropertyDescriptor newP = null;

@@ -59,7 +59,7 @@ namespace Galviren.Forms
 
         void ScrollToEnd()
         {
-            lstLog.TopIndex = Math.Max(0, lstLog.Items.Count - 1);
+            lstLog.TopIndex = Math.Max(0, lstLog.Items.Count - lstLog.ClientSize.Height / Math.Max(1, lstLog.ItemHeight));
         }
 
         void LoadStyles()

@@ -86,8 +86,8 @@ namespace Galviren.Forms
             this.lblTotal.Size = new System.Drawing.Size(263, 20);
             this.lblTotal.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
 
-            this.btnSale.Location = new System.Drawing.Point(105, 165);
-            this.btnSale.Size = new System.Drawing.Size(100, 24);
+            this.btnSale.Location = new System.Drawing.Point(12, 165);
+            this.btnSale.Size = new System.Drawing.Size(193, 24);
             this.btnSale.TabIndex = 5;
             this.btnSale.Click += new EventHandler(this.btnSale_Click);
 

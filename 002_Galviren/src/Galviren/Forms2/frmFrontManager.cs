@@ -288,17 +288,16 @@ namespace Galviren.Forms2 {
                 return;
             }
             base.OnFormClosing(e);
-        }
-
-        protected override void OnFormClosed(FormClosedEventArgs e) {
-            tmrRefresh.Enabled = false;
-            try {
-                GlobalGalviren.ServerManager.StopServer();
-                GlobalGalviren.DisposeOutputDevices();
-            } catch (Exception ex) {
-                GlobalGalviren.HandleException(ex, false);
+            // Mono pri Application.Exit (APP_EXIT) vyvola len FormClosing, preto sa servery zastavuju tu.
+            if (!e.Cancel) {
+                tmrRefresh.Enabled = false;
+                try {
+                    GlobalGalviren.ServerManager.StopServer();
+                    GlobalGalviren.DisposeOutputDevices();
+                } catch (Exception ex) {
+                    GlobalGalviren.HandleException(ex, false);
+                }
             }
-            base.OnFormClosed(e);
         }
 
         void LoadStyles() {
