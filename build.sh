@@ -5,6 +5,9 @@ cd "$(dirname "$0")"
 dotnet build Galviren.sln -c Release -nologo
 [ "$1" = "test" ] || exit 0
 export MONO_IOMAP=all
+# serial devices are tested on ptys: Mono's SerialPort needs the ioctl shim for that
+[ -f stubs/pty/ioctl-shim.so ] || gcc -shared -fPIC -o stubs/pty/ioctl-shim.so stubs/pty/ioctl-shim.c -ldl
+export LD_PRELOAD=$PWD/stubs/pty/ioctl-shim.so
 RUNNER=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe)
 if [ -z "$DISPLAY" ] && command -v xvfb-run >/dev/null; then XVFB="xvfb-run -a"; fi
 set +e

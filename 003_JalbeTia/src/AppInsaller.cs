@@ -80,7 +80,7 @@ namespace JalbeTia
 
         public void CreateWithReadAccess()
         {
-            string lDirectory = @"lorviTo\POSManager";
+            string lDirectory = Path.Combine("lorviTo", "POSManager");
             try
             {
                 // Resolves under the machine-wide application data folder. CreateDirectory also

@@ -12,6 +12,16 @@ namespace JalbeTia
     public class CashException : Exception
     {
         /// <summary>
+        /// The setter accepts and ignores values. This exposes Message as a property through the
+        /// dual COM interface while it keeps returning the base message.
+        /// </summary>
+        new public string Message
+        {
+            get { return base.Message; }
+            set { }
+        }
+
+        /// <summary>
         /// Init a new instance of the CashException class.
         /// </summary>
         public CashException() : base()

@@ -37,6 +37,7 @@ namespace JalbeTia
             Tools.Windows.Forms.InnerProgress2.Progress.TextChanged += new Tools.Windows.Forms.InnerProgress2.TextChangedHandler(Progress_TextChanged);
             Tools.Windows.Forms.InnerProgress2.Progress.ValueChanged += new Tools.Windows.Forms.InnerProgress2.ValueChangedHandler(Progress_ValueChanged);
             Tools.Windows.Forms.InnerProgress2.Progress.ReadRequestToClose += new Tools.Windows.Forms.InnerProgress2.ReadRequestToCloseHandler(Progress_ReadRequestToClose);
+            Tools.Windows.Forms.InnerProgress2.Progress.LogAdded += new Tools.Windows.Forms.InnerProgress2.LogAddedHandler(Progress_LogAdded);
             CountInitializedInstances++;
             // Built from the instance count and the time of day, for example "3_142501123456". It
             // only tags log lines. It is not globally unique.
@@ -860,11 +861,13 @@ namespace JalbeTia
                         GlobalGalviren.ServerManager.LogAction(InstanceGuid + ": Initialize threads.");
                     }
                     GlobalGalviren.ServerManager.StartLog();
+                    GlobalGalviren.DisposeOutputDevices();
                     GlobalGalviren.ParentFormFocus += new EventHandler(GlobalGalviren_ParentFormFocus);
                     Thr = new Thread(new ThreadStart(SendXML));
                     // The worker inherits the caller's UI culture so progress texts and messages
                     // match the host.
                     Thr.CurrentUICulture = Thread.CurrentThread.CurrentUICulture;
+                    Thr.IsBackground = true;
                     Thr.Start();
                     // The flag is set after Start. A failure before this point leaves a later
                     // Initialize free to try again.
@@ -978,6 +981,7 @@ namespace JalbeTia
                 Tools.Windows.Forms.InnerProgress2.Progress.TextChanged -= new Tools.Windows.Forms.InnerProgress2.TextChangedHandler(Progress_TextChanged);
                 Tools.Windows.Forms.InnerProgress2.Progress.ValueChanged -= new Tools.Windows.Forms.InnerProgress2.ValueChangedHandler(Progress_ValueChanged);
                 Tools.Windows.Forms.InnerProgress2.Progress.ReadRequestToClose -= new Tools.Windows.Forms.InnerProgress2.ReadRequestToCloseHandler(Progress_ReadRequestToClose);
+                Tools.Windows.Forms.InnerProgress2.Progress.LogAdded -= new Tools.Windows.Forms.InnerProgress2.LogAddedHandler(Progress_LogAdded);
                 if (GlobalGalviren.IsDebugMode)
                     GlobalGalviren.ServerManager.LogAction(InstanceGuid + ": Dispose embedded. CountInitializedInstances=" + CountInitializedInstances.ToString());
                 // Devices and the tray icon are released only when the last instance is disposed.
@@ -1021,7 +1025,7 @@ namespace JalbeTia
                     eventType = (ex as MessageException).EventTypeApp;
 
                 ac.Add(new odpoved("", 0, eventType, ex.Message));
-                Answer = ac.GetString();
+                Answer = ac.GetString(null);
             }
         }
 
@@ -1110,7 +1114,7 @@ namespace JalbeTia
                     eventType = (ex as MessageException).EventTypeApp;
 
                 ac.Add(new odpoved("", 0, eventType, ex.Message));
-                Answer = ac.GetString();
+                Answer = ac.GetString(null);
             }
             finally
             {
@@ -1630,9 +1634,9 @@ namespace JalbeTia
         }
 
         /// <summary>
-        /// Any error also stops progress, as an async stop, so the form is not left open. With
-        /// throwEx the error is stored in CashException and thrown, so the host can read it after
-        /// the COM call fails.
+        /// Any error also stops progress, as an async stop, so the form is not left open. The error
+        /// is stored in CashException, so the host can read it after the call; with throwEx it is
+        /// also thrown.
         /// </summary>
         private void ThrowEx(Exception ex, bool throwEx)
         {
@@ -1642,9 +1646,9 @@ namespace JalbeTia
 
             this.InnerProgressStop(true);
 
+            this.CashException = new CashException(ex);
             if (throwEx)
             {
-                this.CashException = new CashException(ex);
                 throw this.CashException;
             }
         }
@@ -1672,45 +1676,5 @@ namespace JalbeTia
         }
         #endregion
         #endregion
-    }
-
-    [System.Runtime.InteropServices.ComVisible(false)]
-    [System.Runtime.InteropServices.ProgId("Kelp.Galviren.POSManager2.CashException")]
-    [System.Runtime.InteropServices.ClassInterface(System.Runtime.InteropServices.ClassInterfaceType.AutoDual)]
-    [System.Runtime.InteropServices.Guid("71BCE8B7-9E16-4897-ABC1-79175EDCEDC6")]
-    public class CashException : Exception
-    {
-        /// <summary>
-        /// The setter accepts and ignores values. This exposes Message as a property through the
-        /// dual COM interface while it keeps returning the base message.
-        /// </summary>
-        new public string Message
-        {
-            get { return base.Message; }
-            set { }
-        }
-
-        public CashException()
-            : base()
-        {
-        }
-
-        public CashException(Exception e)
-            : this(e.Message, e)
-        {
-        }
-
-        /// <summary>
-        /// Only the message is kept. The inner exception is not passed on to Exception.
-        /// </summary>
-        public CashException(string message, Exception e)
-            : base(message)
-        {
-        }
-
-        public CashException(string message)
-            : base(message)
-        {
-        }
     }
 }

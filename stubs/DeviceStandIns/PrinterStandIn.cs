@@ -1,7 +1,8 @@
 // Stand-in for an ESC/POS receipt printer (no printer on these machines).
 // Listens on TCP 127.0.0.1:<port> and/or reads a pty (serial), answers the status queries DLE EOT n
-// as a ready printer does (0x12), and appends what it receives to a text file a person can read:
-// printable text as it is (cp1250), the commands in brackets, e.g. [ESC p 0 20 150] for a drawer pulse.
+// as a ready printer does (0x12; with PaperOut n=4 also sets bits 5+6, with CoverOpen n=2 bit 2), and appends what it receives to a text file a person can read:
+// printable text in the code table last chosen by ESC t n (Epson numbering; cp1250 until then), the
+// commands in brackets, e.g. [ESC p 0 20 150] for a drawer pulse.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -18,6 +19,7 @@ namespace DeviceStandIns
         readonly object sync = new object();
         TcpListener listener;
         volatile bool running;
+        public volatile bool PaperOut, CoverOpen;
 
         public PrinterStandIn(string outFile) { this.outFile = outFile; }
 
@@ -55,7 +57,7 @@ namespace DeviceStandIns
                         text = parser.Feed(buf, n, out queries);
                         File.AppendAllText(outFile, text, new UTF8Encoding(false));
                     }
-                    foreach (var q in queries) { s.WriteByte(0x12); s.Flush(); }
+                    foreach (var q in queries) { s.WriteByte((byte)(0x12 | (q == 4 && PaperOut ? 0x60 : 0) | (q == 2 && CoverOpen ? 0x04 : 0))); s.Flush(); }
                 }
             } catch (IOException) { } catch (ObjectDisposedException) { }
         }
@@ -64,7 +66,9 @@ namespace DeviceStandIns
     /// <summary>Turns an ESC/POS byte stream into readable text; reports the DLE EOT status queries.</summary>
     public class EscPosParser
     {
-        static readonly Encoding Cp1250 = Encoding.GetEncoding(1250);
+        // ESC t n: Epson code table number -> code page
+        static readonly Dictionary<int, int> Tables = new Dictionary<int, int> { { 0, 437 }, { 2, 850 }, { 5, 865 }, { 16, 1252 }, { 17, 866 }, { 18, 852 }, { 19, 858 }, { 34, 855 }, { 45, 1250 }, { 46, 1251 } };
+        Encoding text = Encoding.GetEncoding(1250);
         readonly List<byte> pending = new List<byte>();
 
         // number of argument bytes after ESC x / GS x
@@ -81,13 +85,17 @@ namespace DeviceStandIns
                 if (need < 0) break;
                 byte b = pending[p];
                 if (b == 0x10 && pending[p + 1] == 0x04) statusQueries.Add(pending[p + 2]);
+                else if (b == 0x1B && pending[p + 1] == 't' && Tables.ContainsKey(pending[p + 2])) {
+                    text = Encoding.GetEncoding(Tables[pending[p + 2]]);
+                    sb.Append("[ESC t ").Append(pending[p + 2]).Append(']');
+                }
                 else if (b == 0x1B || b == 0x1D || (b == 0x5E && need > 1)) {
                     sb.Append('[').Append(b == 0x1B ? "ESC" : b == 0x1D ? "GS" : "^");
                     sb.Append(' ').Append((char)pending[p + 1]);
                     for (int k = p + 2; k < p + need; k++) sb.Append(' ').Append(pending[k]);
                     sb.Append(']');
                 } else if (b == '\n') sb.Append('\n');
-                else if (b >= 0x20) sb.Append(Cp1250.GetString(new[] { b }));
+                else if (b >= 0x20) sb.Append(text.GetString(new[] { b }));
                 else if (b != '\r') sb.Append("[").Append(b.ToString("X2")).Append("]");
                 p += need;
             }

@@ -56,6 +56,9 @@ namespace Tools.ComponentModel.Design
 
         public void SetAttribute(DynamicAttributeType type, object owner, string propertyName, object value)
         {
+            // Pri ReadOnly volajuci davaju, ci je vlastnost upravitelna (napr. IP adresa pri spojeni TCP/IP).
+            if (type == DynamicAttributeType.ReadOnlyAttribute && value is bool)
+                value = !(bool)value;
             lock (attributes)
                 attributes[Key(type, propertyName)] = value;
         }

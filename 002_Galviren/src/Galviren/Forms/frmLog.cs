@@ -23,7 +23,7 @@ namespace Galviren.Forms
             this.Text = Resources.MenuLogs;
             LoadStyles();
             lstLog.Items.AddRange(GlobalGalviren.ServerManager.LogLines.Cast<object>().ToArray());
-            ScrollToEnd();
+            Shown += (s, e) => ScrollToEnd();
             GlobalGalviren.ServerManager.ActionLogged += ServerManager_ActionLogged;
         }
 

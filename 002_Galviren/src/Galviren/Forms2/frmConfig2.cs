@@ -432,7 +432,7 @@ namespace Galviren.Forms2 {
                 dirlist.Add(Resources.ConfigForm_SuccessDirDesc, successfulFolder);
                 dirlist.Add(Resources.ConfigForm_FailedDirDesc, failedFolder);
                 // A missing folder is created only when the data folder type is
-                // CommonApplicationData and the folder sits directly inside it. A missing folder
+                // CommonApplicationData (or ApplicationData, its fallback) and the folder sits directly inside it. A missing folder
                 // elsewhere is neither created nor rejected here.
                 foreach (StringParameter dir in dirlist) {
                     try {
@@ -453,7 +453,7 @@ namespace Galviren.Forms2 {
                                 dataFolder += "\\";
                             }
 
-                            if (GlobalGalviren.AppDataPathType == Environment.SpecialFolder.CommonApplicationData && parentFolder == dataFolder) {
+                            if ((GlobalGalviren.AppDataPathType == Environment.SpecialFolder.CommonApplicationData || GlobalGalviren.AppDataPathType == Environment.SpecialFolder.ApplicationData) && parentFolder == dataFolder) {
                                 Directory.CreateDirectory(directoryInfo.FullName);
                             }
                         }
@@ -625,7 +625,7 @@ namespace Galviren.Forms2 {
                     CloseForm();
                 }
             } catch (Exception ex) {
-                GlobalGalviren.HandleException(ex);
+                GlobalGalviren.HandleException(ex, true);
             }
         }
 

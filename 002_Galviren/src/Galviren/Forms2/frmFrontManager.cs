@@ -262,8 +262,12 @@ namespace Galviren.Forms2 {
             // Pri -min sa formular prvy raz nezobrazi; bez ikony v liste sa aspon minimalizuje.
             if (minimalizeMode) {
                 minimalizeMode = false;
-                if (TrayIconVisible) {
+                if (TrayIconVisible && Type.GetType("Mono.Runtime") == null) {
                     value = false;
+                } else if (TrayIconVisible) {
+                    // Mono spusta casovace (Timer) az po prvom zobrazeni hlavneho formulara: zobrazi sa minimalizovany a hned skryje.
+                    WindowState = FormWindowState.Minimized;
+                    BeginInvoke(new MethodInvoker(Hide));
                 } else {
                     WindowState = FormWindowState.Minimized;
                 }

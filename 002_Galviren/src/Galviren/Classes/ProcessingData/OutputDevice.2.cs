@@ -185,6 +185,10 @@ namespace Galviren.Classes.ProcessingData
             {
                 case Operation.SaleBill:
                     return true;
+                case Operation.OpenCashDrawer:
+                    return true;
+                case Operation.CopyLastBill:
+                    return true;
                 case Operation.PortOpen:
                     return true;
                 case Operation.PrintFreeText:

@@ -279,9 +279,7 @@ namespace Galviren.Classes.ProcessingData
                     break;
 
                 case DeviceType.PayFiskalPRO:
-                    // AppMode is set to PT on ConfigFiskalPRO, but the driver is then built from
-                    // ConfigPayFiskalPRO, a different configuration object.
-                    this.ConfigDevice.ConfigFiskalPRO.AppMode = Galviren.Classes.Device.FiskalPRO.FiskalPROMode.PT;
+                    this.ConfigDevice.ConfigPayFiskalPRO.AppMode = Galviren.Classes.Device.FiskalPRO.FiskalPROMode.PT;
                     this.OutputDriver = new Galviren.Classes.Device.FiskalPRO.FiskalPRODriver(this.ConfigDevice.ConfigPayFiskalPRO);
                     break;
 
@@ -320,7 +318,8 @@ namespace Galviren.Classes.ProcessingData
 
                 GlobalGalviren.ShowProgress(7);
 
-                if (deviceBill == null)
+                // A total or payments without a sold item is an empty sale (text-only bills print).
+                if (deviceBill == null || !deviceBill.TotalInfo.PrintTotal && (deviceBill.Payments.Count > 0 || deviceBill.BillItems.Any(x => x != null && x.ItemType == ItemType.TotalSumar)))
                 {
                     throw new MessageException(Resources.NullableBill);
                 }
@@ -725,11 +724,11 @@ namespace Galviren.Classes.ProcessingData
                             new XElement("verzia", appVersion),
                             new XElement("chyba", !deviceIsReady || !isServerRunning)));
                 // The file keeps the name of the command file, with only its extension changed to
-                // .xstt. It is written with code page 1250 even though the XML header it gets says
-                // utf-8. An existing file is overwritten.
+                // .xstt. It is written with code page 1250, as its XML header says. An existing file
+                // is overwritten.
                 StreamWriter writer = new StreamWriter(cmd.commandFile.FullName.Replace(cmd.commandFile.Extension, ".xstt"), false, System.Text.Encoding.GetEncoding(1250));
                 string fileContent = doc.ToString(SaveOptions.DisableFormatting);
-                const string prefix = "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n";
+                const string prefix = "<?xml version=\"1.0\" encoding=\"windows-1250\"?>\n";
                 // XElement.ToString never writes an XML declaration, so the prefix is always
                 // added.
                 if (fileContent.IndexOf("<?xml") < 0)
@@ -1247,6 +1246,7 @@ namespace Galviren.Classes.ProcessingData
                 {
                     return new odpoved(Command.SetDateTime, Resources.NotSupportedCommand, TraceEventType.Warning);
                 }
+                if (OutputDriver == null) CreateDevice();
                 this.OutputDriver.SetTime(dateTime);
                 GlobalGalviren.ServerManager.LogAction(string.Format(Resources.DateTimeSet, dateTime.ToString("dd.MM.yyyy HH:mm:ss")));
                 return new odpoved("", Command.SetDateTime);
@@ -1329,6 +1329,7 @@ namespace Galviren.Classes.ProcessingData
 
                 // The driver must implement ITerminal; otherwise the null reference is caught
                 // below. A failed payment still returns its PayData to the caller.
+                if (OutputDriver == null) CreateDevice();
                 PayData payData = (this.OutputDriver as ITerminal).PayExecute(cmd.PayData);
                 if (payData.ErrorType == null || payData.ErrorType == 0)
                 {
@@ -1374,6 +1375,7 @@ namespace Galviren.Classes.ProcessingData
                 {
                     return new odpoved(Command.OpenDrawer, Resources.NotSupportedCommand, TraceEventType.Warning);
                 }
+                if (OutputDriver == null) CreateDevice();
                 this.OutputDriver.OpenCashDrawer();
                 GlobalGalviren.ServerManager.LogAction(Resources.CommandOpenDrawer);
                 return new odpoved("", Command.OpenDrawer);
@@ -1691,6 +1693,7 @@ namespace Galviren.Classes.ProcessingData
                     // error, so displays that are not present stay silent.
                     return new odpoved(Command.DisplayClear, "", TraceEventType.Information);
                 }
+                if (OutputDriver == null) CreateDevice();
                 OutputDriver.DisplayClear();
                 return new odpoved("", Command.DisplayClear);
             }
@@ -1735,6 +1738,7 @@ namespace Galviren.Classes.ProcessingData
                 {
                     return new odpoved(Command.DisplayShowText, "", TraceEventType.Information);
                 }
+                if (OutputDriver == null) CreateDevice();
                 OutputDriver.DisplayText(position, text);
                 return new odpoved("", Command.DisplayShowText);
             }
@@ -1778,6 +1782,7 @@ namespace Galviren.Classes.ProcessingData
                     GlobalGalviren.ServerManager.LogAction(string.Format("Display: {0}", cmd.DisplayData.GetText(1,30)));
                 }
 
+                if (OutputDriver == null) CreateDevice();
                 OutputDriver.DisplayData(cmd.DisplayData);
                 return new odpoved("", cmd.Command);
             }
@@ -1812,6 +1817,7 @@ namespace Galviren.Classes.ProcessingData
                 {
                     return new odpoved(Command.DisplayRunDemo, "", TraceEventType.Information);
                 }
+                if (OutputDriver == null) CreateDevice();
                 OutputDriver.DisplayRunDemo();
                 return new odpoved("", Command.DisplayRunDemo);
             }

@@ -420,17 +420,10 @@ namespace Galviren.Classes.Device.CashPrinter
                 if (!TcpClient.Client.Connected) return false;
 
                 // The connection counts as alive only if the socket is writable, has no error, and
-                // a one-byte peek does not return 0. A zero-byte read means the remote side closed
-                // the connection.
+                // is not readable with nothing to read, which means the remote side closed it. The
+                // check does not wait, so a printer that sends nothing is not written to again.
                 if (TcpClient.Client.Poll(0, SelectMode.SelectWrite) && !TcpClient.Client.Poll(0, SelectMode.SelectError)) {
-                    byte[] buff = new byte[1];
-                    // Receive blocks until data arrives or the receive timeout expires. With no
-                    // pending data, this check can wait up to Config.ReadTimeout.
-                    if (TcpClient.Client.Receive(buff, SocketFlags.Peek) == 0) {
-                        return false;
-                    } else {
-                        return true;
-                    }
+                    return !(TcpClient.Client.Poll(0, SelectMode.SelectRead) && TcpClient.Client.Available == 0);
                 } else {
                     return false;
                 }
@@ -542,9 +535,9 @@ namespace Galviren.Classes.Device.CashPrinter
             if (commType == CashPrinterCommType.TCPIP) {
                 try {
                     Stream.Write(sendData.ToArray(), 0, sendData.Count);
-                    // After every write the connection is checked. On any failure the client is
-                    // closed, reconnected once and the whole packet is written again, so the
-                    // printer may receive it twice. A second failure is not caught.
+                    // After every write the connection is checked. On a failure (no connection yet,
+                    // or closed by the printer) the client is closed, reconnected once and the
+                    // whole packet is written again. A second failure is not caught.
                     if (!IsOpenTCP) throw new CashPrinterCommunicationException(Resources.FPro_CommNotConnection, TraceEventType.Error) { ErrorCode = 800 };
                 }
                 catch (Exception) {
@@ -604,7 +597,18 @@ namespace Galviren.Classes.Device.CashPrinter
             }
         }
 
-        public bool OpenCashDrawer() { return false; }
+        public bool OpenCashDrawer() {
+            if (string.IsNullOrEmpty(Config.OpenDrawerSequence)) return false;
+            try {
+                SendText(new List<TextItem>(), new PrintPaperOptions(true, false, false) { FinalProcessing = x => Config.OpenDrawerSequence.SplitToInt(";", ",").Select(b => (byte)b).ToList() });
+                return true;
+            }
+            finally {
+                Disconnect();
+            }
+        }
+
+        List<TextItem> lastBill;
 
         public event ShowProgressEventHandler ShowProgress;
 
@@ -615,6 +619,7 @@ namespace Galviren.Classes.Device.CashPrinter
             if (bill == null) return false;
             try {
                 var totItemsTxt = bill.ToStringList(DefaultFormatSettings(bill.TotalInfo));
+                lastBill = totItemsTxt;
                 ShowProgressMethod(10);
 
                 // CountOfCopies is the number of extra copies, so null or 0 still prints the bill
@@ -1114,7 +1119,16 @@ namespace Galviren.Classes.Device.CashPrinter
             return false;
         }
 
-        public bool CopyLastBill() { return false; }
+        public bool CopyLastBill() {
+            if (lastBill == null) throw new MessageException("Nie je vytlačený žiadny doklad, z ktorého by sa dala tlačiť kópia.");
+            try {
+                SendText(new[] { new TextItem(Resources.CommandPrintCopyBill) }.Concat(lastBill), new PrintPaperOptions(false, BillCutMode.Undefined));
+                return true;
+            }
+            finally {
+                Disconnect();
+            }
+        }
 
         public bool SetTime(DateTime dateTime) {
             return false;
@@ -1160,17 +1174,19 @@ namespace Galviren.Classes.Device.CashPrinter
             WithExternalDislay(c => c.DisplayData(data));
         }
         
-        private void WithExternalDislay(Action<ICash> action) {
+        private void WithExternalDislay(Action<ICash> action) { WithExternalDislay(Config.ExternDisplayCodes, action); }
+
+        internal static void WithExternalDislay(string externDisplayCodes, Action<ICash> action) {
             // The configured codes are compared without regard to case. With no codes configured,
             // every device of type Display is used.
-            var codes = GlobalGalviren.SplitToString(Config.ExternDisplayCodes, ",", ";")
+            var codes = GlobalGalviren.SplitToString(externDisplayCodes, ",", ";")
                             .Select(x => x.ToLowerOrDefault())
                             .Where(x => !string.IsNullOrWhiteSpace(x))
                             .ToList();
 
             foreach (var device in GlobalGalviren.OutputDevices
-                .Where(x => x.OutputDriver != null)
-                .Where(x => codes.Any(y => x.ConfigDevice.Codes.Select(c => c.ToLowerOrDefault()).Contains(y)) || (codes.Count == 0 && x.ConfigDevice.DeviceType == Galviren.DeviceType.Display))) {
+                .Where(x => codes.Any(y => x.ConfigDevice.Codes.Select(c => c.ToLowerOrDefault()).Contains(y)) || (codes.Count == 0 && x.ConfigDevice.DeviceType == Galviren.DeviceType.Display))
+                .Where(x => x.OutputDriver != null || x.ConfigDevice.Active && x.CreateDevice())) {
                 // Each display runs on its own, and its failure is reported through that device
                 // without stopping the others.
                 try {

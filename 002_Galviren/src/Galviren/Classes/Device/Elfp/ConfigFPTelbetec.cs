@@ -910,7 +910,7 @@ namespace Galviren.Classes.Device.Elfp
             dynamicAttributeManager.SetAttribute(DynamicAttributeType.Browsable, this, "BarCodeWidthType", BarCodePrint);
 
             // platidla
-            dynamicAttributeManager.SetAttribute(DynamicAttributeType.ReadOnly, this, "PaymentsMode", PaymentsModeDescription);
+            dynamicAttributeManager.SetAttribute(DynamicAttributeType.DescriptionAttribute, this, "PaymentsMode", PaymentsModeDescription);
             
             // RS232
             dynamicAttributeManager.SetAttribute(DynamicAttributeType.Browsable, this, "Speed", ConnType == ElfpConnType.RS232);

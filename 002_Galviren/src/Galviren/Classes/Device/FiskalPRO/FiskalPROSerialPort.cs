@@ -466,8 +466,8 @@ namespace Galviren.Classes.Device.FiskalPRO
                         byte[] sendData = new byte[length];
                         int length2 = Stream.Read(sendData, 0, length); // čítam jeden riadok
 
-                        //read acuall bytes in netwokstream
-                        sendData = sendData.Take(length2).ToArray();
+                        //read acuall bytes in netwokstream, without the LF at the end (as ReadLine on RS232)
+                        sendData = sendData.Take(length2 > 0 && sendData[length2 - 1] == 0x0a ? length2 - 1 : length2).ToArray();
 
                         if (GlobalGalviren.IsDebugMode)
                             debugAnswer = encoding.GetString(sendData);

@@ -516,12 +516,11 @@ namespace Galviren.Classes.Device.PayTermEcr
                     if (GlobalGalviren.IsDebugMode)
                         GlobalGalviren.ServerManager.LogAction($"TCPIP: IsOpen trying read");
                     var poleCas = TcpClient.ReceiveTimeout;
-                    // The peek blocks for up to 1.5 s when no data is waiting. If it times out,
-                    // the SocketException goes to the caller and the original timeout is not
-                    // restored.
+                    // Waits up to 1.5 s for data; none by then still counts as open (no resend on
+                    // a new link). Readable with 0 bytes to peek means the peer closed the link.
                     TcpClient.ReceiveTimeout = 1500;
                     byte[] buff = new byte[1];
-                    if (TcpClient.Client.Receive(buff, SocketFlags.Peek) == 0)
+                    if (TcpClient.Client.Poll(1500000, SelectMode.SelectRead) && TcpClient.Client.Receive(buff, SocketFlags.Peek) == 0)
                     {
                         TcpClient.ReceiveTimeout = poleCas;
                         return false;

@@ -381,6 +381,10 @@ namespace Galviren.Classes.Device.ServerService
                     // exception marks them as failed.
                     success = true;
                 }
+                else
+                {
+                    throw new MessageException(Galviren.Properties.Resources.NullableBill);
+                }
                 taskStopWatch.Stop();
 
                 GlobalGalviren.ShowProgress(96);
@@ -411,12 +415,11 @@ namespace Galviren.Classes.Device.ServerService
             {
                 ServerState.HandleException(ex, false);
                 // A fresh Bill is passed because the read bill may be null at this point; the
-                // error text comes from the device if one was resolved, otherwise from the server
-                // state.
-                GlobalGalviren.ServerManager.OnErrorSale(new Bill(), (od != null) ? od.DeviceState.EventText : this.ServerState.EventText);
+                // error text is the exception's.
+                GlobalGalviren.ServerManager.OnErrorSale(new Bill(), ex.Message);
                 if (rerutnAnswer)
                 {
-                    CreateReturnFileError(fileFullName, (od != null) ? od.DeviceState.EventText : this.ServerState.EventText, bill);
+                    CreateReturnFileError(fileFullName, ex.Message, bill);
                 }
             }
             finally
@@ -527,7 +530,7 @@ namespace Galviren.Classes.Device.ServerService
 
             // Archived files are grouped into one subfolder per year and month, for example
             // "2024-05".
-            dircetoryInfo = new DirectoryInfo(dircetoryInfo.FullName + "\\" + DateTime.Now.ToString("yyyy-MM"));
+            dircetoryInfo = new DirectoryInfo(Path.Combine(dircetoryInfo.FullName, DateTime.Now.ToString("yyyy-MM")));
             if (!dircetoryInfo.Exists)
             {
                 dircetoryInfo.Create();
@@ -695,7 +698,8 @@ namespace Galviren.Classes.Device.ServerService
             for (int i = 0; i < fileInfoArray.Length; i++)
             {
                 FileInfo commandFileInfo = fileInfoArray[i];
-                if (commandFileInfo.Extension == CommandExtension)
+                // An empty command file is still being written; its next change wakes a scan.
+                if (commandFileInfo.Extension == CommandExtension && commandFileInfo.Length > 0)
                 {
                     bool amountIs = false;
                     // Strips the command extension to get the base name for pairing with a bill.
@@ -978,6 +982,7 @@ namespace Galviren.Classes.Device.ServerService
                 else
                 {
                     tmrReadFile.Start();
+                    ServerState.SetStateStart();
                     WatchWorkingDirStarted = true;
                 }
             }
@@ -996,11 +1001,13 @@ namespace Galviren.Classes.Device.ServerService
                     return;
                 }
 
-                if (GlobalGalviren.Config.FileWatcher)
+                // A stopped server that stays switched on keeps scanning, so command files (state,
+                // SERVER_START, ...) are still answered (CheckCommandFile); Dispose ends the scans.
+                if (!IsActive && GlobalGalviren.Config.FileWatcher)
                 {
                     fileWatcher.EnableRaisingEvents = false;
                 }
-                else
+                else if (!IsActive)
                 {
                     tmrReadFile.Stop();
                 }
@@ -1032,6 +1039,8 @@ namespace Galviren.Classes.Device.ServerService
         public void Dispose()
         {
             StopLisening();
+            fileWatcher.EnableRaisingEvents = false;
+            tmrReadFile.Stop();
         }
         #endregion
     }

@@ -1,0 +1,68 @@
+using System;
+using System.Collections.Generic;
+using System.Xml.Linq;
+using DeviceStandIns;
+using Galviren;
+using Galviren.Classes;
+using Galviren.Classes.Config;
+using Galviren.Classes.Device.PayTermEcr;
+using Galviren.Classes.ProcessingData;
+using Xunit;
+
+namespace Tests
+{
+    public class PayTermTests : IDisposable
+    {
+        readonly ConfigDriver oldConfig = GlobalGalviren.ConfigIsNull ? null : GlobalGalviren.Config;
+        PayTermStandIn terminal;
+
+        public void Dispose() {
+            terminal?.Stop();
+            GlobalGalviren.DisposeOutputDevices();
+            GlobalGalviren.Config = oldConfig;
+        }
+
+        // Runs a PAY command file through ServerManager.SendXml on the configured terminal; returns the answer's payData.
+        XElement Pay(DeviceType type, string amount, bool tatraBanka = false, bool busy = false, bool stopped = false) {
+            terminal?.Stop();
+            terminal = new PayTermStandIn(tatraBanka) { Busy = busy, Delay = 300, Log = System.IO.TextWriter.Null };
+            terminal.StartTcp(0);
+            int port = terminal.Port;
+            if (stopped) terminal.Stop();
+            var pt = new ConfigPayTermEcr { IpAddress = "127.0.0.1", TcpPort = port, ReadCustomerText = true };
+            GlobalGalviren.DisposeOutputDevices();
+            GlobalGalviren.Config = new ConfigDriver { ConfigDevices = new List<ConfigDevice> { new ConfigDevice {
+                DeviceType = type, Active = true, Codes = new List<string> { "PT" }, ConfigPayTermEcr = pt, ConfigPayTermEcrTB = pt } } };
+            var bill = Bill.BillFromXml($"<blocek kodZariadenia=\"PT\"><prikaz>PAY<payData pay_mod=\"1\" suma=\"{amount}\"/></prikaz></blocek>");
+            bill = GlobalGalviren.ServerManager.SendXml(new XmlTask { Bill = bill });
+            return XDocument.Parse(bill.ReturnedAnswerCollection.GetString(bill)).Root.Element("odpoved");
+        }
+
+        [Theory]
+        [InlineData(DeviceType.PayTermEcr, false)]
+        [InlineData(DeviceType.PayTermEcrTB, true)]
+        public void Pay25_ApprovedWithCodeCardAndSlip(DeviceType type, bool tatraBanka) {
+            var answer = Pay(type, "25.00", tatraBanka);
+            var pay = answer.Element("payData");
+            Assert.Equal("false", answer.Element("chyba").Value);
+            Assert.Equal("0", (string)pay.Attribute("odpoved"));
+            Assert.Matches("^[0-9]{6}$", (string)pay.Attribute("autorizacny_kod"));
+            Assert.EndsWith("0119", (string)pay.Attribute("karta_cislo"));
+            Assert.Contains("Suma: 25.00 EUR", (string)pay.Attribute("text"));
+            Assert.Contains("SCHVÁLENÉ", (string)pay.Attribute("text"));
+            Assert.Equal(0, terminal.Unconfirmed);
+        }
+
+        [Fact]
+        public void DeclinedBusyAndStopped_AnswerReportsTheError() {
+            var declined = Pay(DeviceType.PayTermEcr, "25.13");
+            Assert.Equal("1", (string)declined.Element("payData").Attribute("odpoved"));
+            Assert.Contains("Zamietnuté bankou", declined.Element("popis").Value);
+            var busy = Pay(DeviceType.PayTermEcr, "25.00", busy: true);
+            var stopped = Pay(DeviceType.PayTermEcrTB, "25.00", true, stopped: true);
+            Assert.All(new[] { declined, busy, stopped }, a => Assert.Equal("true", a.Element("chyba").Value));
+            Assert.Contains("nie je pripravené", busy.Element("popis").Value);
+            Assert.Contains("neodpovedalo", stopped.Element("popis").Value);
+        }
+    }
+}
