@@ -45,6 +45,8 @@ namespace Tests
 
         static string Display(string doc) => $"<blocek kodZariadenia=\"TLAC1\" doklad=\"{doc}\"><prikaz text=\"{doc}\">DISPLAY_TEXT</prikaz></blocek>";
 
+        static IEnumerable<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(All).Concat(new[] { c });
+
         static XElement Odpoved(string answer) => XDocument.Parse(answer).Root.Element("odpoved");
 
         [Fact]
@@ -53,6 +55,7 @@ namespace Tests
             ec.SendSync(Bill("PK-1"));
             Assert.Equal("false", Odpoved(ec.Answer).Element("chyba").Value);
             Assert.Equal("PK-1", XDocument.Parse(ec.Answer).Root.Element("doklad").Element("cislo").Value);
+            for (int i = 0; i < 100 && !(File.Exists(dir + "/out.txt") && File.ReadAllText(dir + "/out.txt").Contains("PK-1")); i++) Thread.Sleep(50);
             Assert.Contains("PK-1", File.ReadAllText(dir + "/out.txt"));
         }
 
@@ -77,10 +80,10 @@ namespace Tests
             var t = new Thread(() => result = ec.Config(ConfigXml));
             t.Start();
             Form form = null;
-            for (int i = 0; i < 200 && form == null; i++) { Thread.Sleep(50); form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Name == "frmConfig2" && f.Visible); }
+            for (int i = 0; i < 200 && form == null; i++) { Thread.Sleep(50); form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Name == "frmConfig2" && All(f).Any(c => c is Galviren.Forms.ctrlConfigDevice)); }
             form.Invoke(new Action(() => form.GetType().GetMethod("SaveSettings", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { true })));
             Assert.True(t.Join(10000));
-            Assert.Equal(printer.Port.ToString(), XDocument.Parse(result).Descendants("TcpPort").Single().Value);
+            Assert.Equal(printer.Port.ToString(), XDocument.Parse(result).Descendants("ConfigCashPrinter").Single().Element("TcpPort").Value);
             Assert.Contains("<PomServer>", result);
             Assert.Equal(printer.Port, GlobalGalviren.Config.ConfigDevices[0].ConfigCashPrinter.TcpPort);
         }

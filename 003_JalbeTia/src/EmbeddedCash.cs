@@ -1594,6 +1594,7 @@ namespace JalbeTia
                     }
                 }
             }
+            catch (ThreadAbortException) { }
             catch (Exception ex)
             {
                 ThrowExSt(ex);

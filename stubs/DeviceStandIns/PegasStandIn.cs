@@ -71,7 +71,7 @@ namespace DeviceStandIns
                             output.Write(answer, 0, answer.Length);
                             output.Flush();
                         }
-                } catch (IOException) { } catch (ObjectDisposedException) { }
+                } catch (Exception) { } // closed by Stop or by the pty going away
             }) { IsBackground = true }.Start();
         }
 

@@ -5,6 +5,8 @@
 //   mono DeviceStandIns.exe elfp <out-file> [--tcp <port>] [--rs232 <pty-path>] [--usb <pty-path>] [--protocol <n>] [--inspection]
 //   mono DeviceStandIns.exe fiskalpro <out-file> [--tcp <port>] [--serial <pty-path>] [--bad-xor] [--test-mode] [--delay <ms>]
 //   mono DeviceStandIns.exe payterm csob|tb [--busy] [--delay <ms>] [--tcp <port>] [--serial <pty-path>]
+//   mono DeviceStandIns.exe euroold <out-file> --serial <pty-path> [--model EuroF200TE|EuroF100T|EuroF2100TE|EuroF500FP|...] [--cash-no <n>]
+//   mono DeviceStandIns.exe eurotext <out-file> --serial <pty-path> [--model euro150|euro50|euro50mini] [--protocol <1.2>]
 using System;
 using System.Threading;
 
@@ -57,6 +59,17 @@ namespace DeviceStandIns
                         else if (args[i] == "--tcp") fiskalPro.StartTcp(int.Parse(args[++i]));
                         else if (args[i] == "--serial") fiskalPro.StartSerial(args[++i]);
                     }
+                    break;
+                case "eurotext":
+                    int model = Array.IndexOf(args, "--model"), proto = Array.IndexOf(args, "--protocol"), pty = Array.IndexOf(args, "--serial");
+                    var euroText = new EuroTextStandIn(args[1], model > 0 && model + 1 < args.Length ? args[model + 1] : "euro150");
+                    if (proto > 0 && proto + 1 < args.Length) euroText.ProtocolVersion = args[proto + 1];
+                    if (pty > 0 && pty + 1 < args.Length) euroText.StartSerial(args[pty + 1]);
+                    break;
+                case "euroold":
+                    int oldModel = Array.IndexOf(args, "--model"), cashNo = Array.IndexOf(args, "--cash-no"), oldPty = Array.IndexOf(args, "--serial");
+                    var euroOld = new EuroOldStandIn(args[1], oldModel > 0 && oldModel + 1 < args.Length ? args[oldModel + 1] : "EuroF200TE", cashNo > 0 && cashNo + 1 < args.Length ? int.Parse(args[cashNo + 1]) : 1);
+                    if (oldPty > 0 && oldPty + 1 < args.Length) euroOld.StartSerial(args[oldPty + 1]);
                     break;
                 default: Console.Error.WriteLine("unknown stand-in " + args[0]); return 2;
             }

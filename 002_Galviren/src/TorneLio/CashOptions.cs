@@ -1259,6 +1259,10 @@ namespace TorneLio
               throw new MessageException("Pokladňa " + this.GetCashName() + " nepodporuje vklad/výber v hotovosti. Vklad musíte spraviť ručne na pokladni.");
           }
           break;
+        case Commnad.PrintIntervalReport:
+          if (this.CashShortType != CashShortType.EuroF500FP)
+            throw new MessageException("Pokladňa " + this.GetCashName() + " nepodporuje tlač intervalovej uzávierky.");
+          break;
         default:
           // This covers any Commnad value added later without a case here. It fails with the same
           // message as None.

@@ -188,10 +188,10 @@ namespace Tools.Windows.Forms
                 if(ShowProgressForm)
                 {
                     int i = 0;
-                    // Polls every 100 ms until the form reports it is alive, for at most 7 waits,
+                    // Polls every 100 ms until the form has loaded, for at most 7 waits,
                     // about 700 ms. After that it traces and carries on, and the start event is
                     // raised either way.
-                    while (frmProgress.IsAlive == false)
+                    while (!frmProgress.IsShowed)
                     {                    
                         i++;
                         System.Threading.Thread.Sleep(100);

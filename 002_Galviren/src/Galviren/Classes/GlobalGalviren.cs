@@ -602,13 +602,14 @@ namespace Galviren.Classes
         }
 
         /// <summary>
-        /// Exact format when given, otherwise any format of the current culture.
+        /// Exact format when given, otherwise a Slovak date and time (dd.MM.yyyy HH:mm, also on a thread with
+        /// another culture) or any format of the current culture.
         /// </summary>
         public static DateTime? ConvertToDateTime(this string text, string format, DateTime? defaultValue = null)
         {
             DateTime result;
             string s = text.TrimOrEmpty();
-            bool ok = string.IsNullOrEmpty(format) ? DateTime.TryParse(s, out result)
+            bool ok = string.IsNullOrEmpty(format) ? DateTime.TryParse(s, CultureInfo.GetCultureInfo("sk-SK"), DateTimeStyles.None, out result) || DateTime.TryParse(s, out result)
                 : DateTime.TryParseExact(s, format, CultureInfo.InvariantCulture, DateTimeStyles.None, out result);
             return ok ? result : defaultValue;
         }

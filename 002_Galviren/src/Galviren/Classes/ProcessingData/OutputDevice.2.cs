@@ -56,11 +56,12 @@ namespace Galviren.Classes.ProcessingData
                     DeviceState4 ds = driver.ServerDevicesStates.Where(x => driver.ServerDeviceCodes.Any(y => x.DeviceCodes.Select(c => GlobalGalviren.ToLowerOrDefault(c)).Contains(GlobalGalviren.ToLowerOrDefault(y)))).FirstOrDefault();
                     if (ds != null && ds.DeviceType != DeviceType.None)
                     {
-                        return IsPossible(operation, ds.DeviceType, null);
+                        return ds.DeviceType == DeviceType.POSServerClient || IsPossible(operation, ds.DeviceType, null);
                     }
                 }
 
-                return driver.ServerDevicesStates.Where(x => x != null).Any(x => IsPossible(operation, x.DeviceType, null));
+                // A server's own POS server client forwards further, and its server decides.
+                return driver.ServerDevicesStates.Where(x => x != null).Any(x => x.DeviceType == DeviceType.POSServerClient || IsPossible(operation, x.DeviceType, null));
             }
             else
             {
@@ -566,47 +567,49 @@ namespace Galviren.Classes.ProcessingData
         /// is allowed in PT mode, or when the pay terminal is enabled.
         /// </summary>
         public bool IsPossibleFiskalPRO(Operation operation)
-        {            
+        {
+            // A server's FiskalPRO checked by a POS server client has no config here: its defaults apply.
+            var config = this.ConfigDevice.ConfigFiskalPRO ?? new Galviren.Classes.Device.FiskalPRO.ConfigFiskalPRO();
             switch (operation)
             {
                 case Operation.CopyLastBill:
-                    return this.ConfigDevice.ConfigFiskalPRO.AppMode == Galviren.Classes.Device.FiskalPRO.FiskalPROMode.FP;
+                    return config.AppMode == Galviren.Classes.Device.FiskalPRO.FiskalPROMode.FP;
                 case Operation.DayReport:
-                    return this.ConfigDevice.ConfigFiskalPRO.AppMode == Galviren.Classes.Device.FiskalPRO.FiskalPROMode.FP;
+                    return config.AppMode == Galviren.Classes.Device.FiskalPRO.FiskalPROMode.FP;
                 case Operation.SetTime:
-                    return this.ConfigDevice.ConfigFiskalPRO.AppMode == Galviren.Classes.Device.FiskalPRO.FiskalPROMode.FP;
+                    return config.AppMode == Galviren.Classes.Device.FiskalPRO.FiskalPROMode.FP;
                 case Operation.XReport:
-                    return this.ConfigDevice.ConfigFiskalPRO.AppMode == Galviren.Classes.Device.FiskalPRO.FiskalPROMode.FP;
+                    return config.AppMode == Galviren.Classes.Device.FiskalPRO.FiskalPROMode.FP;
                 case Operation.OpenCashDrawer:
-                    return this.ConfigDevice.ConfigFiskalPRO.AppMode == Galviren.Classes.Device.FiskalPRO.FiskalPROMode.FP;
+                    return config.AppMode == Galviren.Classes.Device.FiskalPRO.FiskalPROMode.FP;
                 case Operation.SaleBill:
-                    return this.ConfigDevice.ConfigFiskalPRO.AppMode == Galviren.Classes.Device.FiskalPRO.FiskalPROMode.FP;
+                    return config.AppMode == Galviren.Classes.Device.FiskalPRO.FiskalPROMode.FP;
                 case Operation.ReadLastBillNo:
-                    return this.ConfigDevice.ConfigFiskalPRO.AppMode == Galviren.Classes.Device.FiskalPRO.FiskalPROMode.FP;
+                    return config.AppMode == Galviren.Classes.Device.FiskalPRO.FiskalPROMode.FP;
                 case Operation.PortOpen:
                     return true;
                 case Operation.DisplayClear:
-                    return this.ConfigDevice.ConfigFiskalPRO.AppMode == Galviren.Classes.Device.FiskalPRO.FiskalPROMode.FP;
+                    return config.AppMode == Galviren.Classes.Device.FiskalPRO.FiskalPROMode.FP;
                 case Operation.DisplayRunDemo:
-                    return this.ConfigDevice.ConfigFiskalPRO.AppMode == Galviren.Classes.Device.FiskalPRO.FiskalPROMode.FP;
+                    return config.AppMode == Galviren.Classes.Device.FiskalPRO.FiskalPROMode.FP;
                 case Operation.DisplayShowText:
-                    return this.ConfigDevice.ConfigFiskalPRO.AppMode == Galviren.Classes.Device.FiskalPRO.FiskalPROMode.FP;
+                    return config.AppMode == Galviren.Classes.Device.FiskalPRO.FiskalPROMode.FP;
                 case Operation.DisplayData:
-                    return this.ConfigDevice.ConfigFiskalPRO.AppMode == Galviren.Classes.Device.FiskalPRO.FiskalPROMode.FP;
+                    return config.AppMode == Galviren.Classes.Device.FiskalPRO.FiskalPROMode.FP;
                 case Operation.GetJournalMemoryState:
-                    return this.ConfigDevice.ConfigFiskalPRO.AppMode == Galviren.Classes.Device.FiskalPRO.FiskalPROMode.FP;
+                    return config.AppMode == Galviren.Classes.Device.FiskalPRO.FiskalPROMode.FP;
                 case Operation.PrintIntervalReport:
-                    return this.ConfigDevice.ConfigFiskalPRO.AppMode == Galviren.Classes.Device.FiskalPRO.FiskalPROMode.FP;
+                    return config.AppMode == Galviren.Classes.Device.FiskalPRO.FiskalPROMode.FP;
                 case Operation.CashIn:
-                    return this.ConfigDevice.ConfigFiskalPRO.AppMode == Galviren.Classes.Device.FiskalPRO.FiskalPROMode.FP;
+                    return config.AppMode == Galviren.Classes.Device.FiskalPRO.FiskalPROMode.FP;
                 case Operation.CashOut:
-                    return this.ConfigDevice.ConfigFiskalPRO.AppMode == Galviren.Classes.Device.FiskalPRO.FiskalPROMode.FP;
+                    return config.AppMode == Galviren.Classes.Device.FiskalPRO.FiskalPROMode.FP;
                 case Operation.ConfirmInspectionRequest:
-                    return this.ConfigDevice.ConfigFiskalPRO.AppMode == Galviren.Classes.Device.FiskalPRO.FiskalPROMode.FP;
+                    return config.AppMode == Galviren.Classes.Device.FiskalPRO.FiskalPROMode.FP;
                 case Operation.GetTestModeState:
                     return true;
                 case Operation.PAY:
-                    return this.ConfigDevice.ConfigFiskalPRO.UsePayTerminal || this.ConfigDevice.ConfigFiskalPRO.AppMode == Galviren.Classes.Device.FiskalPRO.FiskalPROMode.PT;
+                    return config.UsePayTerminal || config.AppMode == Galviren.Classes.Device.FiskalPRO.FiskalPROMode.PT;
                 default:
                     return false;
             }

@@ -245,7 +245,7 @@ namespace Galviren.Classes.ProcessingData
                 od = GlobalGalviren.GetOutputDeviceByCode(bill.DeviceInfo, true, bill);
                 bool success = true;
                 if (od.ConfigDevice.DeviceType == DeviceType.POSServerClient)
-                    success = Forward(od, xmlTask, bill, isSale);
+                    success = Forward(od, bill);
                 else if (isSale)
                     od.SendBill(bill, out success, xmlTask.SourceServerType);
                 else if (bill.Commands != null && bill.Commands.Count > 0)
@@ -273,31 +273,14 @@ namespace Galviren.Classes.ProcessingData
         }
 
         /// <summary>
-        /// Sends the task to the remote POS server and copies its answers into the bill; the
-        /// extra GetLastBillNo answer the server adds after a sale becomes NewBillNo.
+        /// Runs the task (sale and commands) on the remote POS server's device; its answers go into
+        /// the bill.
         /// </summary>
-        private bool Forward(OutputDevice od, XmlTask xmlTask, Bill bill, bool isSale)
+        private bool Forward(OutputDevice od, Bill bill)
         {
-            POSServerAnswer[] answers;
             if (od.OutputDriver == null)
                 od.CreateDevice();
-            try
-            {
-                answers = od.POSClient.SendXml(xmlTask, false, false) ?? new POSServerAnswer[0];
-            }
-            finally
-            {
-                od.POSClient.Close();
-            }
-
-            foreach (POSServerAnswer answer in answers)
-            {
-                if (isSale && answer.Command == Command.GetLastBillNo && answer.BillNo > 0)
-                    bill.NewBillNo = answer.BillNo;
-                else
-                    bill.ReturnedAnswerCollection.Add(answer.ToOdpoved());
-            }
-            return !bill.ReturnedAnswerCollection.Any(x => x.EventType == TraceEventType.Error);
+            return ((POSServerDevice)od.OutputDriver).SendXml(bill, true);
         }
 
         public string GetCmdText(Command command)

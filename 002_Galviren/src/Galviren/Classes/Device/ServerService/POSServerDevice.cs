@@ -135,7 +135,41 @@ namespace Galviren.Classes.Device.ServerService {
 		#endregion // OpenCashDrawer()
 		#region SendBill(Bill bill)
 		public Boolean SendBill(Bill bill) {
-			return true;
+			// OutputDevice.SendBill runs the bill's commands through this driver's command calls,
+			// so only the sale itself goes to the server.
+			return SendXml(bill, false);
+		}
+
+		/// <summary>
+		/// Runs a copy of the bill on the server's device (the first ServerDeviceCode; with none,
+		/// the server picks it); the answers go into the bill's answers, the bill number the server
+		/// adds after a sale into NewBillNo. False when an answer is an error.
+		/// </summary>
+		internal Boolean SendXml(Bill bill, Boolean withCommands) {
+			Bill task = Bill.BillFromXml(bill.BillToXml());
+			if (!withCommands)
+				task.Commands.Clear();
+			task.DeviceInfo = ServerDeviceCodes != null && ServerDeviceCodes.Count > 0 ? new DeviceInfo { Code = ServerDeviceCodes.First() } : null;
+			XmlTask xmlTask = new XmlTask { Bill = task };
+			if (GlobalGalviren.ServerManager.JobQueue.ActiveItem != null) {
+				xmlTask.IsAsync = GlobalGalviren.ServerManager.JobQueue.ActiveItem.Item.IsAsync;
+				xmlTask.ShowProgress = GlobalGalviren.ServerManager.JobQueue.ActiveItem.Item.ShowProgress;
+			}
+
+			POSClient client = POSClient;
+			POSServerAnswer[] answers;
+			try {
+				answers = client.SendXml(xmlTask, false, false) ?? new POSServerAnswer[0];
+			} finally {
+				client.Close();
+			}
+			foreach (POSServerAnswer answer in answers) {
+				if (task.BillItems.Count > 0 && answer.Command == Command.GetLastBillNo && answer.BillNo > 0)
+					bill.NewBillNo = answer.BillNo;
+				else
+					bill.ReturnedAnswerCollection.Add(answer.ToOdpoved());
+			}
+			return !answers.Any(x => x.EventType == TraceEventType.Error);
 		}
 		#endregion // SendBill(Bill bill)
 		#region XReport()

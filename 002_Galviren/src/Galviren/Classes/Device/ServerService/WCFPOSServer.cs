@@ -79,6 +79,9 @@ namespace Galviren.Classes.Device.ServerService
             try
             {
                 var prop = OperationContext.Current.IncomingMessageProperties[RemoteEndpointMessageProperty.Name] as RemoteEndpointMessageProperty;
+                // Mono's net.tcp does not tell the caller's address.
+                if (prop == null)
+                    return "?";
                 return String.Format("{0}:{1}", prop.Address, prop.Port);
             }
             catch (Exception ex)
