@@ -93,13 +93,14 @@ namespace Tests
         }
 
         // The Cash that the settings page builds from the configuration in its grid.
-        static Cash Page(ConfigRegTelbetec config, out UITelbetecRegConfig page) {
+        Cash Page(ConfigRegTelbetec config, out UITelbetecRegConfig page) {
             page = new UITelbetecRegConfig();
+            stops.Add(page.Dispose);
             page.LoadPage(config);
             return (Cash)typeof(UITelbetecRegConfig).GetMethod("CreateCash", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(page, null);
         }
 
-        static Cash Page(ConfigRegTelbetec config) => Page(config, out _);
+        Cash Page(ConfigRegTelbetec config) => Page(config, out _);
 
         static void Upload(Cash cash, params object[][] plus) {
             cash.ClearPLUs();

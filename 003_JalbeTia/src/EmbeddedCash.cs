@@ -1405,7 +1405,7 @@ namespace JalbeTia
                                             // focus goes back to the host window.
                                             Thread.Sleep(100);
                                             if (intPtr.ToInt64() != 0)
-                                                SetForegroundWindow(intPtr);
+                                                try { SetForegroundWindow(intPtr); } catch (Exception) { }
                                         }
                                         System.Diagnostics.Stopwatch sw = System.Diagnostics.Stopwatch.StartNew();
                                         if (GlobalGalviren.IsDebugMode)

@@ -33,7 +33,7 @@ namespace JalbeTia
         {
             // Brings this form forward first, so the error box opened next is not left behind
             // other windows.
-            EmbeddedCash.SetForegroundWindow(Handle);
+            try { EmbeddedCash.SetForegroundWindow(Handle); } catch (Exception) { }
             MessageBox.Show(text, "Chyba", MessageBoxButtons.OK, MessageBoxIcon.Error);
             // Closing from Load ends the form as soon as the message box is dismissed.
             Close();

@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Text;
 using Galviren;
 using Galviren.Classes;
@@ -29,21 +30,21 @@ namespace PomHost
             OutputDevice device = GlobalGalviren.GetOutputDeviceByCode("POM1", true, null);
             device.CreateDevice(); // PomHub takes a Pom server only for a device whose client is built
             string bill = a.Length > 2 ? File.ReadAllText(a[2], Encoding.GetEncoding(1250))
-                : "<blocek kodZariadenia=\"POM1\" doklad=\"PK-1\" mena=\"EUR\"><polozka nazov=\"Rožok\" mnozstvo=\"2\" cena=\"0.15\" dph=\"10\" /><hotovost>1</hotovost></blocek>";
+                : "<blocek kodZariadenia=\"POM1\" doklad=\"PK-1\" mena=\"EUR\"><polozka nazov=\"Rožok\" mnozstvo=\"2\" cena=\"0.15\" dph=\"10\" /><hotovost>0.30</hotovost></blocek>";
 
             using (SignalRHost.Start("http://127.0.0.1:" + a[0] + "/"))
             {
-                Console.WriteLine("PomHub at http://127.0.0.1:{0}/signalr; waiting up to 60 s for a Pom server with key {1}...", a[0], a[1]);
+                Console.WriteLine("PomHub at http://127.0.0.1:{0}/signalr; waiting up to 30 s for a Pom server with key {1}...", a[0], a[1]);
                 var pomClient = (PomClient)device.POSClient.Communicator;
-                for (var sw = Stopwatch.StartNew(); !pomClient.IsServerConnected && sw.Elapsed.TotalSeconds < 60;)
+                for (var sw = Stopwatch.StartNew(); !pomClient.IsServerConnected && sw.Elapsed.TotalSeconds < 30;)
                     System.Threading.Thread.Sleep(500);
 
                 Bill answer = GlobalGalviren.ServerManager.SendXml(new XmlTask { Xml = bill });
                 foreach (odpoved o in answer.ReturnedAnswerCollection)
                     Console.WriteLine("Answer: {0} {1} {2}", o.Command, o.EventType, o.Message);
                 Console.WriteLine("Bill number: {0}", answer.NewBillNo);
-                GlobalGalviren.ServerManager.LoadNewConfig(false, false);
-                return answer.NewBillNo > 0 ? 0 : 1;
+                GlobalGalviren.ServerManager.ActionLogged -= Console.WriteLine;
+                return answer.ReturnedAnswerCollection.Any(x => x.IsError) ? 1 : 0;
             }
         }
     }

@@ -6,6 +6,7 @@
 //   mono DeviceStandIns.exe fiskalpro <out-file> [--tcp <port>] [--serial <pty-path>] [--bad-xor] [--test-mode] [--delay <ms>]
 //   mono DeviceStandIns.exe payterm csob|tb [--busy] [--delay <ms>] [--tcp <port>] [--serial <pty-path>]
 //   mono DeviceStandIns.exe euroold <out-file> --serial <pty-path> [--model EuroF200TE|EuroF100T|EuroF2100TE|EuroF500FP|...] [--cash-no <n>]
+//   mono DeviceStandIns.exe ft4000 <out-file> --serial <pty-path> [--no-paper] [--test-mode]
 //   mono DeviceStandIns.exe eurotext <out-file> --serial <pty-path> [--model euro150|euro50|euro50mini] [--protocol <1.2>]
 using System;
 using System.Threading;
@@ -70,6 +71,11 @@ namespace DeviceStandIns
                     int oldModel = Array.IndexOf(args, "--model"), cashNo = Array.IndexOf(args, "--cash-no"), oldPty = Array.IndexOf(args, "--serial");
                     var euroOld = new EuroOldStandIn(args[1], oldModel > 0 && oldModel + 1 < args.Length ? args[oldModel + 1] : "EuroF200TE", cashNo > 0 && cashNo + 1 < args.Length ? int.Parse(args[cashNo + 1]) : 1);
                     if (oldPty > 0 && oldPty + 1 < args.Length) euroOld.StartSerial(args[oldPty + 1]);
+                    break;
+                case "ft4000":
+                    var ft4000 = new Ft4000StandIn(args[1]) { PaperOut = Array.IndexOf(args, "--no-paper") > 0, TestMode = Array.IndexOf(args, "--test-mode") > 0 };
+                    int ftPty = Array.IndexOf(args, "--serial");
+                    if (ftPty > 0 && ftPty + 1 < args.Length) ft4000.StartSerial(args[ftPty + 1]);
                     break;
                 default: Console.Error.WriteLine("unknown stand-in " + args[0]); return 2;
             }

@@ -49,7 +49,7 @@ namespace Microsoft.AspNet.SignalR.Hosting
         {
             var host = new SignalRHost(url);
             host.listener.Start();
-            host.Listen();
+            Task.Run(() => host.Listen()); // off the caller's synchronization context
             return host;
         }
 
@@ -60,7 +60,7 @@ namespace Microsoft.AspNet.SignalR.Hosting
             foreach (var c in connections.Values) Forget(c);
         }
 
-        async void Listen()
+        async Task Listen()
         {
             while (listener.IsListening)
             {

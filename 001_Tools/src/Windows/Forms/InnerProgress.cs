@@ -71,10 +71,10 @@ namespace Tools.Windows.Forms
                 thr.Start();
 
                 int i = 0;
-                // Waits up to about 700 ms (seven sleeps of 100 ms) for the form thread to create
-                // the form; on timeout it only logs and returns, so the caller may run before the
-                // window exists.
-                while (!frmProgress.IsAlive)
+                // Waits up to about 700 ms (seven sleeps of 100 ms) for the form thread to show
+                // the form (a Close from here before its handle exists would run on this thread
+                // and hang under Mono); on timeout it only logs and returns.
+                while (!frmProgress.IsShowed)
                 {
                     i++;
                     Thread.Sleep(100);

@@ -467,6 +467,7 @@ namespace Galviren.Classes.Device.ServerService
 			str = Compress(str);
 
 			AutoResetEvent ars = new AutoResetEvent(false);
+			Exception sendError = null;
 			try
 			{
 				if (GlobalGalviren.IsDebugParams("RawMSSLog"))
@@ -477,14 +478,17 @@ namespace Galviren.Classes.Device.ServerService
 
 				string srcSession= Galviren.Core.ClientSessionManagement.ClientIdentThread;
 
-				clientProxy.BeginOnSendPacket(str, (IAsyncResult ar) =>
+				var proxy = clientProxy;
+				proxy.BeginOnSendPacket(str, (IAsyncResult ar) =>
 				{
 					if (!string.IsNullOrWhiteSpace(srcSession))
 					{
 						Galviren.Core.ClientSessionManagement.SetCurrentSessionId(srcSession);
 					}
 
-					ConnectionState = ConnectionStateType.Connected;
+					// a send that failed on the wire (relay gone) must reach the reconnect loop
+					try { proxy.EndOnSendPacket(ar); } catch (Exception e) { sendError = e; }
+					ConnectionState = sendError == null ? ConnectionStateType.Connected : ConnectionStateType.Disconnected;
 					ars.Set();
 					if (GlobalGalviren.IsDebugMSS && packet.CommandText != "reg")
 					{
@@ -506,6 +510,8 @@ namespace Galviren.Classes.Device.ServerService
 			}
 
 			ars.WaitOne(receiveTimeout);
+			if (sendError != null)
+				throw sendError;
 		}
 
 
