@@ -42,6 +42,8 @@ namespace Tests
             GlobalGalviren.Config = savedConfig;
             GlobalGalviren.Embedded = savedEmbedded;
             stops.ForEach(x => x());
+            // Cash's progress window closes on its own thread; let it go before the next test (or the end of the run).
+            for (int i = 0; i < 40 && Application.OpenForms.Cast<Form>().Any(f => f is Tools.Windows.Forms.InnerProgressForm); i++) Thread.Sleep(50);
             foreach (var p in ptys) { p.Kill(); p.WaitForExit(); }
             Environment.SetEnvironmentVariable("GALVIREN_COM" + Com, null);
             Environment.SetEnvironmentVariable("GALVIREN_COM" + DisplayCom, null);
