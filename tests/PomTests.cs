@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using System.Threading.Tasks;
 using DeviceStandIns;
 using Galviren;
 using Galviren.Classes;
@@ -61,7 +62,7 @@ namespace Tests
             GlobalGalviren.ServerManager.LoadNewConfig(false, false);
             OutputDevice pom = GlobalGalviren.GetOutputDeviceByCode("POM1", true, null);
             pom.CreateDevice(); // as the hub's host does: PomHub takes a server only for a device whose client is built
-            GlobalGalviren.ServerManager.StartServer();
+            Task.Run(() => GlobalGalviren.ServerManager.StartServer()).Wait(); // PomServer's start is async void: off xunit's context
             return (PomClient)pom.POSClient.Communicator;
         }
 

@@ -136,6 +136,8 @@ namespace Tests
             Assert.Equal(new[] { "1 Rožok 4 0.40", "2 Káva 1 1.20" }, cash.PLUs.Select(p => $"{p.PluNumber} {p.Name} {p.TotalQuantity:0.###} {p.TotalSum:0.00}"));
             Assert.Equal("1.60", device.Get("FINREPORT_DAY", 14, "REPORT_VALUE"));
             Assert.Equal("1.60", device.Get("FINREPORT_DAY", 17, "REPORT_VALUE"));
+            cash.DeleteSaledPLUs(false);
+            Assert.Equal("0", device.Get("PLU", 1, "PLU_QUANTITY"));
             Assert.Equal(1, Ok("<prikaz>UZAVIERKA_Z</prikaz>").BillNo);
             Assert.Matches(@"Z č\. 1 .*\nPredaj 1\.60\n(.*\n)*Karty 1\.60", Out);
             Assert.Equal("0", device.Get("FINREPORT_DAY", 14, "REPORT_VALUE"));

@@ -54,6 +54,7 @@ namespace DeviceStandIns
         int billNo, zNo;
         TimeSpan clockOffset;
         FileStream input, output;
+        int? pending;
 
         public EuroOldStandIn(string outFile, string model = "EuroF200TE", int cashNo = 1) {
             if (!Models.ContainsKey(model)) throw new ArgumentException("unknown model " + model);
@@ -98,7 +99,9 @@ namespace DeviceStandIns
         void Send(params byte[] bytes) { output.Write(bytes, 0, bytes.Length); output.Flush(); }
 
         void Serve() {
-            if (Next() != STX) return;
+            int first = pending ?? Next();
+            pending = null;
+            if (first != STX) return;
             var head = Enumerable.Range(0, 8).Select(_ => (byte)Next()).ToArray();   // address, command, from, to, length
             var data = Enumerable.Range(0, Word(head, 6)).Select(_ => (byte)Next()).ToArray();
             int xor = Next();
@@ -119,7 +122,7 @@ namespace DeviceStandIns
                 frame.Insert(0, STX);
                 int answer = NAK;
                 for (int i = 0; i < 3 && answer == NAK; i++) { Send(frame.ToArray()); answer = Next(); }
-                if (answer != ACK) return;
+                if (answer != ACK) { pending = answer; return; }   // the PC gave up: this may start its next frame
             }
             Send(EOT);
         }

@@ -7,7 +7,7 @@
 //   mono DeviceStandIns.exe payterm csob|tb [--busy] [--delay <ms>] [--tcp <port>] [--serial <pty-path>]
 //   mono DeviceStandIns.exe euroold <out-file> --serial <pty-path> [--model EuroF200TE|EuroF100T|EuroF2100TE|EuroF500FP|...] [--cash-no <n>]
 //   mono DeviceStandIns.exe ft4000 <out-file> --serial <pty-path> [--no-paper] [--test-mode]
-//   mono DeviceStandIns.exe eurotext <out-file> --serial <pty-path> [--model euro150|euro50|euro50mini] [--protocol <1.2>]
+//   mono DeviceStandIns.exe euro <out-file> --serial <pty-path> [--model euro150|euro50|euro50mini] [--protocol <1.2>]
 using System;
 using System.Threading;
 
@@ -45,7 +45,7 @@ namespace DeviceStandIns
                     if (serial > 0 && serial + 1 < args.Length) pegas.StartSerial(args[serial + 1]);
                     break;
                 case "elfp":
-                    var elfp = new ElfpStandIn(args[1]) { Inspection = Array.IndexOf(args, "--inspection") > 0 };
+                    var elfp = new ElfpStandIn(args[1]) { Inspection = Array.IndexOf(args, "--inspection") > 0, Log = Console.Out };
                     for (int i = 2; i + 1 < args.Length; i++) {
                         if (args[i] == "--protocol") elfp.Protocol = int.Parse(args[++i]);
                         else if (args[i] == "--tcp") elfp.StartTcp(int.Parse(args[++i]));
@@ -61,7 +61,7 @@ namespace DeviceStandIns
                         else if (args[i] == "--serial") fiskalPro.StartSerial(args[++i]);
                     }
                     break;
-                case "eurotext":
+                case "euro":
                     int model = Array.IndexOf(args, "--model"), proto = Array.IndexOf(args, "--protocol"), pty = Array.IndexOf(args, "--serial");
                     var euroText = new EuroTextStandIn(args[1], model > 0 && model + 1 < args.Length ? args[model + 1] : "euro150");
                     if (proto > 0 && proto + 1 < args.Length) euroText.ProtocolVersion = args[proto + 1];

@@ -5,9 +5,9 @@
 // it does, so the client's automatic transport falls back to long polling (negotiate says TryWebSockets=false).
 // Hubs are found by class name among the loaded IHub types; calls reach them through send ({H,M,A,I} -> {I,R} or
 // {I,E}), hub->client calls ({H,M,A}) queue per connection and go out with the next poll. OnConnected fires on
-// connect, OnReconnected on reconnect (also for a poll with a token this host does not hold, e.g. after its restart,
-// as a server that can read the token takes it), OnDisconnected(true) on abort and (false) when a connection has not polled
-// for DisconnectTimeout. The hub's Context.Request.Headers are those of the request that caused the call.
+// connect, OnReconnected on reconnect (also for a poll with a token this host does not hold, e.g. after its restart, as
+// a server that can read the token takes it), OnDisconnected(true) on abort and (false) when a connection has not
+// polled for DisconnectTimeout. The hub's Context.Request.Headers are those of the request that caused the call.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -93,7 +93,9 @@ namespace Microsoft.AspNet.SignalR.Hosting
                 {
                     // A token this host does not hold (e.g. after its restart) comes back as a reconnection.
                     bool known = c != null;
-                    if (!known) c = Register(new Connection { Id = request.QueryString["connectionToken"], Headers = new NameValueCollection(request.Headers), LastSeen = DateTime.UtcNow, LastId = long.TryParse(request.QueryString["messageId"], out long id) ? id : 0 }, request.QueryString["connectionData"]);
+                    if (!known)
+                        c = Register(new Connection { Id = request.QueryString["connectionToken"], Headers = new NameValueCollection(request.Headers), LastSeen = DateTime.UtcNow,
+                            LastId = long.TryParse(request.QueryString["messageId"], out long id) ? id : 0 }, request.QueryString["connectionData"]);
                     body = await Poll(c, kind == "reconnect" || !known, request.QueryString["messageId"]);
                 }
                 else if (c == null) { status = 400; body = "Unrecognized connection token."; }
@@ -101,7 +103,7 @@ namespace Microsoft.AspNet.SignalR.Hosting
                 else if (kind == "start") body = "{\"Response\":\"started\"}";
                 else if (kind == "send") body = await Send(c, ReadForm(request)["data"]);
                 else if (kind == "abort") { await Close(c, true); body = ""; }
-                else { status = 400; body = "Protocol error: Unknown transport."; }
+                else { status = 400; body = "Protocol error: Unknown request."; }
             }
             catch (Exception ex)
             {

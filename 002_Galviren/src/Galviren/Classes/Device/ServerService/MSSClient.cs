@@ -467,7 +467,8 @@ namespace Galviren.Classes.Device.ServerService
 			str = Compress(str);
 
 			AutoResetEvent ars = new AutoResetEvent(false);
-			Exception sendError = null;
+			IMessagingHub proxy = clientProxy;
+			IAsyncResult sent = null;
 			try
 			{
 				if (GlobalGalviren.IsDebugParams("RawMSSLog"))
@@ -478,17 +479,14 @@ namespace Galviren.Classes.Device.ServerService
 
 				string srcSession= Galviren.Core.ClientSessionManagement.ClientIdentThread;
 
-				var proxy = clientProxy;
-				proxy.BeginOnSendPacket(str, (IAsyncResult ar) =>
+				sent = proxy.BeginOnSendPacket(str, (IAsyncResult ar) =>
 				{
 					if (!string.IsNullOrWhiteSpace(srcSession))
 					{
 						Galviren.Core.ClientSessionManagement.SetCurrentSessionId(srcSession);
 					}
 
-					// a send that failed on the wire (relay gone) must reach the reconnect loop
-					try { proxy.EndOnSendPacket(ar); } catch (Exception e) { sendError = e; }
-					ConnectionState = sendError == null ? ConnectionStateType.Connected : ConnectionStateType.Disconnected;
+					ConnectionState = ConnectionStateType.Connected;
 					ars.Set();
 					if (GlobalGalviren.IsDebugMSS && packet.CommandText != "reg")
 					{
@@ -509,9 +507,9 @@ namespace Galviren.Classes.Device.ServerService
 				throw new PacketNotSentException();
 			}
 
-			ars.WaitOne(receiveTimeout);
-			if (sendError != null)
-				throw sendError;
+			// a send that failed on the wire (relay gone) throws here, so it reaches the reconnect loop
+			if (ars.WaitOne(receiveTimeout) && sent != null)
+				proxy.EndOnSendPacket(sent);
 		}
 
 
