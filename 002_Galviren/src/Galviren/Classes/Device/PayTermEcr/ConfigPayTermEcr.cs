@@ -379,8 +379,8 @@ namespace Galviren.Classes.Device.PayTermEcr
         public void Refresh()
         {
             // Read-only flags depend on CommunicationType at the moment of the call, so call this
-            // again after the type changes. RS232 locks Speed and Port, and TCPIP locks IpAddress
-            // and TcpPort. Any other type leaves all four editable.
+            // again after the type changes. RS232 makes Speed and Port editable, and TCPIP makes
+            // IpAddress and TcpPort editable.
             dynamicAttributeManager.SetAttribute(DynamicAttributeType.ReadOnly, this, nameof(Speed),
                 CommunicationType == PtcCommType.RS232);
             dynamicAttributeManager.SetAttribute(DynamicAttributeType.ReadOnly, this, nameof(Port),
