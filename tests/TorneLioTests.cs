@@ -32,10 +32,7 @@ namespace Tests
         readonly List<Action> stops = new List<Action>();
         string Out => File.Exists(dir + "/out.txt") ? File.ReadAllText(dir + "/out.txt") : "";
 
-        public TorneLioTests() {
-            Directory.CreateDirectory(dir);
-            Pty(Com, "reg");
-        }
+        public TorneLioTests() { Directory.CreateDirectory(dir); Pty(Com, "reg"); }
 
         public void Dispose() {
             GlobalGalviren.DisposeOutputDevices();
@@ -60,19 +57,9 @@ namespace Tests
             return $"{dir}/{name}B";
         }
 
-        EuroTextStandIn Text(string model) {
-            var device = new EuroTextStandIn(dir + "/out.txt", model);
-            device.StartSerial(dir + "/regB");
-            stops.Add(device.Stop);
-            return device;
-        }
+        EuroTextStandIn Text(string model) { var d = new EuroTextStandIn(dir + "/out.txt", model); d.StartSerial(dir + "/regB"); stops.Add(d.Stop); return d; }
 
-        EuroOldStandIn Old(string model) {
-            var device = new EuroOldStandIn(dir + "/out.txt", model);
-            device.StartSerial(dir + "/regB");
-            stops.Add(device.Stop);
-            return device;
-        }
+        EuroOldStandIn Old(string model) { var d = new EuroOldStandIn(dir + "/out.txt", model); d.StartSerial(dir + "/regB"); stops.Add(d.Stop); return d; }
 
         ConfigRegTelbetec Use(CashType type, DisplayStandIn display = null) {
             GlobalGalviren.DisposeOutputDevices();
@@ -88,11 +75,7 @@ namespace Tests
             GlobalGalviren.ServerManager.SendXml(new XmlTask { Bill = Bill.BillFromXml($"<blocek kodZariadenia=\"EURO\"{attributes}>{body}</blocek>"), SourceServerType = ListeningServerType.FileServer })
                 .ReturnedAnswerCollection.ToList();
 
-        static odpoved Ok(string body, string attributes = "") {
-            var answer = Send(body, attributes).Single();
-            Assert.False(answer.IsError, answer.Message);
-            return answer;
-        }
+        static odpoved Ok(string body, string attributes = "") { var a = Send(body, attributes).Single(); Assert.False(a.IsError, a.Message); return a; }
 
         // The Cash that the settings page builds from the configuration in its grid.
         Cash Page(ConfigRegTelbetec config, out UITelbetecRegConfig page) {
@@ -144,37 +127,28 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData("euro50", CashType.EuroF50Cash)]
-        [InlineData("euro50mini", CashType.EuroF50Mini)]
-        public void Euro50_InvoicePaymentOnly_DayReportMatches(string model, CashType type) {
-            var device = Text(model);
-            Use(type);
-            Assert.Equal(1, Ok("<polozka nazov=\"FA 2024/17\" cena=\"12.50\" dph=\"0\"/><suma/><hotovost>12.50</hotovost>", " uhradaFaktury=\"true\"").BillNo);
-            Assert.Contains("Faktúra FA 2024/17  1 x 12.50  12.50", Out);
-            Assert.True(Send(Sale).Single().IsError);   // only invoice payments over the line
-            Assert.Equal("12.50", device.Get("FINREPORT_DAY", 13, "REPORT_VALUE"));
-            Assert.Equal(1, Ok("<prikaz>UZAVIERKA_Z</prikaz>").BillNo);
-            Assert.Matches(@"Z č\. 1 .*\nPredaj 12\.50", Out);
-        }
-
-        [Theory]
         [InlineData("euro150", CashType.EuroF150Flexy)]
         [InlineData("euro50", CashType.EuroF50Cash)]
         [InlineData("euro50mini", CashType.EuroF50Mini)]
-        public void TextModels_Commands_ReachTheRegisterAsEachAllows(string model, CashType type) {
+        public void TextModels_SaleAndCommands_AsEachModelAllows(string model, CashType type) {
             var device = Text(model);
             Use(type);
             Ok("<prikaz>KONTROLA_STAVU</prikaz>");
             Assert.Contains(device.Received, x => x.StartsWith("GETDEVINFO"));
-            Ok(model == "euro150" ? Sale : "<polozka nazov=\"FA 1\" cena=\"5\" dph=\"0\"/>", model == "euro150" ? "" : " uhradaFaktury=\"true\"");
+            bool e150 = model == "euro150";   // the Euro 50 models take only invoice payments over the line
+            Assert.Equal(!e150, Send(Sale).Single().IsError);
+            Assert.Equal(e150 ? 2 : 1, Ok("<polozka nazov=\"FA 17\" cena=\"12.50\" dph=\"0\"/><suma/><hotovost>12.50</hotovost>", " uhradaFaktury=\"true\"").BillNo);
+            Assert.Contains("Faktúra FA 17  1 x 12.50  12.50", Out);
             Ok("<prikaz>DUPLICITNY_EXPORT</prikaz>");
             Assert.Contains("=== KÓPIA ===", Out);
             Ok("<prikaz>NASTAV_CAS;2029-01-31 10:00</prikaz>");
             Assert.Equal("31.01.2029 10:00", device.Now.ToString("dd.MM.yyyy HH:mm"));
             Send("<prikaz>OTVOR_ZASUVKU</prikaz>");
             Assert.Equal(model != "euro50", Out.Contains("Zásuvka otvorená"));   // the Euro 50 Cash has no drawer
-            Assert.True(Send("<prikaz>UZAVIERKA_X</prikaz>").Single().IsError);   // no X report on these models
+            Assert.True(Send("<prikaz>UZAVIERKA_X</prikaz>").Single().IsError);   // no X report and no journal state on these models
             Assert.True(Send("<prikaz>STAV_ZURNALU</prikaz>").Single().IsError);
+            Assert.Equal(1, Ok("<prikaz>UZAVIERKA_Z</prikaz>").BillNo);
+            Assert.Matches(@"Z č\. 1 .*\nPredaj " + (e150 ? "14\\.10" : "12\\.50"), Out);
         }
 
         [Fact]
@@ -223,7 +197,7 @@ namespace Tests
             GlobalGalviren.DisposeOutputDevices();
             var silent = Send("<prikaz>UZAVIERKA_X</prikaz>").Single();
             Assert.True(silent.IsError);
-            Assert.Contains("neodpovedala", silent.Message);
+            Assert.Contains("Pokladňa 2 (COM241) neodpovedala", silent.Message);
         }
 
         [Fact]
@@ -252,7 +226,7 @@ namespace Tests
             Ok("<prikaz>KONTROLA_STAVU</prikaz>");
             Ok("<prikaz>UZAVIERKA_X</prikaz>");
             Ok("<prikaz>OTVOR_ZASUVKU</prikaz>");
-            Assert.NotNull(Ok("<prikaz>STAV_ZURNALU</prikaz>"));
+            Assert.Equal(100, Ok("<prikaz>STAV_ZURNALU</prikaz>").JournalStateInfo.BinaryMemoryState);
             Assert.All(Send("<prikaz>DISPLAY_ZMAZ</prikaz><prikaz text=\"Vitajte\">DISPLAY_TEXT</prikaz>"), x => Assert.False(x.IsError, x.Message));
             for (int i = 0; i < 40 && display.Lines[0].Trim() != "Vitajte"; i++) Thread.Sleep(50);
             Assert.Equal("Vitajte", display.Lines[0].Trim());

@@ -276,7 +276,7 @@ namespace Galviren.Classes.Device.EET
         /// </summary>
         public void TestCert()
         {
-            var response = WithCertificate(cert => ProvideEmbedded().TestEET(new EETEmbedded.EETTestArgs { Certificate = cert }));
+            var response = WithCertificate(cert => ProvideEmbedded().TestEET(new EETEmbedded.EETTestArgs { Certificate = cert, Dic = cert.GetNameInfo(X509NameType.SimpleName, false) }));
 
             if (response == null)
             {

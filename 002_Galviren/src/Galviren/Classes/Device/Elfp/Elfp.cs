@@ -14,6 +14,11 @@ namespace Galviren.Classes.Device.Elfp
     /// Fiškálny modul EFox (DeviceType.TelbetecFP). Každá požiadavka je jeden riadok
     /// "PRÍKAZ\tREQ\tparam...\n" (cp1250) a odpoveď jeden riadok "PRÍKAZ\tRES\tkód\tdáta..."; kód 0 je úspech,
     /// inak je prvý údaj text chyby. Riadky prenáša ElfpSerialPort (USB, TCP alebo rámce RS232).
+    /// Príkazy: GETDEVINFO (sériové číslo, protokol, firmware, typ tlačiarne, znakov na riadok), GETSTATUS (papier, zásuvka,
+    /// tréning, kontrola), GET/SETDATETIME, GET/SETPAYREG, SETTRAINING, SETPRINTCFG, SETFORMATS; doklad OPENRECEIPT,
+    /// SALEITEM;názov;množstvo;jednotka;cena;suma;dph, DISCOUNT;suma;text;dph, TEXT, PAYMENT;platidlo;suma, CLOSERECEIPT
+    /// (číslo;čas), CANCELRECEIPT; OPENTEXT/CLOSETEXT; XREPORT, ZREPORT, COPYLASTBILL, OPENDRAWER, GETLASTBILL, DISPLAY,
+    /// DISPLAYCLEAR, GETJOURNAL, EXPORTJOURNAL, INTERVALREPORT, CASHIN, CASHOUT, CONFIRMINSPECTION, PRINTTEXTFORMATS.
     /// </summary>
     [ComVisible(false)]
     public class Elfp : ICash
