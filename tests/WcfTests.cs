@@ -48,15 +48,15 @@ namespace Tests
             return port;
         }
 
-        // The server listens on serverPort; POS1 looks up "localhost" (DNS backup on) and connects to clientPort.
-        OutputDevice Start(int serverPort, int clientPort) {
+        // The server listens on serverPort; POS1 connects to serverIp:clientPort (DNS backup on: a name is looked up first).
+        OutputDevice Start(int serverPort, int clientPort, string serverIp) {
             GlobalGalviren.Config = new ConfigDriver {
                 POSServer = true, POSServerIP = "127.0.0.1", POSServerPort = serverPort, PomServer = false,
                 ConfigDevices = new List<ConfigDevice> {
                     new ConfigDevice { DeviceType = DeviceType.FiskalPRO, Active = true, Codes = { "FP1" },
                         ConfigFiskalPRO = new ConfigFiskalPRO { IpAddress = "127.0.0.1", TcpPort = printer.Port } },
                     new ConfigDevice { DeviceType = DeviceType.POSServerClient, Active = true, Codes = { "POS1" },
-                        ConfigPOSClient = new POSClientConfig { ClientType = POSClientType.WCFServer, ServerIP = "localhost", DnsBackup = true, ServerPort = clientPort, OpenTimeout2 = 30 } } } };
+                        ConfigPOSClient = new POSClientConfig { ClientType = POSClientType.WCFServer, ServerIP = serverIp, DnsBackup = true, ServerPort = clientPort, OpenTimeout2 = 30 } } } };
             GlobalGalviren.ServerManager.LoadNewConfig(false, true);
             Assert.True(GlobalGalviren.ServerManager.AllServers.OfType<WCFServer>().Single().IsLisening);
             return GlobalGalviren.GetOutputDeviceByCode("POS1", true, null);
@@ -70,7 +70,7 @@ namespace Tests
         [Fact]
         public void SaleAndCommands_RunOnServersDevice_AnswersComeBack() {
             int port = FreePort();
-            OutputDevice client = Start(port, port);
+            OutputDevice client = Start(port, port, "localhost");
             Bill bill = Bill.BillFromXml(Sale);
             client.SendBill(bill, out bool ok, ListeningServerType.FileServer);
 
@@ -90,7 +90,7 @@ namespace Tests
 
         [Fact]
         public void ServerNotListening_SaleAndCommandsAnswerItsNotReachable() {
-            OutputDevice client = Start(FreePort(), FreePort());
+            OutputDevice client = Start(FreePort(), FreePort(), "127.0.0.1");
             Bill bill = Bill.BillFromXml(Sale);
             client.SendBill(bill, out bool ok, ListeningServerType.FileServer);
             Bill commands = GlobalGalviren.ServerManager.SendXml(new XmlTask { Xml = Commands });

@@ -112,7 +112,7 @@ namespace MirovikRelay
                 c.Channel = ctx.Channel;
                 c.Callback = ctx.GetCallbackChannel<IRelayCallback>();
                 c.Key = (p.SourceClientKey ?? "").Trim();
-                if (cmd != "reg" && cmd != "state-request")
+                if ((cmd != "reg" || !c.Registered) && cmd != "state-request")
                     Log?.Invoke(string.Format("{0:HH:mm:ss} {1} from {2} to {3}", DateTime.Now, cmd, c.Key, string.Join(",", dest)));
                 switch (cmd) {
                     case "reg":
@@ -192,8 +192,8 @@ namespace MirovikRelay
             });
         }
 
-        void Drop(Connection c, Exception ex = null) {
-            if (ex != null) Log?.Invoke(string.Format("{0:HH:mm:ss} {1} dropped: {2}", DateTime.Now, c.Key, ex.Message));
+        void Drop(Connection c, Exception ex) {
+            Log?.Invoke(string.Format("{0:HH:mm:ss} {1} dropped: {2}", DateTime.Now, c.Key, ex.Message));
             lock (sync) connections.Remove(c);
         }
     }
