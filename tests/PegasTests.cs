@@ -41,7 +41,7 @@ namespace Tests
         public void Dispose() {
             pty.Kill();
             pegas.Stop();
-            GlobalGalviren.ServerManager.StopServer();
+            GlobalGalviren.ServerManager.LoadNewConfig(false, false);
             GlobalGalviren.DisposeOutputDevices();
             GlobalGalviren.Config = oldConfig;
             Directory.Delete(dir, true);

@@ -42,7 +42,7 @@ namespace DeviceStandIns
                 try {
                     int n;
                     while ((n = stream.Read(buf, 0, buf.Length)) > 0) Feed(buf, n);
-                } catch (IOException) { } catch (ObjectDisposedException) { }
+                } catch (IOException) { } catch (ObjectDisposedException) { } catch (ArgumentNullException) { }
             }) { IsBackground = true }.Start();
         }
 

@@ -88,7 +88,7 @@ namespace DeviceStandIns
             input = new FileStream(ptyPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite, 1);
             output = new FileStream(ptyPath, FileMode.Open, FileAccess.Write, FileShare.ReadWrite, 1);
             new Thread(() => {
-                try { while (true) Serve(); } catch (IOException) { } catch (ObjectDisposedException) { }
+                try { while (true) Serve(); } catch (IOException) { } catch (ObjectDisposedException) { } catch (ArgumentNullException) { }
             }) { IsBackground = true }.Start();
         }
 

@@ -103,7 +103,7 @@ namespace DeviceStandIns
                         output.Write(reply, 0, reply.Length);
                         output.Flush();
                     }
-                } catch (IOException) { } catch (ObjectDisposedException) { }
+                } catch (IOException) { } catch (ObjectDisposedException) { } catch (ArgumentNullException) { }
             }) { IsBackground = true }.Start();
         }
 

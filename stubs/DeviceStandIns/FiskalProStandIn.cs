@@ -105,7 +105,7 @@ namespace DeviceStandIns
                         }
                     }
                 }
-            } catch (IOException) { } catch (ObjectDisposedException) { }
+            } catch (IOException) { } catch (ObjectDisposedException) { } catch (ArgumentNullException) { }
         }
 
         static byte[] Reply(byte status, params object[] fields) =>

@@ -106,7 +106,7 @@ namespace DeviceStandIns
                         s.Flush();
                     }
                 }
-            } catch (IOException) { } catch (ObjectDisposedException) { }
+            } catch (IOException) { } catch (ObjectDisposedException) { } catch (ArgumentNullException) { }
             if (awaitingAck != null) Unconfirmed++;
         }
 

@@ -59,7 +59,7 @@ namespace DeviceStandIns
                     }
                     foreach (var q in queries) { s.WriteByte((byte)(0x12 | (q == 4 && PaperOut ? 0x60 : 0) | (q == 2 && CoverOpen ? 0x04 : 0))); s.Flush(); }
                 }
-            } catch (IOException) { } catch (ObjectDisposedException) { }
+            } catch (IOException) { } catch (ObjectDisposedException) { } catch (ArgumentNullException) { }
         }
     }
 

@@ -23,6 +23,7 @@ namespace Galviren.Classes
     public static class GlobalGalviren
     {
         private const string KeyConfig = "GlobalGalviren.Config";
+        private static readonly object configLock = new object();
         private const string KeyOutputDevices = "GlobalGalviren.OutputDevices";
         private const string EventSource = "lorviTo POS Manazer";
         private static readonly object lockDevices = new object();
@@ -68,6 +69,9 @@ namespace Galviren.Classes
         {
             get
             {
+                // Locked with the setter: a config set while another thread loads one is not overwritten.
+                lock (configLock)
+                {
                 var config = ClientStorage.GetItem(KeyConfig, () => (ConfigDriver)null);
                 if (config == null)
                 {
@@ -81,8 +85,9 @@ namespace Galviren.Classes
                     }
                 }
                 return config;
+                }
             }
-            set { ClientStorage.SetItem(KeyConfig, value); }
+            set { lock (configLock) ClientStorage.SetItem(KeyConfig, value); }
         }
 
         public static bool ConfigIsNull => ClientStorage.GetItem(KeyConfig, () => (ConfigDriver)null) == null;

@@ -154,7 +154,7 @@ namespace Galviren.Classes.Device.ServerService
                 fileWatcherIsRaised = true;
                 // One scan per counted change; many events for one file give several scans, and
                 // later scans simply find nothing new.
-                while (WatcherChangesCount != 0)
+                while (WatcherChangesCount > 0)
                 {
                     CheckWorkingFolder();
                     WatcherChangesCount--;

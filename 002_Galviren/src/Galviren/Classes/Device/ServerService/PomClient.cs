@@ -116,7 +116,8 @@ namespace Galviren.Classes.Device.ServerService
                                 }
                             }
                         });
-                        GlobalGalviren.RunTask(action);
+                        // A thread of its own: a pool job that never ends blocks an AppDomain's unload.
+                        new Thread(() => action()) { IsBackground = true }.Start();
 
                     }
 
