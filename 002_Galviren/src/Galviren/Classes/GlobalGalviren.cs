@@ -5,6 +5,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using System.Xml.Linq;
@@ -348,9 +349,10 @@ namespace Galviren.Classes
             }
         }
 
+        // LongRunning: a thread of its own, since some callers loop for good and a pool job that never ends blocks an AppDomain's unload.
         public static Task RunTask(Action action)
         {
-            return Task.Run(() =>
+            return Task.Factory.StartNew(() =>
             {
                 try { action(); }
                 catch (Exception ex)
@@ -358,7 +360,7 @@ namespace Galviren.Classes
                     HandleException(ex);
                     throw;
                 }
-            });
+            }, CancellationToken.None, TaskCreationOptions.LongRunning, TaskScheduler.Default);
         }
 
         /// <summary>

@@ -116,8 +116,7 @@ namespace Galviren.Classes.Device.ServerService
                                 }
                             }
                         });
-                        // A thread of its own: a pool job that never ends blocks an AppDomain's unload.
-                        new Thread(() => action()) { IsBackground = true }.Start();
+                        GlobalGalviren.RunTask(action);
 
                     }
 
