@@ -32,6 +32,7 @@ namespace Tests
                 FileServer = true, WorkingFolderPath = dir + "/work", SuccessfulFolderPath = dir + "/ok", FailedFolderPath = dir + "/failed",
                 ConfigDevices = new List<ConfigDevice> { new ConfigDevice { DeviceType = DeviceType.CashPrinter, Active = true, Codes = { "TLAC1" },
                     ConfigCashPrinter = new CashPrinterConfig { CommType = CashPrinterCommType.TCPIP, IpAddress = "127.0.0.1", TcpPort = printer.Port, OpenDrawerAfterPrint = true } } } };
+            GlobalGalviren.DisposeOutputDevices();   // none left over from another test
         }
 
         public void Dispose() {

@@ -39,6 +39,7 @@ namespace Tests
             GlobalGalviren.Embedded = true;   // no listening server here; outside embedded mode sales would be paused
             GlobalGalviren.Config = new ConfigDriver { ConfigDevices = new List<ConfigDevice> { new ConfigDevice {
                 Active = true, DeviceType = DeviceType.FM4000, ConfigFMTelralix = new ConfigFMTelralix { Port = Com, ControlFreeJournal = false } } } };
+            GlobalGalviren.DisposeOutputDevices();   // none left over from another test
         }
 
         public void Dispose() {

@@ -40,6 +40,7 @@ namespace Tests
 
         public void Dispose() {
             GlobalGalviren.ServerManager.LoadNewConfig(false, false);
+            GlobalGalviren.DisposeOutputDevices();   // LoadNewConfig made this test's devices again
             GlobalGalviren.Config = oldConfig ?? new ConfigDriver(); // not null: the hubs still closing read it
             relay.Stop();
             printer.Stop();

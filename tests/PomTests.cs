@@ -43,6 +43,7 @@ namespace Tests
 
         public void Dispose() {
             GlobalGalviren.ServerManager.LoadNewConfig(false, false);
+            GlobalGalviren.DisposeOutputDevices();   // LoadNewConfig made this test's devices again
             GlobalGalviren.Config = oldConfig;
             GlobalGalviren.IsDebugMode = oldDebug;
             hub.Dispose();

@@ -34,6 +34,7 @@ namespace Tests
 
         public void Dispose() {
             GlobalGalviren.ServerManager.LoadNewConfig(false, false);
+            GlobalGalviren.DisposeOutputDevices();   // LoadNewConfig made this test's devices again
             GlobalGalviren.Config = oldConfig;
             DnsResolver.PublicResolver.BackupLocation = oldDnsBackup;
             printer.Stop();
