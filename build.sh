@@ -11,7 +11,9 @@ export LD_PRELOAD=$PWD/stubs/pty/ioctl-shim.so
 RUNNER=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe)
 if [ -z "$DISPLAY" ] && command -v xvfb-run >/dev/null; then XVFB="xvfb-run -a"; fi
 set +e
-$XVFB mono "$RUNNER" tests/bin/Release/net48/Tests.dll -parallel none | tee /tmp/test-output.txt
-rc=${PIPESTATUS[0]}
+# into a file, not a pipe: a pty helper left behind by a crashed run would hold a pipe open
+$XVFB mono "$RUNNER" tests/bin/Release/net48/Tests.dll -parallel none > /tmp/test-output.txt 2>&1
+rc=$?
+cat /tmp/test-output.txt
 grep -E "Total: [0-9]+" /tmp/test-output.txt | tail -1 | sed -E 's/.*Total: ([0-9]+), Errors: ([0-9]+), Failed: ([0-9]+).*/\1 \2 \3/' | awk '{print $1-$3-$2 " passed, " $3+$2 " failed"}'
 exit $rc

@@ -36,14 +36,12 @@ namespace DeviceStandIns
         public string[] Lines { get { lock (sync) return new[] { new string(screen, 0, Width), new string(screen, Width, Width) }; } }
 
         public void StartSerial(string ptyPath) {
-            stream = new FileStream(ptyPath, FileMode.Open, FileAccess.ReadWrite);
-            new Thread(() => {
+            stream = Link.Open(ptyPath, FileAccess.ReadWrite);
+            Link.Run(() => {
                 var buf = new byte[1024];
-                try {
-                    int n;
-                    while ((n = stream.Read(buf, 0, buf.Length)) > 0) Feed(buf, n);
-                } catch (IOException) { } catch (ObjectDisposedException) { } catch (ArgumentNullException) { }
-            }) { IsBackground = true }.Start();
+                int n;
+                while ((n = stream.Read(buf, 0, buf.Length)) > 0) Feed(buf, n);
+            });
         }
 
         public void Stop() {

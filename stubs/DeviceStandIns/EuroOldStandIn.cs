@@ -18,7 +18,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
-using System.Threading;
 
 namespace DeviceStandIns
 {
@@ -84,12 +83,9 @@ namespace DeviceStandIns
         int RecordLength => barcodeBytes + nameLen + 5 + 4 + (stock ? 4 : 0);
 
         public void StartSerial(string ptyPath) {
-            // Separate read and write streams: a FileStream opened for both writes its read-ahead back to the pty.
-            input = new FileStream(ptyPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite, 1);
-            output = new FileStream(ptyPath, FileMode.Open, FileAccess.Write, FileShare.ReadWrite, 1);
-            new Thread(() => {
-                try { while (true) Serve(); } catch (IOException) { } catch (ObjectDisposedException) { } catch (ArgumentNullException) { }
-            }) { IsBackground = true }.Start();
+            input = Link.Open(ptyPath, FileAccess.Read);
+            output = Link.Open(ptyPath, FileAccess.Write);
+            Link.Run(() => { while (true) Serve(); });
         }
 
         public void Stop() { input?.Dispose(); output?.Dispose(); }

@@ -17,7 +17,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
-using System.Threading;
 
 namespace DeviceStandIns
 {
@@ -89,22 +88,9 @@ namespace DeviceStandIns
         decimal Number(string table, int no, string column) => Dec(Value(table, no, column));
 
         public void StartSerial(string ptyPath) {
-            // Separate read and write streams: a FileStream opened for both writes its read-ahead back to the pty.
-            input = new FileStream(ptyPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite, 1);
-            output = new FileStream(ptyPath, FileMode.Open, FileAccess.Write, FileShare.ReadWrite, 1);
-            new Thread(() => {
-                var line = new List<byte>();
-                try {
-                    int b;
-                    while ((b = input.ReadByte()) >= 0) {
-                        if (b != '\n') { line.Add((byte)b); continue; }
-                        var reply = Cp1250.GetBytes(Handle(Cp1250.GetString(line.ToArray())) + "\n");
-                        line.Clear();
-                        output.Write(reply, 0, reply.Length);
-                        output.Flush();
-                    }
-                } catch (IOException) { } catch (ObjectDisposedException) { } catch (ArgumentNullException) { }
-            }) { IsBackground = true }.Start();
+            input = Link.Open(ptyPath, FileAccess.Read);
+            output = Link.Open(ptyPath, FileAccess.Write);
+            Link.Run(() => Link.ServeLines(input, output, line => Cp1250.GetBytes(Handle(Cp1250.GetString(line)) + "\n")));
         }
 
         public void Stop() { input?.Dispose(); output?.Dispose(); }

@@ -52,26 +52,16 @@ namespace DeviceStandIns
         public int Port => ((IPEndPoint)listener.LocalEndpoint).Port;
 
         public void StartTcp(int port) {
-            listener = new TcpListener(IPAddress.Loopback, port);
-            listener.Start();
             running = true;
-            new Thread(() => {
-                while (running) {
-                    TcpClient client;
-                    try { client = listener.AcceptTcpClient(); } catch { break; }
-                    new Thread(() => { using (client) Serve(client.GetStream(), client.GetStream()); }) { IsBackground = true }.Start();
-                }
-            }) { IsBackground = true }.Start();
+            listener = Link.Listen(port, s => Serve(s, s));
         }
 
         public void StartSerial(string ptyPath) {
             running = true;
-            // Separate read and write streams: a FileStream opened for both writes its read-ahead back to the pty.
-            new Thread(() => {
-                using (var input = new FileStream(ptyPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite, 1))
-                using (var output = new FileStream(ptyPath, FileMode.Open, FileAccess.Write, FileShare.ReadWrite, 1))
-                    Serve(input, output);
-            }) { IsBackground = true }.Start();
+            Link.Run(() => {
+                using (var input = Link.Open(ptyPath, FileAccess.Read))
+                using (var output = Link.Open(ptyPath, FileAccess.Write)) Serve(input, output);
+            });
         }
 
         public void Stop() { running = false; listener?.Stop(); }

@@ -15,7 +15,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
-using System.Threading;
 
 namespace DeviceStandIns
 {
@@ -57,25 +56,10 @@ namespace DeviceStandIns
         DateTime Now => DateTime.Now + clock;
 
         public void StartSerial(string ptyPath) {
-            // separate read and write streams: one FileStream would send its read buffer out again with the answer
-            stream = new FileStream(ptyPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-            output = new FileStream(ptyPath, FileMode.Open, FileAccess.Write, FileShare.ReadWrite);
-            new Thread(() => {
-                var buf = new byte[1024];
-                var line = new List<byte>();
-                try {
-                    int n;
-                    while ((n = stream.Read(buf, 0, buf.Length)) > 0)
-                        for (int i = 0; i < n; i++) {
-                            if (buf[i] != '\n') { line.Add(buf[i]); continue; }
-                            if (line.Count > 0 && line[line.Count - 1] == '\r') line.RemoveAt(line.Count - 1);
-                            byte[] answer = Cp1250.GetBytes(Answer(line.ToArray()) + "\r\n");
-                            line.Clear();
-                            output.Write(answer, 0, answer.Length);
-                            output.Flush();
-                        }
-                } catch (Exception) { } // closed by Stop or by the pty going away
-            }) { IsBackground = true }.Start();
+            stream = Link.Open(ptyPath, FileAccess.Read);
+            output = Link.Open(ptyPath, FileAccess.Write);
+            Link.Run(() => Link.ServeLines(stream, output, line =>
+                Cp1250.GetBytes(Answer(line.Length > 0 && line[line.Length - 1] == '\r' ? line.Take(line.Length - 1).ToArray() : line) + "\r\n")));
         }
 
         public void Stop() { stream?.Dispose(); output?.Dispose(); }

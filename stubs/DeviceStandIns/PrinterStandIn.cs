@@ -9,7 +9,6 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 
 namespace DeviceStandIns
 {
@@ -26,21 +25,13 @@ namespace DeviceStandIns
         public int Port => ((IPEndPoint)listener.LocalEndpoint).Port;
 
         public void StartTcp(int port) {
-            listener = new TcpListener(IPAddress.Loopback, port);
-            listener.Start();
             running = true;
-            new Thread(() => {
-                while (running) {
-                    TcpClient client;
-                    try { client = listener.AcceptTcpClient(); } catch { break; }
-                    new Thread(() => { using (client) Serve(client.GetStream()); }) { IsBackground = true }.Start();
-                }
-            }) { IsBackground = true }.Start();
+            listener = Link.Listen(port, s => Serve(s));
         }
 
         public void StartSerial(string ptyPath) {
             running = true;
-            new Thread(() => { using (var fs = new FileStream(ptyPath, FileMode.Open, FileAccess.ReadWrite)) Serve(fs); }) { IsBackground = true }.Start();
+            Link.Run(() => { using (var fs = Link.Open(ptyPath, FileAccess.ReadWrite)) Serve(fs); });
         }
 
         public void Stop() { running = false; listener?.Stop(); }
