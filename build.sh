@@ -11,8 +11,9 @@ export LD_PRELOAD=$PWD/stubs/pty/ioctl-shim.so
 RUNNER=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe)
 if [ -z "$DISPLAY" ] && command -v xvfb-run >/dev/null; then XVFB="xvfb-run -a"; fi
 set +e
-# into a file, not a pipe: a pty helper left behind by a crashed run would hold a pipe open
-$XVFB mono "$RUNNER" tests/bin/Release/net48/Tests.dll -parallel none > /tmp/test-output.txt 2>&1
+# into a file, not a pipe: a pty helper left behind by a crashed run would hold a pipe open;
+# a time limit, as Mono's crash reporter can hang after a native crash
+$XVFB timeout -s KILL 1200 mono "$RUNNER" tests/bin/Release/net48/Tests.dll -parallel none > /tmp/test-output.txt 2>&1
 rc=$?
 cat /tmp/test-output.txt
 grep -E "Total: [0-9]+" /tmp/test-output.txt | tail -1 | sed -E 's/.*Total: ([0-9]+), Errors: ([0-9]+), Failed: ([0-9]+).*/\1 \2 \3/' | awk '{print $1-$3-$2 " passed, " $3+$2 " failed"}'

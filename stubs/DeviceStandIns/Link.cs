@@ -27,6 +27,12 @@ namespace DeviceStandIns
         /// <summary>One side of a pty. Read and write get separate streams: a FileStream opened for both writes its read-ahead back to the pty.</summary>
         public static FileStream Open(string ptyPath, FileAccess access) => new FileStream(ptyPath, FileMode.Open, access, FileShare.ReadWrite, 1);
 
+        /// <summary>Serves a pty on a background thread with its read and write streams.</summary>
+        public static void Serve(string ptyPath, Action<Stream, Stream> serve) => Run(() => {
+            using (var input = Open(ptyPath, FileAccess.Read))
+            using (var output = Open(ptyPath, FileAccess.Write)) serve(input, output);
+        });
+
         /// <summary>Answers each line read from input (ending LF, handed on without it) with the bytes answer makes of it.</summary>
         public static void ServeLines(Stream input, Stream output, Func<byte[], byte[]> answer) {
             var line = new List<byte>();

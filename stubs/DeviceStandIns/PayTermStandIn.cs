@@ -48,10 +48,7 @@ namespace DeviceStandIns
 
         public void StartSerial(string ptyPath) {
             running = true;
-            Link.Run(() => {
-                using (var input = Link.Open(ptyPath, FileAccess.Read))
-                using (var output = Link.Open(ptyPath, FileAccess.Write)) Serve(input, output);
-            });
+            Link.Serve(ptyPath, Serve);
         }
 
         public void Stop() { running = false; listener?.Stop(); }

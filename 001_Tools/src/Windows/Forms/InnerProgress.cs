@@ -71,14 +71,15 @@ namespace Tools.Windows.Forms
                 thr.Start();
 
                 int i = 0;
-                // Waits up to about 700 ms (seven sleeps of 100 ms) for the form thread to show
-                // the form (a Close from here before its handle exists would run on this thread
-                // and hang under Mono); on timeout it only logs and returns.
+                // Waits up to about 5 s (50 sleeps of 100 ms) for the form thread to show the form:
+                // a Close from here before its handle exists would run on this thread and hang
+                // under Mono, and updates sent before it run on pool threads while the form thread
+                // creates the handle (Mono's GDI+ crashes on that). On timeout it only logs and returns.
                 while (!frmProgress.IsShowed)
                 {
                     i++;
                     Thread.Sleep(100);
-                    if (i > 6)
+                    if (i > 49)
                     {
                         InnerProgressForm.TraceS.TraceInformation(DateTime.Now.ToShortTimeString() + " Cakanie na vytvorenie formulara progressbar-u neuspesne.");
                         break;

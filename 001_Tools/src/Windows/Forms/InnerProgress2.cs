@@ -188,14 +188,15 @@ namespace Tools.Windows.Forms
                 if(ShowProgressForm)
                 {
                     int i = 0;
-                    // Polls every 100 ms until the form has loaded, for at most 7 waits,
-                    // about 700 ms. After that it traces and carries on, and the start event is
-                    // raised either way.
+                    // Polls every 100 ms until the form has loaded, for at most 50 waits,
+                    // about 5 s (updates sent before that race the form's handle creation, which
+                    // crashes Mono's GDI+). After that it traces and carries on, and the start
+                    // event is raised either way.
                     while (!frmProgress.IsShowed)
                     {                    
                         i++;
                         System.Threading.Thread.Sleep(100);
-                        if (i>6)
+                        if (i>49)
                         {
                             InnerProgressForm2.TraceS.TraceInformation(DateTime.Now.ToShortTimeString() + " Cakanie na vytvorenie formulara progressbar-u neuspesne.");
                             break;
