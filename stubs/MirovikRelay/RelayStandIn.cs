@@ -87,7 +87,8 @@ namespace MirovikRelay
                 connections.Clear();
             }
             foreach (var c in all) c.Channel.Abort();
-            host.Abort();
+            // Close, not Abort: under Mono, Abort disposes the listener loop's handle while the loop still sets it
+            try { host.Close(TimeSpan.FromSeconds(5)); } catch (Exception) { host.Abort(); }
         }
 
         public string OnSendPacket(string packetData) {
