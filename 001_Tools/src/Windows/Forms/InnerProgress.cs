@@ -118,6 +118,10 @@ namespace Tools.Windows.Forms
                     // ShowDialog returns after the Close call above.
                     thr.Abort();
                 }
+                // Under Mono two window threads must not use X11 at once (libX11 and libgdiplus then
+                // corrupt the heap): the next form waits until this one's thread has ended.
+                else if (thr != null && thr != Thread.CurrentThread)
+                    thr.Join(5000);
 
                 // A fresh form replaces the closed one so the next StartProgress sees IsAlive
                 // false and opens a new window; the cancel flag is cleared so later work does not

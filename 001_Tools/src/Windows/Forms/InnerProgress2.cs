@@ -283,6 +283,10 @@ namespace Tools.Windows.Forms
                     // is still running.
                     ProgressThread.Abort();
                 }
+                // Under Mono two window threads must not use X11 at once (libX11 and libgdiplus then
+                // corrupt the heap): the next form waits until this one's thread has ended.
+                else if (ProgressThread != null && ProgressThread != Thread.CurrentThread)
+                    ProgressThread.Join(5000);
                 if (ShowProgressForm)
                 {
                     // A fresh form replaces the closed one, so the next StartProgress has a form
