@@ -64,35 +64,33 @@ namespace DeviceStandIns
         public void Stop() { running = false; listener?.Stop(); }
 
         void Serve(Stream s, Stream output) {
-            try {
-                int b;
-                while (running && (b = s.ReadByte()) >= 0) {
-                    if (b == 0x01) {
-                        if (s.ReadByte() != 0x01) continue;
-                        int len = s.ReadByte() * 256 + s.ReadByte();
-                        var data = new byte[len];
-                        for (int n = 0; n < len; n++) data[n] = (byte)s.ReadByte();
-                        bool good = (byte)s.ReadByte() == data.Aggregate((byte)0, (x, y) => (byte)(x ^ y));
-                        foreach (var reply in good ? Handle(Cp1250.GetString(data)) : new[] { new[] { FrameError } }) {
-                            if (reply == null) { Thread.Sleep(Delay); continue; }
-                            byte xor = reply.Aggregate((byte)0, (x, y) => (byte)(x ^ y));
-                            var frame = new List<byte> { (byte)(reply.Length / 256), (byte)(reply.Length % 256) };
-                            frame.AddRange(reply);
-                            frame.Add(BadXor ? (byte)~xor : xor);
-                            output.Write(frame.ToArray(), 0, frame.Count);
-                            output.Flush();
-                        }
-                    } else if (b == 0x1B) {
-                        var line = new List<byte>();
-                        while ((b = s.ReadByte()) >= 0 && b != '\n') if (b != '\r') line.Add((byte)b);
-                        foreach (var reply in Handle(Cp1250.GetString(line.ToArray()))) {
-                            if (reply == null) { Thread.Sleep(Delay); continue; }
-                            output.Write(reply.Concat(new byte[] { 0x0A }).ToArray(), 0, reply.Length + 1);
-                            output.Flush();
-                        }
+            int b;
+            while (running && (b = s.ReadByte()) >= 0) {
+                if (b == 0x01) {
+                    if (s.ReadByte() != 0x01) continue;
+                    int len = s.ReadByte() * 256 + s.ReadByte();
+                    var data = new byte[len];
+                    for (int n = 0; n < len; n++) data[n] = (byte)s.ReadByte();
+                    bool good = (byte)s.ReadByte() == data.Aggregate((byte)0, (x, y) => (byte)(x ^ y));
+                    foreach (var reply in good ? Handle(Cp1250.GetString(data)) : new[] { new[] { FrameError } }) {
+                        if (reply == null) { Thread.Sleep(Delay); continue; }
+                        byte xor = reply.Aggregate((byte)0, (x, y) => (byte)(x ^ y));
+                        var frame = new List<byte> { (byte)(reply.Length / 256), (byte)(reply.Length % 256) };
+                        frame.AddRange(reply);
+                        frame.Add(BadXor ? (byte)~xor : xor);
+                        output.Write(frame.ToArray(), 0, frame.Count);
+                        output.Flush();
+                    }
+                } else if (b == 0x1B) {
+                    var line = new List<byte>();
+                    while ((b = s.ReadByte()) >= 0 && b != '\n') if (b != '\r') line.Add((byte)b);
+                    foreach (var reply in Handle(Cp1250.GetString(line.ToArray()))) {
+                        if (reply == null) { Thread.Sleep(Delay); continue; }
+                        output.Write(reply.Concat(new byte[] { 0x0A }).ToArray(), 0, reply.Length + 1);
+                        output.Flush();
                     }
                 }
-            } catch (IOException) { } catch (ObjectDisposedException) { } catch (ArgumentNullException) { }
+            }
         }
 
         static byte[] Reply(byte status, params object[] fields) =>

@@ -39,18 +39,16 @@ namespace DeviceStandIns
         void Serve(Stream s) {
             var parser = new EscPosParser();
             var buf = new byte[4096];
-            try {
-                int n;
-                while (running && (n = s.Read(buf, 0, buf.Length)) > 0) {
-                    string text;
-                    List<int> queries;
-                    lock (sync) {
-                        text = parser.Feed(buf, n, out queries);
-                        File.AppendAllText(outFile, text, new UTF8Encoding(false));
-                    }
-                    foreach (var q in queries) { s.WriteByte((byte)(0x12 | (q == 4 && PaperOut ? 0x60 : 0) | (q == 2 && CoverOpen ? 0x04 : 0))); s.Flush(); }
+            int n;
+            while (running && (n = s.Read(buf, 0, buf.Length)) > 0) {
+                string text;
+                List<int> queries;
+                lock (sync) {
+                    text = parser.Feed(buf, n, out queries);
+                    File.AppendAllText(outFile, text, new UTF8Encoding(false));
                 }
-            } catch (IOException) { } catch (ObjectDisposedException) { } catch (ArgumentNullException) { }
+                foreach (var q in queries) { s.WriteByte((byte)(0x12 | (q == 4 && PaperOut ? 0x60 : 0) | (q == 2 && CoverOpen ? 0x04 : 0))); s.Flush(); }
+            }
         }
     }
 
