@@ -214,6 +214,19 @@ namespace Tests
         }
 
         [Theory]
+        [InlineData(CashType.EuroF200TE)]
+        [InlineData(CashType.EuroF150Flexy)]
+        public void PosProgramInitialize_PortSpeedTypeAlone_PluReachesTheRegister(CashType type) {
+            var old = type == CashType.EuroF200TE ? Old("EuroF200TE") : null;
+            var text = old == null ? Text("euro150") : null;
+            var cash = new Cash();
+            stops.Add(cash.Dispose);
+            cash.Initialize(Com, 9600, type, 1, 2, 3);   // as a POS program does through COM: no settings page, no config
+            Upload(cash, new object[] { 5, "Chlieb", 1.50m, 10m });
+            Assert.Equal("Chlieb", old?.PluName(5) ?? text.Get("PLU", 5, "PLU_NAME"));
+        }
+
+        [Theory]
         [InlineData("EuroF200TE", CashType.EuroF200TE)]
         [InlineData("EuroF500FP", CashType.EuroF500FP)]
         public void OldModels_Commands_ReachTheRegisterAsEachAllows(string model, CashType type) {

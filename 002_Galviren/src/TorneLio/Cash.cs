@@ -1379,25 +1379,9 @@ namespace TorneLio
                 newConfig.CashNo = cashNo;
                 newConfig.DecimalsDispPrice = decimalsPrice;
                 newConfig.DecimalsQuantity = decimalsQuantity;
-                // Only the three newer types get a new driver built from newConfig. For every
-                // other type this method creates nothing, and the clsCash settings come from the
-                // individual properties. This method does not store the type in cashType, so the
-                // dispatch in other methods still follows the CashType property.
-                if (type == CashType.EuroF50Mini)
-                {
-                    Euro50 = new Euro50Mini(newConfig);
-                    Euro50.SerialPort.KeepSerialPortOpen = KeepSerialPortOpen;
-                }
-                else if (type == CashType.EuroF150Flexy)
-                {
-                    euro150 = new Euro150Flexy(newConfig);
-                    euro150.SerialPort.KeepSerialPortOpen = KeepSerialPortOpen;
-                }
-                else if (type == CashType.EuroF50Cash)
-                {
-                    Euro50Cash = new Euro50Cash(newConfig);
-                    Euro50Cash.SerialPort.KeepSerialPortOpen = KeepSerialPortOpen;
-                }
+                // The driver is built from newConfig as for the settings page, so port, speed, type,
+                // register number and decimals all take effect.
+                Initialize2(newConfig);
             }
             catch (Exception e)
             {
