@@ -411,7 +411,6 @@ namespace Galviren.Classes.ProcessingData
                 else
                 {
                     retValue = true;
-                    this.ExecuteCommands(deviceBill, true, false, sourceServerType);
                     
                     // When the device cannot read the last bill number, the number is forced to 0.
                     // When it cannot read the bill date, the local time is used, so callers never
@@ -433,6 +432,7 @@ namespace Galviren.Classes.ProcessingData
                             deviceBill.ReturnedAnswerCollection.Add(new odpoved(Command.Sale, deviceBill.NewBillSaleDate, deviceBill.NewBillNo));
                         }
                     }
+                    this.ExecuteCommands(deviceBill, true, false, sourceServerType);
                     if (!deviceBill.NonFiscal)
                     {
                         // An automatic copy of the bill is printed only for fiscal bills, and only

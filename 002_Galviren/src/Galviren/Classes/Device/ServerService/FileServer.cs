@@ -351,6 +351,7 @@ namespace Galviren.Classes.Device.ServerService
             {
                 GlobalGalviren.ServerManager.LogAction("Načítanie účtenky.");
                 bill = ReadFile(fileFullName);
+                ReadBillCommand(ref bill, fileFullName);
                 // Bills with items are logged as sales, bills without items as command batches.
                 if (bill.BillItems.Count > 0)
                     GlobalGalviren.ServerManager.LogBill(bill.OriginalXml);
@@ -543,8 +544,8 @@ namespace Galviren.Classes.Device.ServerService
             {
                 FileInfo fileInfo = billNoArray[i];
                 // Matches by base name without regard to case, so "Blocek[5].OUT" is found for
-                // "blocek[5].out"; only the first match is moved.
-                if ((GlobalGalviren.ToLowerOrDefault(fileInfo.Extension) == this.BillExtension) && (fileInfo.Name.ToLower().Replace(fileInfo
+                // "blocek[5].out"; the bill's command file of the same base name moves with it.
+                if (new[] { this.BillExtension, CommandExtension }.Contains(GlobalGalviren.ToLowerOrDefault(fileInfo.Extension)) && (fileInfo.Name.ToLower().Replace(fileInfo
                     .Extension.ToLower(), "") == fi.Name.ToLower().Replace(fi.Extension.ToLower(), "")))
                 {
                     // The move time is inserted after the full name, for example
@@ -553,7 +554,6 @@ namespace Galviren.Classes.Device.ServerService
                     string name = fileInfo.Name + "-" + DateTime.Now.ToString("yyyyMMdd-HHmmss") + fileInfo.Extension;
                     string destFileName = Path.Combine(destinationFolder, name);
                     fileInfo.MoveTo(destFileName);
-                    break;
                 }
             }
 
