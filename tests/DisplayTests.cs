@@ -70,6 +70,12 @@ namespace Tests
         }
 
         [Fact]
+        public void ShorterText_BlanksRestOfItsLine() {
+            Send("DISP", "<prikaz>DISPLAY_DEMO</prikaz><prikaz text=\"Spolu\">DISPLAY_TEXT</prikaz><prikaz text=\"Ok\" pozicia=\"21\">DISPLAY_TEXT</prikaz>");
+            AssertScreen("Spolu", "Ok");
+        }
+
+        [Fact]
         public void Clear_BothLinesEmpty() {
             Send("DISP", "<prikaz text=\"Rohlik 0,10 EUR\">DISPLAY_TEXT</prikaz>");
             AssertScreen("Rohlik 0,10 EUR", "");

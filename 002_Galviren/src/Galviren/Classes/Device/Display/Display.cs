@@ -61,7 +61,8 @@ namespace Galviren.Classes.Device.Display
         }
 
         /// <summary>
-        /// Kurzor na pozíciu a text; text sa oreže na koniec displeja (pozícia 40).
+        /// Kurzor na pozíciu a text; text sa oreže na koniec displeja (pozícia 40)
+        /// a zvyšok riadku, na ktorom končí, sa vyplní medzerami.
         /// </summary>
         private static List<byte> TextBytes(int position, string text)
         {
@@ -69,6 +70,7 @@ namespace Galviren.Classes.Device.Display
                 throw new MessageException(string.Format("Pozícia na displeji {0} je mimo 1 až {1}.", position, Positions));
             text = text ?? "";
             text = text.Substring(0, Math.Min(text.Length, Positions - position + 1));
+            text = text.PadRight((position + Math.Max(text.Length, 1) + LineLength - 2) / LineLength * LineLength - position + 1);
             var data = new List<byte> { US, (byte)'$', (byte)((position - 1) % LineLength + 1), (byte)((position - 1) / LineLength + 1) };
             data.AddRange(CashPrinter.CashPrinter.ConvertToPrintText(text, CashPrinterTextConvertType.Ascii, null));
             return data;
