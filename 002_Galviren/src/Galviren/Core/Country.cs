@@ -60,11 +60,11 @@ namespace Galviren.Core
             {
                 case CountryCode.SK:
                     CodeForPaths = "";
-                    Thread.CurrentThread.CurrentUICulture = CultureInfo.CreateSpecificCulture("sk-sk");
+                    Thread.CurrentThread.CurrentUICulture = CultureInfo.DefaultThreadCurrentUICulture = CultureInfo.CreateSpecificCulture("sk-sk");
                     break;
                 case CountryCode.CZ:
                     CodeForPaths = "CZ";
-                    Thread.CurrentThread.CurrentUICulture = CultureInfo.CreateSpecificCulture("cs-cz");
+                    Thread.CurrentThread.CurrentUICulture = CultureInfo.DefaultThreadCurrentUICulture = CultureInfo.CreateSpecificCulture("cs-cz");
                     break;
                 default:
                     throw new Exception("Not supported country.");
