@@ -66,7 +66,7 @@ namespace Galviren
             {
                 var sum = BillItems.FirstOrDefault(x => x != null && x.ItemType == ItemType.TotalSumar);
                 var font = sum?.Font ?? new FontAttribute { Bold = true, DoubleHeight = true };
-                return new TotalDesc(SaleItems.Any(), SaleItems.Sum(x => x.TotalPrice), string.IsNullOrEmpty(sum?.Name) ? Resources.BillTotal : sum.Name, CurrencySymbol, font);
+                return new TotalDesc(SaleItems.Any(), SaleItems.Sum(x => x.TotalPrice), string.IsNullOrEmpty(sum?.Name) ? Resources.BillTotal : sum.Name, CurrencySymbol ?? GlobalGalviren.PrimaryCurrencySymbol, font);
             }
         }
 
@@ -239,7 +239,7 @@ namespace Galviren
                 AddCols(lines, total.Text ?? "", Money(total.Total ?? 0) + (string.IsNullOrEmpty(total.Currency) ? "" : " " + total.Currency), Width(total.Font, s), total.Font);
             }
             foreach (var p in Payments.Where(x => x.MediumOfPayment != MediumOfPayment.None))
-                AddCols(lines, EnumTypeConverter.GetDescription(p.MediumOfPayment), Money(p.PaymentValue) + (p.CurrencySymbol != CurrencySymbol && !string.IsNullOrEmpty(p.CurrencySymbol) ? " " + p.CurrencySymbol : ""), w);
+                AddCols(lines, EnumTypeConverter.GetDescription(p.MediumOfPayment), Money(p.PaymentValue) + (p.CurrencySymbol != total.Currency && !string.IsNullOrEmpty(p.CurrencySymbol) ? " " + p.CurrencySymbol : ""), w);
             decimal change = Payments.Where(x => x.MediumOfPayment != MediumOfPayment.None && x.MediumOfPayment != MediumOfPayment.CashBack).Sum(x => x.PaymentValue) - (total.Total ?? 0);
             if (change > 0 && Payments.Any(x => x.MediumOfPayment == MediumOfPayment.Cash) && !Payments.Any(x => x.MediumOfPayment == MediumOfPayment.CashBack))
                 AddCols(lines, EnumTypeConverter.GetDescription(MediumOfPayment.CashBack), Money(change), w);
