@@ -583,9 +583,9 @@ namespace Galviren.Classes
                             return;
                         }
                     }
-                    var frmSetDateTime = new Forms.frmSetDateTime(device);
                     // In embedded mode the dialog is owned by the host form so it stays in front
                     // of it.
+                    using (var frmSetDateTime = new Forms.frmSetDateTime(device))
                     if (GlobalGalviren.Embedded && GlobalGalviren.ParentForm != null)
                     {
                         frmSetDateTime.ShowDialog(GlobalGalviren.ParentForm);

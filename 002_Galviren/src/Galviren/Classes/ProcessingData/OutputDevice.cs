@@ -2100,7 +2100,8 @@ namespace Galviren.Classes.ProcessingData
 
         public void PrintIntervalReport()
         {
-            new frmIntervalReport(this) { StartPosition = FormStartPosition.CenterScreen }.ShowDialog();
+            using (var frm = new frmIntervalReport(this) { StartPosition = FormStartPosition.CenterScreen })
+                frm.ShowDialog();
         }
 
         public odpoved PrintIntervalReport(IntervalReport report, bool showMsg)
