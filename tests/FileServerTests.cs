@@ -2,9 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Windows.Forms;
 using System.Xml.Linq;
 using DeviceStandIns;
 using Galviren;
@@ -22,6 +24,7 @@ namespace Tests
         static readonly Encoding Cp1250 = Encoding.GetEncoding(1250);
         readonly string dir = Path.Combine(Path.GetTempPath(), "fsrv-" + Guid.NewGuid().ToString("N"));
         readonly ConfigDriver oldConfig = GlobalGalviren.ConfigIsNull ? null : GlobalGalviren.Config;
+        readonly string oldRawName = ConfigDriver.ConfigFileRawName;
         readonly PrinterStandIn printer;
 
         public FileServerTests() {
@@ -39,6 +42,7 @@ namespace Tests
             GlobalGalviren.ServerManager.LoadNewConfig(false, false);
             GlobalGalviren.DisposeOutputDevices();
             GlobalGalviren.Config = oldConfig;
+            ConfigDriver.ConfigFileRawName = oldRawName;
             printer.Stop();
             Directory.Delete(dir, true);
         }
@@ -102,6 +106,30 @@ namespace Tests
             XElement state = Answer("state.xstt").Element("stav");
             Assert.Equal(new[] { "true", "true", "false" }, new[] { "server", "zariadenie", "chyba" }.Select(x => (string)state.Element(x)));
             Assert.Equal("false", (string)Answer("drawer.xin").Element("odpoved").Element("chyba"));
+        }
+
+        [Fact]
+        public void CommandDroppedWhileSettingsAreOpen_AnsweredOnlyAfterTheyAreSaved() {
+            ConfigDriver.ConfigFileRawName = dir + "/config.xml";
+            GlobalGalviren.Config.ConfigDevices[0].ConfigCashPrinter.CashPrinterType = CashPrinterType.EpsonTMT20;   // the dialog saves no printer without it
+            GlobalGalviren.Config.Save();
+            RunServer();
+            bool answeredWhileOpen = true;
+            int ticks = 0;
+            using (var timer = new System.Windows.Forms.Timer { Interval = 100 }) {
+                timer.Tick += (s, e) => {
+                    if (++ticks == 1) Drop("state.xcmd", "<blocek kodZariadenia=\"TLAC1\"><prikaz>KONTROLA_STAVU</prikaz></blocek>");
+                    if (ticks != 20) return;
+                    answeredWhileOpen = File.Exists(dir + "/work/state.xstt");
+                    Form form = Application.OpenForms.Cast<Form>().Single(f => f.Name == "frmConfig2");
+                    form.GetType().GetMethod("SaveSettings", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { true });
+                };
+                timer.Start();
+                GlobalGalviren.ServerManager.ChangeSettings(null, null);
+            }
+            Thread.Sleep(500);
+            Assert.False(answeredWhileOpen);
+            Assert.True(File.Exists(dir + "/work/state.xstt"));
         }
     }
 }

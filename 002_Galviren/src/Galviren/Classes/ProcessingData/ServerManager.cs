@@ -163,8 +163,16 @@ namespace Galviren.Classes.ProcessingData
             {
                 if (!CheckPassword(frm.Config.AdminPassword, owner))
                     return null;
+                // No requests are served while the dialog is open, as it says; the servers start
+                // again when it closes, saved or not.
+                if (!GlobalGalviren.Embedded)
+                    LoadNewConfig(false, false);
                 if (frm.ShowDialog(owner) != DialogResult.OK)
+                {
+                    if (!GlobalGalviren.Embedded)
+                        StartServer();
                     return null;
+                }
 
                 GlobalGalviren.Config = frm.Config;
                 LoadNewConfig(false, !GlobalGalviren.Embedded);
