@@ -68,6 +68,14 @@ namespace Tests
             Assert.Matches(@"Účtenka č\. 1 [^\n]*\n[^=]*Káva  1   7\.90 20%\n[^=]*Platba 2: 8\.30 \(autorizácia " + (string)pay.Attribute("autorizacny_kod") + @"\)\nSPOLU: 8\.30", File.ReadAllText(outFile));
         }
 
+        [Fact]
+        public void SkSaleInCash_ChangeNotAPaymentNoPaymentIsCash_TextAfterSumLast() {
+            Send("<blocek><polozka nazov=\"Káva\" cena=\"6.86\" dph=\"20\" /><suma /><hotovost>7.00</hotovost><vydavok>0.14</vydavok><text>Ďakujeme</text></blocek>");
+            Send("<blocek><polozka nazov=\"Čaj\" cena=\"4.35\" dph=\"20\" /></blocek>");
+            Assert.Contains("Platba 0: 7.00\nSPOLU: 6.86\nVydané: 0.14\nĎakujeme\n", File.ReadAllText(outFile));
+            Assert.Contains("Platba 0: 4.35\nSPOLU: 4.35\n", File.ReadAllText(outFile));
+        }
+
         [Theory]
         [InlineData("UZAVIERKA_X", "", "UZAVIERKA_X")]
         [InlineData("UZAVIERKA_Z", "", "UZAVIERKA_Z;1")]

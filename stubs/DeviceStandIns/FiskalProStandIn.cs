@@ -7,6 +7,8 @@
 // State: the bill counter (number of the last fiscal bill), document and report counters, day totals, the open
 // document, device clock offset, drawer (open 5 s after a pulse), display, test mode. Each finished document
 // (bill, copy, reports, cash in/out, card slip, cancelled bill) is appended as text to the out file.
+// A fiscal bill closes (KONIEC) only when its payments cover its total (else 0F, the bill stays open); the overpaid part is
+// change, taken from the cash (the day's cash counts what was kept); TEXT after a payment prints below the total.
 // RULE: a card payment (KARTA) gets 10 at once, then after Delay ms: an amount whose cents are 13 (e.g. 3.13) is
 // declined ("Zamietnuté bankou (05);" 0F); every other amount is approved (code;card;brand;terminal;transaction; 12).
 // BadXor (--bad-xor): every reply frame carries a wrong XOR, so the host must report error 902.
@@ -34,9 +36,9 @@ namespace DeviceStandIns
         volatile bool running;
         TimeSpan clockOffset;
         DateTime drawerUntil;
-        List<string> doc;
-        bool docFiscal;
-        decimal docTotal, dayTotal, dayCash;
+        List<string> doc, footer;
+        bool docFiscal, docPaying;
+        decimal docTotal, docPaid, docCash, dayTotal, dayCash;
         string lastDoc;
         int docNo, reportNo, transactionNo;
         readonly char[] display = new string(' ', 40).ToCharArray();
@@ -124,7 +126,9 @@ namespace DeviceStandIns
                 case "DOKLAD":
                     if (open) return new[] { notAllowed };
                     docFiscal = f[1] == "1";
-                    docTotal = 0;
+                    docTotal = docPaid = docCash = 0;
+                    docPaying = false;
+                    footer = new List<string>();
                     doc = new List<string> { f[2] == "1" ? "ÚHRADA FAKTÚRY" : docFiscal ? "POKLADNIČNÝ DOKLAD" : "NEFIŠKÁLNY DOKLAD" };
                     return new[] { ok };
                 case "POLOZKA":
@@ -136,17 +140,26 @@ namespace DeviceStandIns
                     return new[] { ok };
                 case "TEXT":
                     if (!open) return new[] { notAllowed };
-                    doc.Add(f[1]);
+                    (docPaying ? footer : doc).Add(f[1]);
                     return new[] { ok };
                 case "PLATBA":
                     if (!open || !docFiscal) return new[] { notAllowed };
-                    if (f[1] == "0") dayCash += Dec(f[2]);
+                    docPaying = true;
+                    docPaid += Dec(f[2]);
+                    if (f[1] == "0") docCash += Dec(f[2]);
                     doc.Add($"Platba {f[1]}: {Money(Dec(f[2]))}" + (f.Length > 3 && f[3] != "" ? " (autorizácia " + f[3] + ")" : ""));
                     return new[] { ok };
                 case "KONIEC":
                     if (!open) return new[] { notAllowed };
+                    if (docFiscal && docPaid < docTotal) return new[] { new[] { PayError } };
                     int no = docFiscal ? ++LastBillNo : ++docNo;
-                    if (docFiscal) { dayTotal += docTotal; doc.Add("SPOLU: " + Money(docTotal)); }
+                    if (docFiscal) {
+                        dayTotal += docTotal;
+                        dayCash += docCash - (docPaid - docTotal);
+                        doc.Add("SPOLU: " + Money(docTotal));
+                        if (docPaid > docTotal) doc.Add("Vydané: " + Money(docPaid - docTotal));
+                        doc.AddRange(footer);
+                    }
                     doc.Insert(0, $"=== {(docFiscal ? "Účtenka" : "Doklad")} č. {no}  {Now:dd.MM.yyyy HH:mm:ss} ===");
                     Write(lastDoc = string.Join("\n", doc));
                     doc = null;

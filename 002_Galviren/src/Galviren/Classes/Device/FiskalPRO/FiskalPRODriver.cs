@@ -272,10 +272,12 @@ namespace Galviren.Classes.Device.FiskalPRO
             return Run(() =>
             {
                 ShowProgressMethod(10);
-                var payments = bill.Payments.Where(x => x.MediumOfPayment != MediumOfPayment.None).ToList();
+                var payments = bill.Payments.Where(x => x.MediumOfPayment != MediumOfPayment.None && x.MediumOfPayment != MediumOfPayment.CashBack).ToList();
                 decimal total = bill.TotalInfo.Total ?? 0;
-                if (!bill.NonFiscal && Config.DeniedTotalPriceWithPaymentsDiff2 && payments.Count > 0
-                    && Math.Abs(payments.Where(x => x.MediumOfPayment != MediumOfPayment.CashBack).Sum(x => x.PaymentValue)) < Math.Abs(total))
+                if (payments.Count == 0)
+                    payments.Add(new Bill.Payment(MediumOfPayment.Cash, total, bill.CurrencySymbol));
+                if (!bill.NonFiscal && Config.DeniedTotalPriceWithPaymentsDiff2
+                    && Math.Abs(payments.Sum(x => x.PaymentValue)) < Math.Abs(total))
                     throw new MessageException(string.Format("Súčet platieb je menší ako suma účtenky {0:0.00}.", total));
 
                 // Platba kartou na termináli zariadenia pred tlačou účtenky.
@@ -303,9 +305,10 @@ namespace Galviren.Classes.Device.FiskalPRO
                         LowNonFiscalLines(bill);
                     else
                     {
-                        LowItems(bill);
+                        var footer = LowItems(bill);
                         foreach (var p in payments)
                             Exec("PLATBA", 0, (int)p.MediumOfPayment, p.PaymentValue, p.MediumOfPayment == MediumOfPayment.CreditCard ? bill.PayData?.autorizacny_kod : null);
+                        footer.ForEach(LowText);
                     }
                     string[] end = Exec("KONIEC", 2);
                     bill.NewBillNo = ToInt(end[0]);
@@ -330,16 +333,21 @@ namespace Galviren.Classes.Device.FiskalPRO
 
         /// <summary>
         /// Položky fiškálnej účtenky; zľava podľa nastavenia ako položka, ako text alebo len v cene (na konci, ak DiscountPrintAtEnd).
+        /// Vráti texty za &lt;suma/&gt;, ktoré sa tlačia až za platbami.
         /// </summary>
-        private void LowItems(Bill bill)
+        private List<string> LowItems(Bill bill)
         {
             var atEnd = new List<Action>();
+            var footer = new List<string>();
+            bool afterTotal = false;
             foreach (var item in bill.BillItems.Where(x => x != null))
             {
+                afterTotal |= item.ItemType == ItemType.TotalSumar;
+                Action<string> lowText = afterTotal ? (Action<string>)footer.Add : LowText;
                 if (item.ItemType == ItemType.TextItem)
-                    LowText(item.Name);
+                    lowText(item.Name);
                 else if (item.ItemType == ItemType.SeparatorItem)
-                    LowText(new string('-', 32));
+                    lowText(new string('-', 32));
                 if (item.ItemType != ItemType.Normal)
                     continue;
 
@@ -366,6 +374,7 @@ namespace Galviren.Classes.Device.FiskalPRO
                     send();
             }
             atEnd.ForEach(x => x());
+            return footer;
         }
 
         private void LowNonFiscalLines(Bill bill)
