@@ -65,14 +65,14 @@ namespace Tests
 
         [Fact]
         public void SaleOfThreeItemsAndDayReport_PrintedWithBillNumber() {
-            var sale = Drop("blocek[1].xout", string.Format(Sale, "<kredit>5.00</kredit><hotovost>6.00</hotovost><vydavok>0.66</vydavok>")).Single();
+            var sale = Drop("blocek[1].xout", string.Format(Sale, "<suma/><kredit>5.00</kredit><hotovost>6.00</hotovost><vydavok>0.66</vydavok><text>Ďakujeme</text>")).Single();
             Assert.Equal("false", sale.Element("chyba").Value);
             Assert.Equal("1", sale.Element("cisloUctenky").Value);
             var z = Drop("z.xcmd", "<blocek kodZariadenia=\"FP\"><prikaz>UZAVIERKA_Z</prikaz></blocek>").Single();
             Assert.Equal("false", z.Element("chyba").Value);
             Assert.Contains("FISKÁLNY DOKLAD č. 1\nRožok", Printed);
             Assert.Contains("  Aplikovaná zľava         -0.22 10%", Printed);
-            Assert.Contains("Vydané                          0.66\n", Printed);
+            Assert.Matches("Vydané +0.66\n(DPH .*\n)+Ďakujeme\nDoklad č. 1 ", Printed);
             Assert.Contains("DENNÁ UZÁVIERKA č. 1", Printed);
             Assert.Contains("Obrat                          10.34\n", Printed);
         }

@@ -4,9 +4,11 @@
 // counters, the day totals per VAT rate and per payment, the money in the drawer per payment, the journal of closed bills
 // (copies, interval reports, journal space), its clock (TIME shifts it), the display (2 x 20) and an inspection request
 // (--inspection). Each printed document (bill, copy, reports, cash in/out, non-fiscal text, cancelled document) is appended
-// to <out-file>, followed by a line of '='. Rules: a fiscal bill closes only when paid in full, change comes only from cash;
+// to <out-file>, followed by a line of '='. Rules: a fiscal bill closes only when paid in full, change comes only from cash
+// (the day totals and the drawer count the cash kept); text after a payment prints below the totals and VAT lines;
 // ITEM, DISCOUNT and PAY only in a fiscal bill; no reports, time setting or cash in/out while a document is open;
-// cash out only up to what the drawer holds; no copy before the first bill.
+// cash out only up to what the drawer holds; no copy before the first bill; with the paper out (--no-paper) every
+// printing command is refused (ERR;9).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -39,7 +41,7 @@ namespace DeviceStandIns
 
         // the open document: 0 none, 1 fiscal, 2 non-fiscal
         int mode, trailer;
-        List<string> lines;
+        List<string> lines, footer;
         Dictionary<decimal, decimal> vat;
         Dictionary<int, decimal> paid;
         decimal total;
@@ -85,7 +87,10 @@ namespace DeviceStandIns
         void NoDocument() { if (mode != 0) throw new PegasError(3, "Doklad je otvorený"); }
         void Fiscal() { if (mode != 1) throw new PegasError(mode == 0 ? 4 : 6, mode == 0 ? "Doklad nie je otvorený" : "Príkaz len pre fiškálny doklad"); }
 
+        static readonly string[] Printing = { "OPEN", "ITEM", "DISCOUNT", "TEXT", "PAY", "CLOSE", "XREPORT", "ZREPORT", "COPY", "CASHIN", "CASHOUT", "INTERVAL" };
+
         string Execute(string cmd, string[] a) {
+            if (PaperOut && Printing.Contains(cmd)) throw new PegasError(9, "Došiel papier");
             switch (cmd) {
                 case "VERSION": return "Pegas FM06;protokol 1.0";
                 case "STATUS": return string.Join(";", Now.ToString(DateFormat, Inv), PaperOut ? 1 : 0, Inspection ? 1 : 0, mode != 0 ? 1 : 0);
@@ -96,6 +101,7 @@ namespace DeviceStandIns
                     if (newMode != 1 && newMode != 2) throw new PegasError(2, "Neznámy mód dokladu");
                     mode = newMode;
                     lines = new List<string>();
+                    footer = new List<string>();
                     if (header > 0) lines.Add("[logo " + header + "]");
                     lines.Add(mode == 1 ? "FISKÁLNY DOKLAD č. " + (BillNo + 1) : "NEFISKÁLNY DOKLAD");
                     vat = new Dictionary<decimal, decimal>();
@@ -122,7 +128,7 @@ namespace DeviceStandIns
                 }
                 case "TEXT":
                     if (mode == 0) throw new PegasError(4, "Doklad nie je otvorený");
-                    lines.Add((a[0] == "0" ? "" : "[" + a[0] + "] ") + string.Join(";", a.Skip(1)));
+                    (paid.Count > 0 ? footer : lines).Add((a[0] == "0" ? "" : "[" + a[0] + "] ") + string.Join(";", a.Skip(1)));
                     return null;
                 case "PAY":
                     Fiscal();
@@ -215,10 +221,11 @@ namespace DeviceStandIns
                 decimal net = Math.Round(v.Value / (1 + v.Key / 100), 2, MidpointRounding.AwayFromZero);
                 lines.Add(Cols("DPH " + v.Key.ToString("0.##", Inv) + "% základ " + Money(net), "daň " + Money(v.Value - net)));
             }
+            lines.AddRange(footer);
             BillNo++;
             lines.Add(Cols("Doklad č. " + BillNo, now.ToString(DateFormat, Inv)));
             foreach (var v in vat) Add(dayVat, v.Key, v.Value);
-            foreach (var p in paid) { Add(dayPaid, p.Key, p.Value); Add(drawer, p.Key, p.Key == 0 ? p.Value - change : p.Value); }
+            foreach (var p in paid) { decimal kept = p.Key == 0 ? p.Value - change : p.Value; Add(dayPaid, p.Key, kept); Add(drawer, p.Key, kept); }
             dayBills++;
             journal.Add(new Closed { No = BillNo, Date = now, Total = total, Vat = vat, Lines = lines });
             journalLines += lines.Count;

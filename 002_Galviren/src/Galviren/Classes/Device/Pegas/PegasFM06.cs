@@ -206,15 +206,23 @@ namespace Galviren.Classes.Device.Pegas
             {
                 var atEnd = new Dictionary<decimal, decimal>();
                 var items = bill.BillItems.Where(x => x != null).ToList();
+                // Texty za <suma/> sa tlačia až za súčtom a platidlami.
+                var footer = new List<BillItem>();
+                bool afterTotal = false;
                 for (int i = 0; i < items.Count; i++)
                 {
-                    SendItem(items[i], atEnd);
+                    afterTotal |= items[i].ItemType == ItemType.TotalSumar;
+                    if (afterTotal && items[i].ItemType != ItemType.Normal)
+                        footer.Add(items[i]);
+                    else
+                        SendItem(items[i], atEnd);
                     ShowProgressMethod(10 + 75 * (i + 1) / items.Count);
                 }
                 foreach (var d in atEnd.Where(x => x.Value != 0))
                     Send(0, false, "DISCOUNT", Config.DiscountText.Trim(), -d.Value, d.Key);
                 foreach (var p in payments)
                     Send(0, false, "PAY", (int)p.MediumOfPayment, p.PaymentValue);
+                footer.ForEach(x => SendItem(x, atEnd));
             });
             bill.NewBillNo = int.Parse(closed[0], Inv);
             bill.NewBillSaleDate = ParseDate(closed[1]);
