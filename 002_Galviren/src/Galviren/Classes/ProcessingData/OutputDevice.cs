@@ -1284,6 +1284,7 @@ namespace Galviren.Classes.ProcessingData
                 }
                 // Assumes the driver is EETOnline. For any other driver the cast gives null and
                 // the call throws, which is then handled in the catch below.
+                if (OutputDriver == null) CreateDevice();
                 EETData eetAnswer = (this.OutputDriver as EETOnline).SendEETData(cmd.EETData, false);
                 // A null or 0 ErrorType means success.
                 if (eetAnswer.ErrorType == null || eetAnswer.ErrorType == 0)
