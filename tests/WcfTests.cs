@@ -89,6 +89,22 @@ namespace Tests
             Assert.Equal(new[] { "FP1", "POS1" }, ((POSServerDevice)client.OutputDriver).ServerDevicesStates.Select(x => x.DeviceCodes.Single()));
         }
 
+        // The device test (as from the menu) connected, then server A restarted: the sale during the outage fails, the next
+        // one connects anew.
+        [Fact]
+        public void ServerRestarted_NextSaleConnectsAnew() {
+            int port = FreePort();
+            OutputDevice client = Start(port, port, "127.0.0.1");
+            WCFServer server = GlobalGalviren.ServerManager.AllServers.OfType<WCFServer>().Single();
+            Func<bool> sale = () => { client.SendBill(Bill.BillFromXml(Sale), out bool ok, ListeningServerType.FileServer); return ok; };
+            Assert.True(client.TestDeviceReady(false, true));
+            server.StopLisening();
+            Assert.False(sale());
+            server.StartLisening();
+            Assert.True(sale());
+            Assert.Equal(1, printer.LastBillNo);
+        }
+
         [Fact]
         public void ServerNotListening_SaleAndCommandsAnswerItsNotReachable() {
             OutputDevice client = Start(FreePort(), FreePort(), "127.0.0.1");

@@ -224,7 +224,12 @@ namespace Galviren.Classes.Device.ServerService {
 
 			// Outcome is read from OutputDevice.DeviceState after the call, not from a return
 			// value; a device that is not connected or not ready raises that state's event text.
-			POSClient.TestDevice(xmlTask, (ServerDeviceCodes != null && ServerDeviceCodes.Count > 0) ? ServerDeviceCodes.FirstOrDefault() : null);
+			POSClient client = POSClient;
+			try {
+				client.TestDevice(xmlTask, (ServerDeviceCodes != null && ServerDeviceCodes.Count > 0) ? ServerDeviceCodes.FirstOrDefault() : null);
+			} finally {
+				client.Close();
+			}
 			if (OutputDevice.DeviceState.DeviceConnected && OutputDevice.DeviceState.DeviceReadyToSale) return true;
 			throw new MessageException(OutputDevice.DeviceState.EventText, OutputDevice.DeviceState.EventType);
 		}
@@ -386,11 +391,14 @@ namespace Galviren.Classes.Device.ServerService {
 				xmlTask.ShowProgress = GlobalGalviren.ServerManager.JobQueue.ActiveItem.Item.ShowProgress;
 			}
 
-			POSServerAnswer[] posServerAnswer = POSClient.SendXml(xmlTask, showMessage, throwEx);
-			// The connection is closed after every command; the next POSClient access finds it
-			// closed and builds a new client.
-			POSClient.Close();
-			return posServerAnswer;
+			// The connection is closed after every command, also a failed one; the next POSClient
+			// access finds it closed and builds a new client.
+			POSClient client = POSClient;
+			try {
+				return client.SendXml(xmlTask, showMessage, throwEx);
+			} finally {
+				client.Close();
+			}
 		}
 		#endregion // POSServerAnswer SendCommand(String command,Boolean showMessage,Boolean throwEx)
 		#region ShowProgressMethod(int progress)
