@@ -60,6 +60,19 @@ namespace Tests
         }
 
         [Fact]
+        public void SendSync_TwelveInARow_EachPrintedAndAnsweredWithoutStalling() {
+            ec.Initialize(ConfigXml);
+            for (int i = 10; i < 22; i++) {
+                var sw = System.Diagnostics.Stopwatch.StartNew();
+                ec.SendSync(Bill("PS-" + i));
+                Assert.InRange(sw.Elapsed.TotalSeconds, 0, 4);
+                Assert.Equal("PS-" + i, XDocument.Parse(ec.Answer).Root.Element("doklad").Element("cislo").Value);
+            }
+            for (int i = 0; i < 100 && !File.ReadAllText(dir + "/out.txt").Contains("PS-21"); i++) Thread.Sleep(50);
+            Assert.All(Enumerable.Range(10, 12), i => Assert.Contains("PS-" + i, File.ReadAllText(dir + "/out.txt")));
+        }
+
+        [Fact]
         public void SendAsync_TwoBillsAndDisplayCommands_AnswersInOrderAndTheQueuedDisplayCommandDropped() {
             var idents = new List<string>();
             ec.AsyncAnswerEvent += (ident, task, xml) => { lock (idents) idents.Add(ident); };

@@ -1330,6 +1330,7 @@ namespace JalbeTia
             {
                 while (true)
                 {
+                    bool worked = false;
                     try
                     {
                         ars.WaitOne();
@@ -1345,6 +1346,7 @@ namespace JalbeTia
                             // loop changes i, so it always reads the head of the list.
                             while (Xmls.Count > 0)
                             {
+                                worked = true;
                                 EmbeddedXmlTask ECtask = null;
                                 EmbeddedXmlTask ECtaskNext = null;
                                 lock (xmlsLock)
@@ -1578,8 +1580,9 @@ namespace JalbeTia
                     finally
                     {
                         // A synchronous task owns the shared progress form while it runs, so the
-                        // worker closes the form only when no synchronous task is in progress.
-                        if (!syncXmlTaskIsProcessing)
+                        // worker closes the form only after tasks of its own and when no
+                        // synchronous task is in progress (an empty wake-up leaves the form alone).
+                        if (worked && !syncXmlTaskIsProcessing)
                         {
                             try
                             {
