@@ -1,6 +1,9 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
 
 namespace Tools.Sys
 {
@@ -23,7 +26,11 @@ namespace Tools.Sys
             if (currentProcess == null)
                 return null;
 
-            foreach (Process p in Process.GetProcessesByName(currentProcess.ProcessName))
+            Process[] processes = Process.GetProcessesByName(currentProcess.ProcessName);
+            // Under Mono other copies are listed under the runtime's name; their command line names the exe.
+            if (File.Exists("/proc/self/cmdline"))
+                processes = Process.GetProcessesByName(Path.GetFileName(currentProcess.MainModule.FileName)).Where(RunsThisExe).ToArray();
+            foreach (Process p in processes)
             {
                 // Matching on the full module path as well as the name keeps a different program
                 // with the same process name from being picked; the Id check skips the caller
@@ -34,6 +41,12 @@ namespace Tools.Sys
                 }
             }
             return null;
+        }
+
+        private static bool RunsThisExe(Process process)
+        {
+            try { return File.ReadAllText("/proc/" + process.Id + "/cmdline").Split('\0').Skip(1).Any(x => Path.GetFileName(x) == Path.GetFileName(Assembly.GetEntryAssembly().Location)); }
+            catch (IOException) { return false; }
         }
 
         public static bool FocusRunningProcess(Process process)

@@ -9,9 +9,6 @@ using Galviren.Core;
 using Galviren.Dataset;
 using Galviren.Forms2;
 using System.Diagnostics;
-using System.IO;
-using System.Linq;
-using System.Reflection;
 
 namespace Galviren
 {
@@ -91,34 +88,14 @@ namespace Galviren
 
         public static Process RunningInstance()
         {
-            Process current = Process.GetCurrentProcess();
-            Process[] processes = Process.GetProcessesByName(current.ProcessName);
-            // Under Mono other instances are listed under the runtime's name; their command line names the exe.
-            if (File.Exists("/proc/self/cmdline"))
-                processes = Process.GetProcessesByName(Path.GetFileName(current.MainModule.FileName)).Where(RunsThisExe).ToArray();
-
-            foreach (Process process in processes)
+            try
             {
-                if (process.Id != current.Id)
-                {
-                    try
-                    {
-                        if (process.MainModule.FileName == current.MainModule.FileName)
-                            return process;
-                    }
-                    catch (System.ComponentModel.Win32Exception)
-                    {
-                        throw new MessageException(Properties.Resources.ApplicationIsAlreadyRunning, TraceEventType.Information);
-                    }
-                }
+                return Tools.Sys.ProsessService.GetEqualProcess(Process.GetCurrentProcess());
             }
-            return null;
-        }
-
-        private static bool RunsThisExe(Process process)
-        {
-            try { return File.ReadAllText("/proc/" + process.Id + "/cmdline").Split('\0').Skip(1).Any(x => Path.GetFileName(x) == Path.GetFileName(Assembly.GetEntryAssembly().Location)); }
-            catch (IOException) { return false; }
+            catch (System.ComponentModel.Win32Exception)
+            {
+                throw new MessageException(Properties.Resources.ApplicationIsAlreadyRunning, TraceEventType.Information);
+            }
         }
 
         public static void HandleRunningInstance(Process instance)
