@@ -111,10 +111,10 @@ namespace Tests
         [Fact]
         public void BillWithItsCommandFile_RunTogether_OneAnswerFile_BothMoved() {
             Drop("blocek[30].xout", "<blocek kodZariadenia=\"TLAC1\"><polozka nazov=\"A\" cena=\"1\" dph=\"20\" /><suma /></blocek>");
-            Drop("blocek[30].xcmd", "<blocek kodZariadenia=\"TLAC1\"><prikaz>KONTROLA_STAVU</prikaz></blocek>");
+            Drop("blocek[30].xcmd", "<blocek kodZariadenia=\"TLAC1\"><prikaz predPredajom=\"true\">KONTROLA_STAVU</prikaz><prikaz>KONTROLA_STAVU</prikaz></blocek>");
             RunServer();
 
-            Assert.Equal(new[] { "PREDAJ", "KONTROLA_STAVU" }, Answer("blocek[30].xin").Elements("odpoved").Select(x => (string)x.Element("prikaz")));
+            Assert.Equal(new[] { "KONTROLA_STAVU", "PREDAJ", "KONTROLA_STAVU" }, Answer("blocek[30].xin").Elements("odpoved").Select(x => (string)x.Element("prikaz")));
             Assert.StartsWith("blocek[30].xcmd-", Moved(dir + "/ok", "blocek[30].xcmd"));
         }
 

@@ -91,7 +91,7 @@ namespace Tests
             Assert.Equal("100", answers[7].Element("textovyZurnal").Value);
             foreach (var text in new[] { "PRIEBEŽNÁ UZÁVIERKA (X)", "*** KÓPIA ***\nFISKÁLNY DOKLAD č. 1", "VKLAD", "VÝBER", "INTERVALOVÁ UZÁVIERKA", "Doklad č. 1 " })
                 Assert.Contains(text, Printed);
-            Assert.StartsWith("VITAJTE", pegas.DisplayText);
+            Assert.StartsWith("VITAJTE" + new string(' ', 13), pegas.DisplayText);
             Assert.StartsWith("OK;" + later.ToString("dd.MM.yyyy HH:mm"), pegas.Answer("STATUS"));
         }
 

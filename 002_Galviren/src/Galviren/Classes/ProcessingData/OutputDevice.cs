@@ -374,6 +374,7 @@ namespace Galviren.Classes.ProcessingData
                     }
                 }
                 GlobalGalviren.ServerManager.LogAction(Resources.BillPrintingStarted);
+                int answersBeforeSale = deviceBill.ReturnedAnswerCollection.Count;
                 bool sendBillRetVal = this.OutputDriver.SendBill(deviceBill);
                 sw.Stop();
                 TimeSpan sendBillTs = sw.Elapsed;
@@ -424,10 +425,11 @@ namespace Galviren.Classes.ProcessingData
                     sw.Stop();
                     sw.Start();
                     // A success answer carrying the date and number is added only when the caller
-                    // asked for an answer and the driver added nothing itself.
+                    // asked for an answer and the driver added nothing for the sale itself
+                    // (before-sale commands may already have answered).
                     if (deviceBill.RerutnAnswer)
                     {
-                        if (deviceBill.ReturnedAnswerCollection.Count == 0)
+                        if (deviceBill.ReturnedAnswerCollection.Count == answersBeforeSale)
                         {
                             deviceBill.ReturnedAnswerCollection.Add(new odpoved(Command.Sale, deviceBill.NewBillSaleDate, deviceBill.NewBillNo));
                         }

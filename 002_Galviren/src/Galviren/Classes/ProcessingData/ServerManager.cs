@@ -80,7 +80,7 @@ namespace Galviren.Classes.ProcessingData
             bool anyActive = AllServers.Any(x => x.IsActive);
             // Logged as the main list shows the servers: from their states, not from the config.
             bool anyRunning = AllServers.Any(x => x.IsActive && x.ServerState.ServerIsRunning);
-            string message = anyRunning ? Resources.ServerStarted : anyActive ? Resources.ServerStopped : Resources.ServerStoppedBecauseOfConfig;
+            string message = anyRunning ? Resources.ServerStarted : Resources.ServerStopped;
             LogAction(message);
             return new odpoved(Command.ServerStart, message, anyActive ? TraceEventType.Information : TraceEventType.Warning);
         }

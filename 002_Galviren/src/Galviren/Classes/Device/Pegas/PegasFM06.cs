@@ -402,7 +402,15 @@ namespace Galviren.Classes.Device.Pegas
             Display(c => c.DisplayRunDemo(), "DISPLAY", 1, (Config.DisplayDemoTextLine1 ?? "").PadRight(n).Substring(0, n) + Config.DisplayDemoTextLine2);
         }
 
-        public void DisplayText(int position, string text) { Display(c => c.DisplayText(position, text), "DISPLAY", position, text); }
+        /// <summary>
+        /// Text na pozíciu; zvyšok riadku, na ktorom text končí, sa vyplní medzerami.
+        /// </summary>
+        public void DisplayText(int position, string text)
+        {
+            int n = Config.DisplayLineLength;
+            text = text ?? "";
+            Display(c => c.DisplayText(position, text), "DISPLAY", position, text.PadRight((position + Math.Max(text.Length, 1) + n - 2) / n * n - position + 1));
+        }
 
         public void DisplayClear() { Display(c => c.DisplayClear(), "DISPLAYCLEAR"); }
 
