@@ -73,6 +73,23 @@ namespace Tests
         }
 
         [Fact]
+        public void SendSyncRightAfterSendAsyncWithProgress_BothAnsweredWithoutStallingAndNoWindowLeft() {
+            var idents = new List<string>();
+            ec.AsyncAnswerEvent += (ident, task, xml) => { lock (idents) idents.Add(ident); };
+            ec.Initialize(ConfigXml);
+            for (int i = 0; i < 40; i++) {
+                ec.SendAsync(Bill("PA-" + i), true);
+                var sw = System.Diagnostics.Stopwatch.StartNew();
+                ec.SendSync(Bill("PY-" + i));
+                Assert.InRange(sw.Elapsed.TotalSeconds, 0, 4);
+                Assert.Equal("PY-" + i, XDocument.Parse(ec.Answer).Root.Element("doklad").Element("cislo").Value);
+            }
+            for (int i = 0; i < 100 && (idents.Count < 40 || Application.OpenForms.OfType<Tools.Windows.Forms.InnerProgressForm2>().Any()); i++) Thread.Sleep(100);
+            Assert.Equal(Enumerable.Range(0, 40).Select(i => "PA-" + i), idents);
+            Assert.Empty(Application.OpenForms.OfType<Tools.Windows.Forms.InnerProgressForm2>());
+        }
+
+        [Fact]
         public void SendAsync_TwoBillsAndDisplayCommands_AnswersInOrderAndTheQueuedDisplayCommandDropped() {
             var idents = new List<string>();
             ec.AsyncAnswerEvent += (ident, task, xml) => { lock (idents) idents.Add(ident); };

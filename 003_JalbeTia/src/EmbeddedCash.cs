@@ -153,7 +153,11 @@ namespace JalbeTia
                     ProgressEventsAreRequested = false;
                     OnProgressStop(100, "Ukončenie...");
                 }
-                Tools.Windows.Forms.InnerProgress2.Progress.StopProgress();
+                // A synchronous task owns the shared progress form while it runs, so an async stop
+                // then leaves the form to it (the lock keeps SendSync from taking the form meanwhile).
+                lock (progressLock)
+                    if (!isAsync || !syncXmlTaskIsProcessing)
+                        Tools.Windows.Forms.InnerProgress2.Progress.StopProgress();
             }
             catch (Exception ex)
             {
@@ -750,6 +754,14 @@ namespace JalbeTia
             }
         }
         
+        private static object progressLock
+        {
+            get
+            {
+                return ClientStorage.GetItem(string.Format("{0}.{1}", nameof(EmbeddedCash), "progressLock"), () => new object());
+            }
+        }
+
         private static List<EmbeddedXmlTask> Xmls
         {
             get
@@ -1047,7 +1059,8 @@ namespace JalbeTia
             // false for the whole synchronous task, and the host receives no progress events while
             // it is blocked in this call.
             ProgressEventsAreRequested = false;
-            syncXmlTaskIsProcessing = true;
+            lock (progressLock)
+                syncXmlTaskIsProcessing = true;
 
             try
             {
@@ -1582,6 +1595,7 @@ namespace JalbeTia
                         // A synchronous task owns the shared progress form while it runs, so the
                         // worker closes the form only after tasks of its own and when no
                         // synchronous task is in progress (an empty wake-up leaves the form alone).
+                        lock (progressLock)
                         if (worked && !syncXmlTaskIsProcessing)
                         {
                             try

@@ -103,6 +103,7 @@ namespace Tools.Windows.Forms
         }
         #endregion
         internal Thread ProgressThread { get; set; }
+        readonly object startLock = new object();
         internal InnerProgressForm2 frmProgress = new InnerProgressForm2();
         public InnerProgressForm2 ProgressForm
         {
@@ -162,6 +163,9 @@ namespace Tools.Windows.Forms
         /// <param name="showProgressForm">if set to <c>true</c> [show progress form].</param>
         public void StartProgress(bool activateForm, bool showProgressForm)
         {
+            // Two callers (the embedded worker and a synchronous call) must not both find no form
+            // shown and both start one: the second waits here and then finds the first one's form.
+            lock (startLock)
             try
             {
                 // Drops any events still queued from a previous run before this run starts.
