@@ -70,10 +70,18 @@ namespace Galviren.Classes.Device.Display
                 throw new MessageException(string.Format("Pozícia na displeji {0} je mimo 1 až {1}.", position, Positions));
             text = text ?? "";
             text = text.Substring(0, Math.Min(text.Length, Positions - position + 1));
-            text = text.PadRight((position + Math.Max(text.Length, 1) + LineLength - 2) / LineLength * LineLength - position + 1);
+            text = PadToLineEnd(text, position, LineLength);
             var data = new List<byte> { US, (byte)'$', (byte)((position - 1) % LineLength + 1), (byte)((position - 1) / LineLength + 1) };
             data.AddRange(CashPrinter.CashPrinter.ConvertToPrintText(text, CashPrinterTextConvertType.Ascii, null));
             return data;
+        }
+
+        /// <summary>
+        /// Text od pozície (lineárne od 1) doplnený medzerami do konca riadku, na ktorom končí.
+        /// </summary>
+        internal static string PadToLineEnd(string text, int position, int lineLength)
+        {
+            return text.PadRight((position + Math.Max(text.Length, 1) + lineLength - 2) / lineLength * lineLength - position + 1);
         }
 
         public void LowVFDRunDemo(VFD650DisplayLayer layer, VFD650DisplayMode mode)

@@ -405,12 +405,7 @@ namespace Galviren.Classes.Device.Pegas
         /// <summary>
         /// Text na pozíciu; zvyšok riadku, na ktorom text končí, sa vyplní medzerami.
         /// </summary>
-        public void DisplayText(int position, string text)
-        {
-            int n = Config.DisplayLineLength;
-            text = text ?? "";
-            Display(c => c.DisplayText(position, text), "DISPLAY", position, text.PadRight((position + Math.Max(text.Length, 1) + n - 2) / n * n - position + 1));
-        }
+        public void DisplayText(int position, string text) { Display(c => c.DisplayText(position, text), "DISPLAY", position, Galviren.Classes.Device.Display.Display.PadToLineEnd(text ?? "", position, Config.DisplayLineLength)); }
 
         public void DisplayClear() { Display(c => c.DisplayClear(), "DISPLAYCLEAR"); }
 
