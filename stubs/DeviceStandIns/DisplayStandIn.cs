@@ -28,6 +28,7 @@ namespace DeviceStandIns
         List<int> demoLayers;
         int demoStep;
         FileStream stream;
+        bool stopped;
 
         public DisplayStandIn(string outFile) { this.outFile = outFile; }
 
@@ -45,12 +46,13 @@ namespace DeviceStandIns
         }
 
         public void Stop() {
-            lock (sync) StopDemo();
+            lock (sync) { StopDemo(); stopped = true; }
             stream?.Dispose();
         }
 
         public void Feed(byte[] data, int count) {
             lock (sync) {
+                if (stopped) return;
                 StopDemo();
                 pending.AddRange(data.Take(count));
                 int p = 0, need;
