@@ -34,7 +34,7 @@ namespace DeviceStandIns
             Link.Run(() => { using (var fs = Link.Open(ptyPath, FileAccess.ReadWrite)) Serve(fs); });
         }
 
-        public void Stop() { running = false; listener?.Stop(); }
+        public void Stop() { lock (sync) running = false; listener?.Stop(); }
 
         void Serve(Stream s) {
             var parser = new EscPosParser();
@@ -44,6 +44,7 @@ namespace DeviceStandIns
                 string text;
                 List<int> queries;
                 lock (sync) {
+                    if (!running) break;
                     text = parser.Feed(buf, n, out queries);
                     File.AppendAllText(outFile, text, new UTF8Encoding(false));
                 }
