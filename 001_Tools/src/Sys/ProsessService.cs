@@ -26,10 +26,10 @@ namespace Tools.Sys
             if (currentProcess == null)
                 return null;
 
-            Process[] processes = Process.GetProcessesByName(currentProcess.ProcessName);
             // Under Mono other copies are listed under the runtime's name; their command line names the exe.
-            if (File.Exists("/proc/self/cmdline"))
-                processes = Process.GetProcessesByName(Path.GetFileName(currentProcess.MainModule.FileName)).Where(RunsThisExe).ToArray();
+            Process[] processes = File.Exists("/proc/self/cmdline")
+                ? Process.GetProcessesByName(Path.GetFileName(currentProcess.MainModule.FileName)).Where(RunsThisExe).ToArray()
+                : Process.GetProcessesByName(currentProcess.ProcessName);
             foreach (Process p in processes)
             {
                 // Matching on the full module path as well as the name keeps a different program
