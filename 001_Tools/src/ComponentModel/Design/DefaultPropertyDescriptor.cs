@@ -102,7 +102,7 @@ namespace Tools.ComponentModel.Design
             }
             // Other values go through Convert.ChangeType, e.g. the string "42" into an int
             // property. If conversion fails, the value keeps its type.
-            if (prop.PropertyType != value.GetType())
+            if (value != null && !prop.PropertyType.IsInstanceOfType(value))
             {
                 try
                 {
@@ -110,9 +110,9 @@ namespace Tools.ComponentModel.Design
                 }
                 catch (Exception ex) { }
             }
-            // Only a value of exactly the property type is stored. Anything else is dropped
-            // without an error and raises no ValueChanged.
-            if (prop.PropertyType == value.GetType())
+            // Only null or a value assignable to the property type is stored. Anything else is
+            // dropped without an error and raises no ValueChanged.
+            if (value == null || prop.PropertyType.IsInstanceOfType(value))
             {
                 prop.SetValue(component, value, null);
                 OnValueChanged(component, EventArgs.Empty);
