@@ -141,7 +141,7 @@ namespace Tools.ComponentModel.Design
                     }
                     else
                     {
-                        globalizedProps.Add(new DefaultPropertyDescriptor(descriptor.PropertyType.GetProperty(descriptor.Name), this));
+                        globalizedProps.Add(new DefaultPropertyDescriptor(descriptor.ComponentType.GetProperty(descriptor.Name), this));
                     }
                 }
             }
