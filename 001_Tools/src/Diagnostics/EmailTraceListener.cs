@@ -101,9 +101,9 @@ namespace Tools.Diagnostics
 					int indexBegin = initialize.IndexOf('\'',isProp);
 					int indexEnd = initialize.IndexOf('\'',indexBegin+1);
 					string currValue = initialize.Substring(indexBegin+1,indexEnd-indexBegin-1);
-					// Values are always strings. A property of another type, such as MailPriority,
-					// makes SetValue throw, and that exception escapes the constructor.
-					currProp.SetValue(this,currValue,null);
+					// Values are strings; an enum property such as MailPriority is parsed by name.
+					// A property of another type makes SetValue throw, and that exception escapes the constructor.
+					currProp.SetValue(this,currProp.PropertyType.IsEnum ? Enum.Parse(currProp.PropertyType,currValue,true) : currValue,null);
 				}
 			}
 		}
@@ -170,8 +170,8 @@ namespace Tools.Diagnostics
 
 		public override void TraceEvent(TraceEventCache eventCache, string source, TraceEventType eventType, int id, string format, params object[] args)
 		{
-			// The format string is not applied; only the args are rendered into the body.
-			SendMail(eventCache,source,eventType,"Udalosť: "+eventType.ToString(),id,args);
+			// The format string is applied to the args to build the message.
+			SendMail(eventCache,source,eventType,args != null ? String.Format(format,args) : format,id,null);
 		}
 
 		public override void TraceEvent(TraceEventCache eventCache, string source, TraceEventType eventType, int id, string message)
@@ -225,10 +225,9 @@ namespace Tools.Diagnostics
 			}
 			else if(o != null && o.Length > 0)
 			{
-				// A null first element throws here. Unlike the obj branch, this is not caught
-				// locally, so it escapes to the caller.
-				subject += o[0].ToString();
-				objMsg += o[0].ToString();
+				// A null first element renders as an empty string.
+				subject += Convert.ToString(o[0]);
+				objMsg += Convert.ToString(o[0]);
 			}
 			objMsg += "\nId = "+id;
 			objMsg += "\n\n";
