@@ -122,7 +122,7 @@ namespace Tools.EET
 				if (webResult.ResultException != null)
 					errorText = webResult.ResultException.Message;
 				else
-					if (webResult.ResultSOAP.SOAPFault != null && !String.IsNullOrEmpty(webResult.ResultSOAP.SOAPFault.FaultMessage))
+					if (webResult.ResultSOAP != null && webResult.ResultSOAP.SOAPFault != null && !String.IsNullOrEmpty(webResult.ResultSOAP.SOAPFault.FaultMessage))
 						errorText = webResult.ResultSOAP.SOAPFault.FaultMessage;
 					else if (!String.IsNullOrEmpty(webResult.ResultMessage))
 						errorText = webResult.ResultMessage;
