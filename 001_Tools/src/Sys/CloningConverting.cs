@@ -108,7 +108,10 @@ namespace Tools.Sys
 
             foreach (PropertyInfo pinf in retType.GetProperties(BindingFlags.Instance | BindingFlags.Public))
             {
-                var v = pinf.GetValue(obj, null);
+                PropertyInfo srcPinf = obj.GetType().GetProperty(pinf.Name, BindingFlags.Instance | BindingFlags.Public);
+                if (srcPinf == null)
+                    continue;
+                var v = srcPinf.GetValue(obj, null);
                 // Properties whose values are not cloneable, such as value types boxed as
                 // non-cloneable, are set to null, not copied.
                 pinf.SetValue(newObj, v is ICloneable ? (v as ICloneable).Clone() : null, null);
