@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Diagnostics;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -35,9 +36,16 @@ namespace Tools.Sys
                 // Matching on the full module path as well as the name keeps a different program
                 // with the same process name from being picked; the Id check skips the caller
                 // itself.
-                if (p.Id != currentProcess.Id && p.MainModule.FileName == currentProcess.MainModule.FileName)
+                try
                 {
-                    return p;
+                    if (p.Id != currentProcess.Id && p.MainModule.FileName == currentProcess.MainModule.FileName)
+                    {
+                        return p;
+                    }
+                }
+                catch (Win32Exception)
+                {
+                    // The module of a process owned by another user or session cannot be read; skip it.
                 }
             }
             return null;
