@@ -386,11 +386,15 @@ namespace Tools
         /// <param name="recommendedSizeKB">Odporúčaná veľkosť pri nesprávnom nastavení. Default vel. je 5120 KB pri hodnote is null.</param>
         public static string CheckEventLogSettings(bool throwEx, bool tryChangeIfDoesNot, string sourceForInfo, bool writeInfoThroughTrace, bool writeInfoThroughEventStream, int? minSizeKB, int? recommendedSizeKB, string eventLogName)
         {
-            // A null recommendedSizeKB becomes 5120 KB. minSizeKB is accepted here but nothing
-            // below reads it.
+            // A null recommendedSizeKB becomes 5120 KB and a null minSizeKB becomes 2000 KB.
             if (! recommendedSizeKB.HasValue)
             {
                 recommendedSizeKB = 5120;
+            }
+
+            if (! minSizeKB.HasValue)
+            {
+                minSizeKB = 2000;
             }
 
             string exStr = "";
@@ -419,14 +423,14 @@ namespace Tools
                         string add = String.Format(" (Loaded state = {0}, Minimum retention days = {1}, Log size = {2}KB)", eventLog.OverflowAction.ToString(), eventLog.MinimumRetentionDays, eventLog.MaximumKilobytes);
                         try
                         {
-                            // When changes are allowed, the size is set to the recommended value
-                            // without checking the current size. A failure lands in the catch
+                            // When changes are allowed, a size below minSizeKB is set to the
+                            // recommended value. A failure lands in the catch
                             // below and is reported only as a warning.
-                            if (tryChangeIfDoesNot)
+                            if (tryChangeIfDoesNot && eventLog.MaximumKilobytes < minSizeKB.Value)
                             {
                                 eventLog.MaximumKilobytes = recommendedSizeKB.Value;
                             }
-                            else if (eventLog.OverflowAction == System.Diagnostics.OverflowAction.OverwriteAsNeeded)
+                            else if (eventLog.MaximumKilobytes < minSizeKB.Value)
                             {
                                 exStr = errClean;
 
@@ -453,6 +457,10 @@ namespace Tools
                                     return exStr;
                                 }
                             }
+                        }
+                        catch (TraceS.EventLogControlOverflowException)
+                        {
+                            throw;
                         }
                         catch (Exception ex)
                         {
