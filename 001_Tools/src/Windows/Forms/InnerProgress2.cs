@@ -169,7 +169,7 @@ namespace Tools.Windows.Forms
             try
             {
                 // Drops any events still queued from a previous run before this run starts.
-                ProrgressThreadDataQueue.Clear();
+                lock (thr2Initialize) ProrgressThreadDataQueue.Clear();
                 ShowProgressForm = showProgressForm;
                 // A second start while the form is already alive and shown only writes a trace
                 // entry. No new thread is created and no start event is raised.
@@ -225,7 +225,7 @@ namespace Tools.Windows.Forms
             {
                 if (RunEventsInSameThread == false)
                 {
-                    ProrgressThreadDataQueue.Enqueue(new ProrgressThreadData() { StartProgressEventArgs = e });
+                    lock (thr2Initialize) ProrgressThreadDataQueue.Enqueue(new ProrgressThreadData() { StartProgressEventArgs = e });
 					RunProgressThreadEvent();
                 }
                 else
@@ -243,7 +243,7 @@ namespace Tools.Windows.Forms
             {
                 if (RunEventsInSameThread == false)
                 {
-                    ProrgressThreadDataQueue.Enqueue(new ProrgressThreadData() { StopProgressEventArgs = e });
+                    lock (thr2Initialize) ProrgressThreadDataQueue.Enqueue(new ProrgressThreadData() { StopProgressEventArgs = e });
                     RunProgressThreadEvent();
                 }
                 else
@@ -557,7 +557,7 @@ namespace Tools.Windows.Forms
             {
                 if (RunEventsInSameThread == false)
                 {
-                    ProrgressThreadDataQueue.Enqueue(new ProrgressThreadData() { MaximumChangedEventArgs = e });
+                    lock (thr2Initialize) ProrgressThreadDataQueue.Enqueue(new ProrgressThreadData() { MaximumChangedEventArgs = e });
 					RunProgressThreadEvent();
                 } else
                 {
@@ -632,7 +632,7 @@ namespace Tools.Windows.Forms
 
                 if (RunEventsInSameThread == false)
                 {
-                    ProrgressThreadDataQueue.Enqueue(new ProrgressThreadData() { ValueChangedEventArgs = e });                   
+                    lock (thr2Initialize) ProrgressThreadDataQueue.Enqueue(new ProrgressThreadData() { ValueChangedEventArgs = e });
 					RunProgressThreadEvent();
 				}
 				else
@@ -699,13 +699,17 @@ namespace Tools.Windows.Forms
                 // matters.
                 List<ProrgressThreadDataType> types = new List<ProrgressThreadDataType>() { ProrgressThreadDataType.MaximumChanged, ProrgressThreadDataType.ProgressRefresh, ProrgressThreadDataType.TextChanged, ProrgressThreadDataType.ValueChanged };
                 // Runs until the queue is empty, then exits. Items enqueued after that point are
-                // handled by the next worker that RunProgressThreadEvent starts.
+                // handled by a new worker started by the finally block or by RunProgressThreadEvent.
                 while (ProrgressThreadDataQueue.Count > 0)
 				{
 					ProrgressThreadData ThreadVariable = null;
 					try
 					{
 
+						lock (thr2Initialize)
+						{
+						if (ProrgressThreadDataQueue.Count == 0)
+							break;
 						ThreadVariable = ProrgressThreadDataQueue.Dequeue();
 						// Merges runs of queued items of the same type, keeping only the newest.
 						// Only MaximumChanged, ProgressRefresh, TextChanged and ValueChanged are
@@ -723,6 +727,7 @@ namespace Tools.Windows.Forms
                             if (peek == null || peek.Type != ThreadVariable.Type || types.Contains(ThreadVariable.Type)== false)
                                 break;
                             ThreadVariable = ProrgressThreadDataQueue.Dequeue();
+						}
 						}
 						if (ThreadVariable != null)
 						{
@@ -808,7 +813,15 @@ namespace Tools.Windows.Forms
 				// Clearing thr2 here, even after an exception, lets the next
 				// RunProgressThreadEvent call start a new worker. If it stayed set, queued events
 				// would never be raised again.
-				thr2 = null;
+				lock (thr2Initialize)
+				{
+					thr2 = null;
+					if (ProrgressThreadDataQueue.Count > 0)
+					{
+						thr2 = new Thread(DoProgressThreadEvent);
+						thr2.Start();
+					}
+				}
 			}
 		}
 		/// <summary>
@@ -941,7 +954,7 @@ namespace Tools.Windows.Forms
             {
                 if (RunEventsInSameThread == false)
                 {
-                    ProrgressThreadDataQueue.Enqueue(new ProrgressThreadData() { TextChangedEventArgs = e });
+                    lock (thr2Initialize) ProrgressThreadDataQueue.Enqueue(new ProrgressThreadData() { TextChangedEventArgs = e });
 					RunProgressThreadEvent();
 				}
 				else
@@ -985,7 +998,7 @@ namespace Tools.Windows.Forms
             {
                 if (RunEventsInSameThread == false)
                 {
-                    ProrgressThreadDataQueue.Enqueue(new ProrgressThreadData() { ProgressRefreshEventArgs = e });
+                    lock (thr2Initialize) ProrgressThreadDataQueue.Enqueue(new ProrgressThreadData() { ProgressRefreshEventArgs = e });
 					RunProgressThreadEvent();
 				}
 				else
@@ -1048,7 +1061,7 @@ namespace Tools.Windows.Forms
             {
                 if (RunEventsInSameThread == false)
                 {
-                    ProrgressThreadDataQueue.Enqueue(new ProrgressThreadData() { InfiniteChangedEventArgs = e });
+                    lock (thr2Initialize) ProrgressThreadDataQueue.Enqueue(new ProrgressThreadData() { InfiniteChangedEventArgs = e });
 					RunProgressThreadEvent();
 				}
 				else
@@ -1092,7 +1105,7 @@ namespace Tools.Windows.Forms
             {
                 if (RunEventsInSameThread == false)
                 {
-                    ProrgressThreadDataQueue.Enqueue(new ProrgressThreadData() { LogAddedEventArgs = e });
+                    lock (thr2Initialize) ProrgressThreadDataQueue.Enqueue(new ProrgressThreadData() { LogAddedEventArgs = e });
 					RunProgressThreadEvent();
 				}
 				else
@@ -1114,7 +1127,7 @@ namespace Tools.Windows.Forms
                 // goes through the worker queue only when both flags are false.
                 if (RunReadRequestToCloseEventInSameThread == false && RunEventsInSameThread == false)
                 {
-                    ProrgressThreadDataQueue.Enqueue(new ProrgressThreadData() { ReadRequestToCloseEventArgs = e });
+                    lock (thr2Initialize) ProrgressThreadDataQueue.Enqueue(new ProrgressThreadData() { ReadRequestToCloseEventArgs = e });
 					RunProgressThreadEvent();
 				}
 				else
