@@ -166,6 +166,10 @@ namespace Galviren.Classes.Device.CashPrinter
                     var textItems = UICashPrinterConfig.GenerateTestText(printer.Config, printer.NormalFontLineLength);
                     printer.PrintFreeText(textItems);
                 }
+                else
+                {
+                    throw new MessageException(Galviren.Properties.Resources.DeviceStateTestFailed);
+                }
             }
             finally
             {
