@@ -781,8 +781,8 @@ namespace Galviren.Classes.Device.Elfp
 
         /// <summary>
         /// Checks more than Connected: the socket must be writable and not in error, and a
-        /// zero-byte Peek means the peer has closed. Note that the Peek blocks until data arrives
-        /// or the receive timeout expires.
+        /// zero-byte Peek means the peer has closed. The Peek is made only when the socket is
+        /// readable, so it does not wait for data.
         /// </summary>
         public bool IsOpenTCP
         {
@@ -796,7 +796,7 @@ namespace Galviren.Classes.Device.Elfp
                 if (TcpClient.Client.Poll(0, SelectMode.SelectWrite) && !TcpClient.Client.Poll(0, SelectMode.SelectError))
                 {
                     byte[] buff = new byte[1];
-                    if (TcpClient.Client.Receive(buff, SocketFlags.Peek) == 0)
+                    if (TcpClient.Client.Poll(0, SelectMode.SelectRead) && TcpClient.Client.Receive(buff, SocketFlags.Peek) == 0)
                     {
                         return false;
                     }
@@ -1240,8 +1240,8 @@ namespace Galviren.Classes.Device.Elfp
                     }
 
                 }
-                // The checksum bytes are returned as computed; a 170 among them is not doubled
-                // when the frame is sent.
+                // The checksum bytes are returned as computed; a 170 among them is doubled by
+                // GetFrame when the frame is sent.
                 return new List<byte> { (byte)(crc % 256), (byte)(crc / 256) };
             }
 
@@ -1280,10 +1280,15 @@ namespace Galviren.Classes.Device.Elfp
 
                 if (!forFCSCounting)
                 {
-                    // The start byte and the FCS are added after escaping, so they are never
-                    // doubled.
+                    // The start byte is added after escaping, so it is never doubled; a 170 in
+                    // the FCS is doubled as it is added.
                     theFrame.Insert(0, (byte)(STB ?? 170));
-                    theFrame.AddRange(FCS);
+                    foreach (byte fcsByte in FCS)
+                    {
+                        theFrame.Add(fcsByte);
+                        if (fcsByte == 170)
+                            theFrame.Add(170);
+                    }
                 }
 
                 return theFrame;
