@@ -481,9 +481,9 @@ namespace Galviren.Classes.Device.FiskalPRO
                     }
                 }
 
-                // Each char of the read line is cut to one byte. The port uses code page 1250, so
-                // characters are narrowed from their decoded form, not from the original bytes.
-                byte[] data = SerialPort.ReadLine().Select(b => (byte)b).ToArray(); // čítam jeden riadok
+                // The read line is encoded back to bytes with code page 1250, the same encoding the
+                // port uses to decode it.
+                byte[] data = encoding.GetBytes(SerialPort.ReadLine()); // čítam jeden riadok
                 if (GlobalGalviren.IsDebugMode)
                     debugAnswer = encoding.GetString(data);
 
@@ -653,6 +653,9 @@ namespace Galviren.Classes.Device.FiskalPRO
                 // test to write and check exception for when communication was closed
                 if (TcpClient.Client.Poll(0, SelectMode.SelectWrite) && !TcpClient.Client.Poll(0, SelectMode.SelectError))
                 {
+                    if (!TcpClient.Client.Poll(0, SelectMode.SelectRead))
+                        return true;
+
                     byte[] buffer = new byte[1];
                     if (TcpClient.Client.Receive(buffer, SocketFlags.Peek) == 0)
                     {
