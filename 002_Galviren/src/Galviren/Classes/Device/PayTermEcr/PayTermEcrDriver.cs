@@ -103,10 +103,9 @@ namespace Galviren.Classes.Device.PayTermEcr
                     // The first field also passes through this loop, so a result such as "1" is
                     // read as tag '1' with empty content and skipped.
                     char indetifikator = itemtxt.FirstOrDefault();
-                    // Substring(1) throws on an empty field, for example two FS bytes in a row.
-                    // That exception is not a MessageException, so the catch below does not fill
-                    // in the error details for it.
-                    string obsah = itemtxt.Substring(1);
+                    // An empty field, for example two FS bytes in a row, is read as empty content
+                    // and skipped.
+                    string obsah = itemtxt.Length > 1 ? itemtxt.Substring(1) : "";
 
                     if (string.IsNullOrEmpty(obsah))
                     {
@@ -266,7 +265,7 @@ namespace Galviren.Classes.Device.PayTermEcr
 
                 // The loop defaults to stopping on every request, and only an explicit N=Y keeps
                 // it going.
-                again = true;
+                again = false;
 
                 var masString = retstr.Split(new char[] { (char)FS });
                 if (masString.Length > 0)
@@ -274,7 +273,7 @@ namespace Galviren.Classes.Device.PayTermEcr
                     foreach (var itemtxt in masString)
                     {
                         char indetifikator = itemtxt.FirstOrDefault();
-                        string obsah = itemtxt.Substring(1);
+                        string obsah = itemtxt.Length > 1 ? itemtxt.Substring(1) : "";
 
                         if (string.IsNullOrEmpty(obsah))
                         {
