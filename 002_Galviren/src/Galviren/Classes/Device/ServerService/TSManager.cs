@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Net;
 using System.Net.Sockets;
 using System.Linq;
 using System.Runtime.InteropServices;
@@ -165,7 +166,7 @@ namespace Galviren.Classes.Device.ServerService
 
                             if (addrFamily == AddressFamily.InterNetworkV6)
                             {
-                                ts_session.IpAddress = string.Join(":", clAddress.Address.Skip(2).Take(16).Select(x => String.Format("{0:x}", (int)x)).ToArray());
+                                ts_session.IpAddress = new IPAddress(clAddress.Address.Skip(2).Take(16).ToArray()).ToString();
                             }
                             else if (addrFamily == AddressFamily.InterNetwork)
                             {
@@ -240,9 +241,7 @@ namespace Galviren.Classes.Device.ServerService
                     {
                         AddressFamily = addrFamily,
                         Address =
-                            string.Join(":",
-                                clAddress.Address.Skip(2).Take(16).Select(x => String.Format("{0:x}", (int) x)).
-                                    ToArray()).ToLower()
+                            new IPAddress(clAddress.Address.Skip(2).Take(16).ToArray()).ToString()
                     };
                 }
 
