@@ -270,11 +270,16 @@ namespace Galviren.Classes
 
         void ServerState_ChangeState(OutputDevice sender, DeviceState state)
         {
-            SetFunctions(null);
+            DeviceState_ChangeState(sender, state);
         }
 
         void DeviceState_ChangeState(OutputDevice sender, DeviceState state)
         {
+            if (ContextMenu != null && ContextMenu.InvokeRequired)
+            {
+                ContextMenu.BeginInvoke(new DeviceState.ChangeStateHandler(DeviceState_ChangeState), new object[] { sender, state });
+                return;
+            }
             SetFunctions(null);
         }
 
