@@ -53,7 +53,7 @@ namespace Galviren.Classes.ProcessingData
                 if (driver.ServerDeviceCodes != null && driver.ServerDeviceCodes.Count > 0)
                 {
                     // Device codes are compared without regard to case.
-                    DeviceState4 ds = driver.ServerDevicesStates.Where(x => driver.ServerDeviceCodes.Any(y => x.DeviceCodes.Select(c => GlobalGalviren.ToLowerOrDefault(c)).Contains(GlobalGalviren.ToLowerOrDefault(y)))).FirstOrDefault();
+                    DeviceState4 ds = driver.ServerDevicesStates.Where(x => x != null && driver.ServerDeviceCodes.Any(y => x.DeviceCodes.Select(c => GlobalGalviren.ToLowerOrDefault(c)).Contains(GlobalGalviren.ToLowerOrDefault(y)))).FirstOrDefault();
                     if (ds != null && ds.DeviceType != DeviceType.None)
                     {
                         return ds.DeviceType == DeviceType.POSServerClient || IsPossible(operation, ds.DeviceType, null);
