@@ -180,9 +180,9 @@ namespace Galviren.Classes
             {
                 if (String.IsNullOrEmpty(sp)) continue;
 
-                // Entries without exactly one '=' are dropped silently, so a value containing '='
-                // cannot be read back; use SetValueObject for such data.
-                string[] k_v = sp.Split('=');
+                // Entries without an '=' are dropped silently; the key ends at the first '=' and
+                // the rest, including any further '=', is the value.
+                string[] k_v = sp.Split(new char[] { '=' }, 2);
                 if (k_v.Length == 2) result.Add(k_v[0], k_v[1], false);
             }
 
@@ -196,8 +196,8 @@ namespace Galviren.Classes
         }
 
         /// <summary>
-        /// The object is XML-serialized and Base64-encoded so that '=' and the separator cannot
-        /// appear in the stored value. A null object is stored as an empty value.
+        /// The object is XML-serialized and Base64-encoded so that the separator cannot appear in
+        /// the stored value. A null object is stored as an empty value.
         /// </summary>
         public void SetValueObject(string key, object o, Type type)
         {
