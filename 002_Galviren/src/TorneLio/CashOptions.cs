@@ -607,7 +607,7 @@ namespace TorneLio
           case CashShortType.EuroF2000TAlpha:
             return 31;
           case CashShortType.EuroF2000TEAlpha:
-            return 7;
+            return 24;
           case CashShortType.EuroF500THandy:
             return 31;
           case CashShortType.EuroF500TXHandy:
