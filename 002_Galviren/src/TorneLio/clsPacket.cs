@@ -1219,7 +1219,7 @@ namespace TorneLio
 		{
 			// Writes into the given array in place and stops at the end of the text. The same
 			// array is returned.
-			for (var i = start; i <= start + length; i++)
+			for (var i = start; i < start + length; i++)
 			{
 				if (i - start >= text.Length)
 					break;
