@@ -41,6 +41,7 @@ namespace JalbeTia
         /// <param name="stateSaver"></param>
         public override void Install(IDictionary stateSaver)
         {
+            base.Install(stateSaver);
             // Source name under which entries from this setup are written; replaced by "WSH" when
             // registering it fails, so later reports still have a source to go under.
             string eventSource = "lorviTo POS Manazer";
@@ -233,6 +234,10 @@ namespace JalbeTia
                                     }
                                 }
                             }
+                        }
+                        catch (EventLogControlOverflowException)
+                        {
+                            throw;
                         }
                         catch (Exception exSizeChange)
                         {
