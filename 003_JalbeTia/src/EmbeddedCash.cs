@@ -1153,7 +1153,7 @@ namespace JalbeTia
                     // Queued work that the worker has not picked up yet is kicked repeatedly until
                     // the worker reports it is executing. Otherwise the threadIsExecuting loop
                     // below would exit at once while tasks remain.
-                    while (!threadIsExecuting)
+                    while (!threadIsExecuting && Xmls.Count > 0)
                     {
                         ars.Set();
                         Thread.Sleep(100);
@@ -1549,10 +1549,11 @@ namespace JalbeTia
                             // leave WaitForAsyncTasks spinning on a stale threadIsExecuting.
                             threadIsExecuting = false;
                             breakThread = false;
-                            // Signals that arrived during the batch are discarded. The batch
-                            // already drained Xmls, so a leftover signal would only cause an empty
-                            // wake-up.
+                            // Signals that arrived during the batch are discarded. If tasks
+                            // were queued after the batch ended, the signal is raised again.
                             ars.Reset();
+                            if (Xmls.Count > 0)
+                                ars.Set();
                         }
                         // Queued answers are handed to the host only once Xmls is empty. While
                         // more tasks keep arriving, answers pile up, and they are delivered in
