@@ -491,9 +491,8 @@ namespace Galviren.Classes.Device.CashPrinter
                     }
                 }
 
-                // Each character of the line is truncated to a byte. The port's encoding is 1250,
-                // so this round trip holds only for single-byte text.
-                return SerialPort.ReadLine().Select(b => (byte)b).ToArray();
+                // The line is encoded back with code page 1250, the encoding the port decodes it with.
+                return Encoding.GetEncoding(1250).GetBytes(SerialPort.ReadLine());
             }
             catch (TimeoutException exc) { //ak sa prejavila chyba tak ide o velmi zavaznu chybu
                 throw new MessageException(Resources.FPro_CommNotAnswer, TraceEventType.Error, exc);
