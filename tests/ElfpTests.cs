@@ -71,7 +71,7 @@ namespace Tests
         }
 
         [Fact]
-        public void SaleOverRs232Pty_FramedLink_ConsecutiveNumbers() {
+        public void SaleOverRs232Pty_FramedLink_ConsecutiveNumbersAndEveryFrameAccepted() {
             string a = Path.Combine(Path.GetTempPath(), "elfp-" + Guid.NewGuid().ToString("N")), b = a + "-dev";
             string dir = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(dir, "stubs", "pty", "pty-pair.sh"))) dir = Path.GetDirectoryName(dir.TrimEnd('/'));
@@ -84,6 +84,25 @@ namespace Tests
             var numbers = new[] { Send(Sale), Send(Sale) }.Select(x => x.ReturnedAnswerCollection.Single()).Select(x => x.IsError ? x.Message : x.BillNo.ToString());
             Assert.Equal(new[] { "1", "2" }, numbers);
             Assert.Contains("DOKLAD č. 2", File.ReadAllText(outFile));
+
+            // a long sale: each frame's checksum is accepted, also one that holds the byte 170
+            string items = string.Concat(Enumerable.Range(1, 40).Select(i => $"<polozka nazov=\"Tovar {i}\" cena=\"0.{i:00}\" dph=\"20\" />"));
+            var answer = Send("<blocek>" + items + "<suma /><hotovost>8.20</hotovost></blocek>").ReturnedAnswerCollection.Single();
+            Assert.False(answer.IsError, answer.Message);
+            Assert.Equal(0, device.BadFrames);
+        }
+
+        [Fact]
+        public void SaleOverTcp_PrinterSlowerThanTheTimeout_CloseSentOnce() {
+            device.SlowCommand = "CLOSERECEIPT";
+            device.SlowDelay = 1000;
+            device.StartTcp(0);
+            Use(new ConfigFPTelbetec { ConnType = ElfpConnType.TCPIP, IpAddress = "127.0.0.1", TcpPort = device.Port,
+                DotReadTimeout = 400, DotReadTimeoutForPrint = 400, DotReadTimeoutPerItem = 0,
+                TermoReadTimeout = 400, TermoReadTimeoutForPrint = 400, TermoReadTimeoutPerItem = 0 });
+            Send(Sale);
+            Thread.Sleep(1500);   // let a repeated command, if any, reach the device
+            Assert.Single(device.Received, x => x.StartsWith("CLOSERECEIPT"));
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -40,16 +41,17 @@ namespace Tests
         }
 
         // Runs a bill or command file through ServerManager.SendXml as the file server does; returns the answers.
-        List<XElement> Send(string xml, DeviceType type = DeviceType.FiskalPRO, FiskalPROProtocol protocol = FiskalPROProtocol.Native) {
-            Use(type, protocol);
+        List<XElement> Send(string xml, DeviceType type = DeviceType.FiskalPRO, FiskalPROProtocol protocol = FiskalPROProtocol.Native, Action<ConfigFiskalPRO> setup = null) {
+            Use(type, protocol, setup);
             var bill = GlobalGalviren.ServerManager.SendXml(new XmlTask { Bill = Bill.BillFromXml(xml), SourceServerType = ListeningServerType.FileServer });
             return XDocument.Parse(bill.ReturnedAnswerCollection.GetString(bill)).Root.Elements("odpoved").ToList();
         }
 
-        void Use(DeviceType type, FiskalPROProtocol protocol) {
+        void Use(DeviceType type, FiskalPROProtocol protocol, Action<ConfigFiskalPRO> setup = null) {
             GlobalGalviren.DisposeOutputDevices();
             GlobalGalviren.Embedded = true;   // no listening server here; outside embedded mode sales would be paused
             var config = new ConfigFiskalPRO { IpAddress = "127.0.0.1", TcpPort = device.Port, UsePayTerminal = true, AppProtocol = protocol };
+            setup?.Invoke(config);
             GlobalGalviren.Config = new ConfigDriver { ConfigDevices = new List<ConfigDevice> { new ConfigDevice {
                 DeviceType = type, Active = true, ConfigFiskalPRO = config, ConfigPayFiskalPRO = config } } };
         }
@@ -121,6 +123,16 @@ namespace Tests
                 Assert.Equal("true", answer.Element("chyba").Value);
                 Assert.Contains("Zamietnuté bankou", answer.Element("popis").Value);
             }
+        }
+
+        [Fact]
+        public void SkSale_PrinterSlowerThanTheTimeout_CloseSentOnce() {
+            device.SlowCommand = "KONIEC";
+            device.SlowDelay = 1000;
+            Send("<blocek><polozka nazov=\"Káva\" cena=\"6.86\" dph=\"20\" /><suma /><hotovost>7.00</hotovost></blocek>",
+                setup: c => { c.ReadTimeout = 400; c.PrintTimeout = 400; });
+            Thread.Sleep(1500);   // let a repeated command, if any, reach the device
+            Assert.Single(device.Received, x => x.StartsWith("KONIEC"));
         }
 
         [Fact]

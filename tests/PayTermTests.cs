@@ -1,5 +1,8 @@
 using System;
+using System.Linq;
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using System.Xml.Linq;
 using DeviceStandIns;
 using Galviren;
@@ -23,9 +26,10 @@ namespace Tests
         }
 
         // Runs a PAY command file through ServerManager.SendXml on the configured terminal; returns the answer's payData.
-        XElement Pay(DeviceType type, string amount, bool tatraBanka = false, bool busy = false, bool stopped = false) {
+        XElement Pay(DeviceType type, string amount, bool tatraBanka = false, bool busy = false, bool stopped = false, Action<PayTermStandIn> setup = null) {
             terminal?.Stop();
             terminal = new PayTermStandIn(tatraBanka) { Busy = busy, Delay = 300, Log = System.IO.TextWriter.Null };
+            setup?.Invoke(terminal);
             terminal.StartTcp(0);
             int port = terminal.Port;
             if (stopped) terminal.Stop();
@@ -51,6 +55,27 @@ namespace Tests
             Assert.Contains("Suma: 25.00 EUR", (string)pay.Attribute("text"));
             Assert.Contains("SCHVÁLENÉ", (string)pay.Attribute("text"));
             Assert.Equal(0, terminal.Unconfirmed);
+        }
+
+        [Fact]
+        public void Pay25_EmptyFieldInTheReply_ApprovedWithCodeAndSlip() {
+            var answer = Pay(DeviceType.PayTermEcr, "25.00", setup: t => t.EmptyField = true);
+            var pay = answer.Element("payData");
+            Assert.Equal("false", answer.Element("chyba").Value);
+            Assert.Equal("0", (string)pay.Attribute("odpoved"));
+            Assert.Matches("^[0-9]{6}$", (string)pay.Attribute("autorizacny_kod"));
+            Assert.EndsWith("0119", (string)pay.Attribute("karta_cislo"));
+            Assert.Contains("SCHVÁLENÉ", (string)pay.Attribute("text"));
+        }
+
+        [Fact]
+        public void Pay25_LastSlipPageWithoutN_SlipReadOnceAndPaymentEnds() {
+            XElement answer = null;
+            var job = Task.Run(() => answer = Pay(DeviceType.PayTermEcr, "25.00", setup: t => t.LastPageWithoutN = true));
+            Assert.True(job.Wait(TimeSpan.FromSeconds(20)), "the slip was requested again and again");
+            string text = (string)answer.Element("payData").Attribute("text");
+            Assert.Single(Regex.Matches(text, "Suma: 25.00 EUR").Cast<Match>());
+            Assert.Contains("SCHVÁLENÉ", text);
         }
 
         [Fact]

@@ -24,6 +24,7 @@ namespace Tests
             }
             public string Approx(string name, string city) => new VATCheck().CheckVATApprox("SK", "2020123456", name, "", "", "", city, "CZ", "12345678").ToString();
             public void TraceError(string text) => System.Diagnostics.Trace.TraceError(text);
+            public void TraceError(string format, string arg) => System.Diagnostics.Trace.TraceError(format, arg);
         }
 
         static int FreePort() {
@@ -99,6 +100,19 @@ namespace Tests
             Assert.Contains("Subject: [ToolsJobs] Error disk full", mail);
             string body = mail.Substring(mail.IndexOf("\r\n\r\n") + 4);
             Assert.StartsWith("disk full", Encoding.UTF8.GetString(Convert.FromBase64String(body)));
+        }
+
+        [Fact]
+        public void EmailTraceListener_FormattedTraceErrorMailsItsText() {
+            int port = FreePort();
+            string folder = Path.Combine(Path.GetTempPath(), "mail-" + Guid.NewGuid().ToString("N"));
+            var sink = SmtpSink.Sink.Start(port, folder);
+            InDomain("http://127.0.0.1:1/", port).TraceError("disk {0} full", "C:");
+            sink.Stop();
+            string mail = File.ReadAllText(Directory.GetFiles(folder).Single());
+            Assert.Contains("Subject: [ToolsJobs] Error disk C: full", mail);
+            string body = mail.Substring(mail.IndexOf("\r\n\r\n") + 4);
+            Assert.StartsWith("disk C: full", Encoding.UTF8.GetString(Convert.FromBase64String(body)));
         }
 
         [Fact]

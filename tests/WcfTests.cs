@@ -63,6 +63,16 @@ namespace Tests
             return GlobalGalviren.GetOutputDeviceByCode("POS1", true, null);
         }
 
+        [Fact]
+        public void SettingsGrid_TimeoutCanBeEnteredAndCleared() {
+            var config = new POSClientConfig();
+            var timeout = System.ComponentModel.TypeDescriptor.GetProperties(config)["OpenTimeout2"];
+            timeout.SetValue(config, timeout.Converter.ConvertFrom("45"));
+            Assert.Equal(45, config.OpenTimeout2);
+            timeout.SetValue(config, timeout.Converter.ConvertFrom(""));
+            Assert.Null(config.OpenTimeout2);
+        }
+
         const string Sale = "<blocek kodZariadenia=\"POS1\" doklad=\"PK-7\"><polozka nazov=\"Rožok\" mnozstvo=\"2\" cena=\"0.15\" dph=\"10\" /><hotovost>1</hotovost></blocek>";
         const string Commands = "<blocek kodZariadenia=\"POS1\"><prikaz>UZAVIERKA_X</prikaz><prikaz>OTVOR_ZASUVKU</prikaz><prikaz>POSLEDNE_CISLO_DOKLADU</prikaz></blocek>";
 

@@ -49,6 +49,9 @@ namespace DeviceStandIns
         public bool TestMode { get; set; }
         public bool BadXor { get; set; }
         public int Delay { get; set; } = 300;
+        /// <summary>A command (e.g. KONIEC) the device takes SlowDelay ms to carry out, as a printer out of paper does.</summary>
+        public string SlowCommand { get; set; }
+        public int SlowDelay { get; set; }
         public string Display => new string(display);
         public List<string> Received { get; } = new List<string>();
         public int Port => ((IPEndPoint)listener.LocalEndpoint).Port;
@@ -106,6 +109,7 @@ namespace DeviceStandIns
 
         // One command; the replies in order (null = pause Delay ms before the next one).
         IEnumerable<byte[]> Handle(string text) {
+            if (SlowCommand != null && text.Split(';')[0] == SlowCommand) Thread.Sleep(SlowDelay);
             lock (sync) {
                 Received.Add(text);
                 try {

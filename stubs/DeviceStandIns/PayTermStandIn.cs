@@ -37,6 +37,10 @@ namespace DeviceStandIns
         public bool TatraBanka { get; }
         public bool Busy { get; set; }
         public int Delay { get; set; } = 500;
+        /// <summary>The result frame and each slip page carry an empty field (two FS in a row).</summary>
+        public bool EmptyField { get; set; }
+        /// <summary>The last slip page has no N field (only N=Y marks that another page follows).</summary>
+        public bool LastPageWithoutN { get; set; }
         public int Unconfirmed { get; private set; }
         public TextWriter Log { get; set; } = Console.Out;
         public int Port => ((IPEndPoint)listener.LocalEndpoint).Port;
@@ -121,7 +125,8 @@ namespace DeviceStandIns
                     slipPage = page + 1 < pages.Count ? page + 1 : 0;
                 }
                 bool more = page + 1 < pages.Count;
-                return "p" + (pages.Count > 0 ? pages[page] : " ") + fs + "N" + (more ? "Y" : "N");
+                return "p" + (pages.Count > 0 ? pages[page] : " ") + (EmptyField ? fs.ToString() : "")
+                    + (more ? fs + "NY" : LastPageWithoutN ? "" : fs + "NN");
             }
             s.WriteByte(NAK);
             s.Flush();
@@ -145,7 +150,8 @@ namespace DeviceStandIns
                 slipPages = Enumerable.Range(0, (lines.Count + 3) / 4).Select(i => string.Concat(lines.Skip(i * 4).Take(4).Select(l => l + "\r\n"))).ToList();
                 slipPage = 0;
             }
-            answer = (approved ? "0" : "1") + fs + "I" + no + fs + "C" + masked + "=" + now.AddYears(3).ToString("yyMM") + fs + "D" + TerminalId;
+            answer = (approved ? "0" : "1") + fs + "I" + no + fs + "C" + masked + "=" + now.AddYears(3).ToString("yyMM") + fs + "D" + TerminalId
+                + (EmptyField ? fs.ToString() : "");
             if (approved) answer += fs + "A" + code + fs + "PY";
             answer += fs + "BVISA" + (approved ? "" : fs + "R05") + fs + "L" + (approved ? "SCHVALENE" : "ZAMIETNUTE")
                 + fs + "T" + (approved ? "Transakcia schválená" : "Zamietnuté bankou: nepovolená transakcia");
