@@ -1,4 +1,4 @@
-// Example Pom hub host (issue 15): the side where a POS server client device with ClientType PomServer lives. It serves
+// Example Pom hub host: the side where a POS server client device with ClientType PomServer lives. It serves
 // the hub PomHub at http://127.0.0.1:<port>/signalr (SignalRHost of stubs/SignalRServer in place of the ASP.NET/Owin
 // host) and sends a bill through that device to the Galviren that connects as Pom server with the device's ClientKey
 // as its access token. Usage: PomHost <port> <client-key> [bill.xml]   (the bill's device code is POM1)

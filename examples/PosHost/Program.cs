@@ -1,4 +1,4 @@
-// Example POS host for EmbeddedCash (issue 16): does what a POS program does through COM, with the .NET events in
+// Example POS host for EmbeddedCash: does what a POS program does through COM, with the .NET events in
 // place of the IPOSManager/IPOSManagerProgress sinks. Usage: PosHost <printer-port> [bill.xml]
 // (start the printer stand-in first: mono DeviceStandIns.exe printer /tmp/out.txt --tcp <printer-port>)
 using System;

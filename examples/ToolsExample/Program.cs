@@ -1,4 +1,4 @@
-// Example for the Tools library's own facilities (issue 17): each subcommand calls one of them on its arguments.
+// Example for the Tools library's own facilities: each subcommand calls one of them on its arguments.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -1,4 +1,4 @@
-// Example POS host for TorneLio.Cash (issue 22): does what a POS program does through COM to program a TorneLio register.
+// Example POS host for TorneLio.Cash: does what a POS program does through COM to program a TorneLio register.
 // Usage: TorneLioHost <port> <speed> <register type> <job> [file]   (register 1, 2 price and 3 quantity decimals;
 // progress goes to stderr, so the output of plu-read can be compared with the file that plu-send took)
 //   jobs: test, plu-send <file>, plu-read, sales-read, sales-clear (prints the PLU report), dph-read, dpt-send <file>, units <file>
