@@ -28,9 +28,9 @@ namespace Galviren.Classes.Device.Display
             btnShowText3.Text = Resources.Display_VFDDemoTextEditorShowText;
             btnShowText2.Text = Resources.Display_VFDDemoTextEditorShowText;
             btnShowText1.Text = Resources.Display_VFDDemoTextEditorShowText;
-            label3.Text = Resources.Display_VFDDemoTextEditorText1;
+            label3.Text = Resources.Display_VFDDemoTextEditorText3;
             label2.Text = Resources.Display_VFDDemoTextEditorText2;
-            label1.Text = Resources.Display_VFDDemoTextEditorText3;
+            label1.Text = Resources.Display_VFDDemoTextEditorText1;
             btnSetText.Text = Resources.Display_VFDDemoTextEditorSentToDisplay;
             imageButton3.ButtonText = Resources.Display_VFDDemoTextEditorClose;
             imageButton3.ToolTip = Resources.Display_VFDDemoTextEditorCloseQuestion;
