@@ -812,15 +812,13 @@ namespace Tools.Windows.Forms
 			{
 				// Clearing thr2 here, even after an exception, lets the next
 				// RunProgressThreadEvent call start a new worker. If it stayed set, queued events
-				// would never be raised again.
+				// would never be raised again. Events queued while this worker was finishing get a new
+				// worker at once.
 				lock (thr2Initialize)
 				{
 					thr2 = null;
 					if (ProrgressThreadDataQueue.Count > 0)
-					{
-						thr2 = new Thread(DoProgressThreadEvent);
-						thr2.Start();
-					}
+						RunProgressThreadEvent();
 				}
 			}
 		}
