@@ -1,6 +1,9 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Xml.Linq;
@@ -18,22 +21,38 @@ namespace Tests
     {
         readonly ConfigDriver oldConfig = GlobalGalviren.ConfigIsNull ? null : GlobalGalviren.Config;
         PayTermStandIn terminal;
+        Process ptyPair;
 
         public void Dispose() {
             terminal?.Stop();
+            if (ptyPair != null) { ptyPair.Kill(); ptyPair.WaitForExit(); }
             GlobalGalviren.DisposeOutputDevices();
             GlobalGalviren.Config = oldConfig;
         }
 
-        // Runs a PAY command file through ServerManager.SendXml on the configured terminal; returns the answer's payData.
-        XElement Pay(DeviceType type, string amount, bool tatraBanka = false, bool busy = false, bool stopped = false, Action<PayTermStandIn> setup = null) {
+        // Runs a PAY command file through ServerManager.SendXml on the configured terminal (TCP, or RS232 on a pty as COM8);
+        // returns the answer's payData.
+        XElement Pay(DeviceType type, string amount, bool tatraBanka = false, bool busy = false, bool stopped = false, Action<PayTermStandIn> setup = null, bool serial = false) {
             terminal?.Stop();
             terminal = new PayTermStandIn(tatraBanka) { Busy = busy, Delay = 300, Log = System.IO.TextWriter.Null };
             setup?.Invoke(terminal);
-            terminal.StartTcp(0);
-            int port = terminal.Port;
+            var pt = new ConfigPayTermEcr { ReadCustomerText = true };
+            if (serial) {
+                string a = Path.Combine(Path.GetTempPath(), "payterm-" + Guid.NewGuid().ToString("N")), b = a + "-dev";
+                string dir = AppDomain.CurrentDomain.BaseDirectory;
+                while (!File.Exists(Path.Combine(dir, "stubs", "pty", "pty-pair.sh"))) dir = Path.GetDirectoryName(dir.TrimEnd('/'));
+                ptyPair = Process.Start(new ProcessStartInfo("bash", $"\"{Path.Combine(dir, "stubs", "pty", "pty-pair.sh")}\" {a} {b}") { UseShellExecute = false });
+                for (int i = 0; i < 50 && !(File.Exists(a) && File.Exists(b)); i++) Thread.Sleep(100);
+                terminal.StartSerial(b);
+                Environment.SetEnvironmentVariable("GALVIREN_COM8", a);
+                pt.CommunicationType = PtcCommType.RS232;
+                pt.Port = 8;
+            } else {
+                terminal.StartTcp(0);
+                pt.IpAddress = "127.0.0.1";
+                pt.TcpPort = terminal.Port;
+            }
             if (stopped) terminal.Stop();
-            var pt = new ConfigPayTermEcr { IpAddress = "127.0.0.1", TcpPort = port, ReadCustomerText = true };
             GlobalGalviren.DisposeOutputDevices();
             GlobalGalviren.Config = new ConfigDriver { ConfigDevices = new List<ConfigDevice> { new ConfigDevice {
                 DeviceType = type, Active = true, Codes = new List<string> { "PT" }, ConfigPayTermEcr = pt, ConfigPayTermEcrTB = pt } } };
@@ -55,6 +74,18 @@ namespace Tests
             Assert.Contains("Suma: 25.00 EUR", (string)pay.Attribute("text"));
             Assert.Contains("SCHVÁLENÉ", (string)pay.Attribute("text"));
             Assert.Equal(0, terminal.Unconfirmed);
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void Pay25_RepliesArriveInPieces_ApprovedWithCodeAndSlip(bool serial) {
+            var answer = Pay(DeviceType.PayTermEcr, "25.00", setup: t => t.SplitDelay = 100, serial: serial);
+            var pay = answer.Element("payData");
+            Assert.Equal("false", answer.Element("chyba").Value);
+            Assert.Matches("^[0-9]{6}$", (string)pay.Attribute("autorizacny_kod"));
+            Assert.Contains("Suma: 25.00 EUR", (string)pay.Attribute("text"));
+            Assert.Contains("SCHVÁLENÉ", (string)pay.Attribute("text"));
         }
 
         [Fact]

@@ -41,6 +41,8 @@ namespace DeviceStandIns
         public bool EmptyField { get; set; }
         /// <summary>The last slip page has no N field (only N=Y marks that another page follows).</summary>
         public bool LastPageWithoutN { get; set; }
+        /// <summary>When above 0, each frame goes out in four pieces (STX, half the payload, the rest with ETX, LRC), this many ms apart.</summary>
+        public int SplitDelay { get; set; }
         public int Unconfirmed { get; private set; }
         public TextWriter Log { get; set; } = Console.Out;
         public int Port => ((IPEndPoint)listener.LocalEndpoint).Port;
@@ -81,8 +83,7 @@ namespace DeviceStandIns
                         if (answer == null) continue;
                         last = Frame(answer);
                         Log.WriteLine("ECR <- " + answer.Replace((char)FS, '|'));
-                        s.Write(last, 0, last.Length);
-                        s.Flush();
+                        Write(s, last);
                         if (TatraBanka) awaitingAck = last;
                     } else if (inFrame) {
                         frame.Add((byte)b);
@@ -94,12 +95,21 @@ namespace DeviceStandIns
                         s.WriteByte(Busy || inProgress > 0 ? NAK : ACK);
                         s.Flush();
                     } else if (b == NAK && last != null) {
-                        s.Write(last, 0, last.Length);
-                        s.Flush();
+                        Write(s, last);
                     }
                 }
             } catch (IOException) { } catch (ObjectDisposedException) { } catch (ArgumentNullException) { }
             if (awaitingAck != null) Unconfirmed++;
+        }
+
+        void Write(Stream s, byte[] frame) {
+            int half = frame.Length / 2;
+            var pieces = SplitDelay > 0 ? new[] { 0, 1, half, frame.Length - 1, frame.Length } : new[] { 0, frame.Length };
+            for (int i = 0; i + 1 < pieces.Length; i++) {
+                if (i > 0) Thread.Sleep(SplitDelay);
+                s.Write(frame, pieces[i], pieces[i + 1] - pieces[i]);
+                s.Flush();
+            }
         }
 
         // the answer frame's payload, or null when only a control byte is due

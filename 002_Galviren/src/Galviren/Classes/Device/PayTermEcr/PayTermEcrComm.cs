@@ -265,41 +265,41 @@ namespace Galviren.Classes.Device.PayTermEcr
 
                         byte[] recBuffer = new byte[260];
                         var allData = new List<byte>();
+                        int bytes;
                         do
                         {
-                            var bytes = Stream.Read(recBuffer, 0, recBuffer.Length);
+                            bytes = Stream.Read(recBuffer, 0, recBuffer.Length);
                             if (bytes > 0)
                             {
                                 allData.AddRange(recBuffer.Take(bytes));
                                 var etxPos = allData.IndexOf(ETX);
                                 // The test is > 0, not >= 0, because STX was already consumed, so
-                                // ETX at index 0 would mean an empty body. That case keeps reading
-                                // until no more data is waiting.
+                                // ETX at index 0 would mean an empty body, which does not end the
+                                // read. Reading goes on until ETX comes, each read waiting up to
+                                // ReadTimeout.
                                 if (etxPos > 0)
                                 {
                                     // The byte after ETX is the checksum. If it has not arrived in
-                                    // this read, crc stays 0 and the check below is skipped. Bytes
-                                    // after the checksum are dropped.
-                                    crc = etxPos + 1 < allData.Count ? allData.Skip(etxPos + 1).Take(1).FirstOrDefault() : 0;
+                                    // this read, it is read next. Bytes after the checksum are dropped.
+                                    crc = etxPos + 1 < allData.Count ? allData.Skip(etxPos + 1).Take(1).FirstOrDefault() : Stream.ReadByte();
                                     allData = allData.Take(etxPos + 1).ToList();
                                     if (sendAnswerACK)
                                         SendData(new byte[] { ACK });
                                     break;
                                 }
                             }
-                        } while (Stream.DataAvailable);
+                        } while (bytes > 0);
 
-                        // A checksum of 0 is treated as "not received", so a frame whose real XOR
-                        // is 0 is never checked. The XOR runs over the body plus ETX, which
-                        // matches how SendPacket builds it.
+                        // A checksum byte of 0 (or -1, the link closed before it) is not checked,
+                        // so a frame whose real XOR is 0 is never checked. The XOR runs over the
+                        // body plus ETX, which matches how SendPacket builds it.
                         if (crc > 0 && crc != GetCRC(allData.ToArray(), allData.Count))
                         {
                             throw new PayTermEcrCommunicationException("Zariadenie neodpovedá správne. Nesprávne CRC. Pravedepodobne vzniká rušenie na spojení so zariadením.", TraceEventType.Error) { ErrorCode = 902 };
                         }
                         
-                        // Count - 1 drops the trailing ETX. If the loop ended without ever finding
-                        // ETX, this drops the last data byte instead, and an empty list would
-                        // throw here.
+                        // Count - 1 drops the trailing ETX. If the link closed before ETX, this
+                        // drops the last data byte instead, and an empty list would throw here.
                         return encoding.GetString(allData.ToArray(), 0, allData.Count - 1);
                     }
                     catch (Exception)
@@ -337,23 +337,23 @@ namespace Galviren.Classes.Device.PayTermEcr
                     List<byte> allData = new List<byte>();
                     do
                     {
-                        // BytesToRead can be 0 right after STX. In that case the loop exits at
-                        // once with an empty body, and the decode below fails.
-                        List<int> data2 = SerialPort.ReadBytes(SerialPort.BytesToRead);
+                        // BytesToRead can be 0 right after STX, so at least one byte is read,
+                        // waiting up to ReadTimeout, until ETX has come.
+                        List<int> data2 = SerialPort.ReadBytes(Math.Max(SerialPort.BytesToRead, 1));
                         if (data2.Count > 0)
                         {
                             allData.AddRange(data2.Select(x => (byte)x));
                             var etxPos = allData.IndexOf(ETX);
                             if (etxPos > 0)
                             {
-                                crc = etxPos + 1 < allData.Count ? allData.Skip(etxPos + 1).Take(1).FirstOrDefault() : 0;
+                                crc = etxPos + 1 < allData.Count ? allData.Skip(etxPos + 1).Take(1).FirstOrDefault() : SerialPort.ReadByte();
                                 allData = allData.Take(etxPos + 1).ToList();
                                 if (sendAnswerACK)
                                     SendData(new byte[] { ACK });
                                 break;
                             }
                         }
-                    } while (SerialPort.BytesToRead > 0);
+                    } while (true);
 
                     if (crc > 0 && crc != GetCRC(allData.ToArray(), allData.Count))
                     {
