@@ -213,6 +213,16 @@ namespace Tests
             Assert.Equal("2 Káva 1 1.20 49", string.Join(";", cash.PLUs.Select(p => $"{p.PluNumber} {p.Name} {p.TotalQuantity:0.###} {p.TotalSum:0.00} {p.Quantity:0}")));
         }
 
+        [Fact]
+        public void Euro100TPluFlag_PrintQuantityByReportAndGoodsGroup_KeepEachOther() {
+            var flag = CashOptions.CreatePLUFlag(CashType.EuroF100T);
+            flag.DPT = 3;
+            flag.PrintQuantityByReport = true;
+            Assert.Equal(3, flag.DPT);
+            flag.DPT = 8;
+            Assert.True(flag.PrintQuantityByReport);
+        }
+
         [Theory]
         [InlineData(CashType.EuroF200TE)]
         [InlineData(CashType.EuroF150Flexy)]

@@ -122,8 +122,8 @@ namespace TorneLio
 
 		public bool PrintQuantityByReport
 		{
-			get { return GetBit(0, 2); }
-			set { SetBit(0, 2, value); }
+			get { return GetBit(1, 2); }
+			set { SetBit(1, 2, value); }
 		}
 
 		public bool SaleUnderStock
