@@ -5,6 +5,8 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
 using DeviceStandIns;
 using Galviren;
 using Galviren.Classes;
@@ -89,6 +91,19 @@ namespace Tests
             Bill bill = GlobalGalviren.ServerManager.SendXml(new XmlTask { Xml = "<blocek kodZariadenia=\"POS1\"><prikaz>OTVOR_ZASUVKU</prikaz></blocek>" });
             Assert.Equal(Resources.MSS_ConnectionFailedClientNotRegistered, bill.ReturnedAnswerCollection.Single().Message);
             Assert.True(sw.Elapsed.TotalSeconds < 10);
+        }
+
+        [Fact]
+        public void FirstPacketWithoutThisClientsState_ItsAnswerStillTaken() {
+            var hub = new MessagingServerHub("pos-a");
+            GalvirenJob answer = null;
+            hub.ReceiveAnswerEvent += (p, job, ex) => answer = job;
+            var packet = new Packet { CommandText = "answer", DestinationGroups = new List<string> { "pos-a" }, ServerState = new ServerStateData { ServerName = "relay" } };
+            packet.Data["answer"] = new GalvirenJob { TaskGuid = "t1" }.SerializeToBase64(Encoding.Default);
+            // as the transport hands on a packet the relay sent
+            typeof(MessagingServerHub).GetMethod("ReceivePacket", BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(string) }, null)
+                .Invoke(hub, new object[] { packet.Serialize() });
+            Assert.Equal("t1", answer?.TaskGuid);
         }
     }
 }

@@ -44,7 +44,7 @@ namespace Galviren.Classes.Device.ServerService
         #region Fields
         
         private ServerStateData mssServerStateData;
-        private ClientStateData clientState;
+        private ClientStateData clientState = new ClientStateData();
         private List<string> interestGroups;
         private ClientState lastState;
         #endregion
