@@ -57,7 +57,7 @@ namespace Galviren
         {
             lock(dic)
             {
-                Iter(dic.Where(predicte),
+                Iter(dic.Where(predicte).ToList(),
                     k=>dic.Remove(k.Key));
             }
         }
