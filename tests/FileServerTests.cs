@@ -80,6 +80,17 @@ namespace Tests
         }
 
         [Fact]
+        public void TimerModeWithoutFileWatcher_BillPrintedAndAnswered() {
+            GlobalGalviren.Config.FileWatcher = false;
+            Drop("blocek[1].xout", "<blocek kodZariadenia=\"TLAC1\"><polozka nazov=\"Rožok\" cena=\"0.12\" dph=\"10\" /><suma /><hotovost>1</hotovost></blocek>");
+            GlobalGalviren.ServerManager.LoadNewConfig(false, true);
+            // the scan timer ticks through this thread's messages
+            for (int i = 0; i < 100 && !File.Exists(Path.Combine(dir, "work", "blocek[1].xin")); i++) { Application.DoEvents(); Thread.Sleep(50); }
+            Assert.Equal("false", (string)Answer("blocek[1].xin").Element("odpoved").Element("chyba"));
+            Assert.Matches("Rožok +0[.,]12", Printed);
+        }
+
+        [Fact]
         public void EmptyBill_UnknownDevice_PrinterDown_ErrorAnswersAndFailedFolder() {
             printer.Stop();
             Drop("blocek[1].xout", "<blocek kodZariadenia=\"TLAC1\"><suma /><hotovost>5</hotovost></blocek>");

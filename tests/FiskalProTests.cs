@@ -53,7 +53,7 @@ namespace Tests
             var config = new ConfigFiskalPRO { IpAddress = "127.0.0.1", TcpPort = device.Port, UsePayTerminal = true, AppProtocol = protocol };
             setup?.Invoke(config);
             GlobalGalviren.Config = new ConfigDriver { ConfigDevices = new List<ConfigDevice> { new ConfigDevice {
-                DeviceType = type, Active = true, ConfigFiskalPRO = config, ConfigPayFiskalPRO = config } } };
+                DeviceType = type, Active = true, ConfigFiskalPRO = type == DeviceType.FiskalPRO ? config : new ConfigFiskalPRO(), ConfigPayFiskalPRO = config } } };
         }
 
         [Fact]
@@ -123,6 +123,14 @@ namespace Tests
                 Assert.Equal("true", answer.Element("chyba").Value);
                 Assert.Contains("Zamietnuté bankou", answer.Element("popis").Value);
             }
+        }
+
+        [Fact]
+        public void CzTerminal_DeviceCheck_AsksNoPrinterState() {
+            Use(DeviceType.PayFiskalPRO, FiskalPROProtocol.EPSON);
+            GlobalGalviren.OutputDevices[0].TestDeviceReady();
+            Assert.Contains(device.Received, x => x.StartsWith("INFO"));
+            Assert.DoesNotContain(device.Received, x => x.StartsWith("STAV"));
         }
 
         [Fact]
