@@ -28,12 +28,8 @@ namespace Tests
         readonly ConfigDisplay config = new ConfigDisplay { Port = Com, DemoText1 = "Vitajte", DemoText2 = "U Lipy" };
 
         public DisplayTests() {
-            string repo = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(repo, "stubs", "pty", "pty-pair.sh"))) repo = Path.GetDirectoryName(repo.TrimEnd('/'));
             Directory.CreateDirectory(dir);
-            pty = Process.Start(new ProcessStartInfo("bash", $"\"{repo}/stubs/pty/pty-pair.sh\" {dir}/A {dir}/B") { UseShellExecute = false });
-            for (int i = 0; i < 100 && !File.Exists(dir + "/B"); i++) Thread.Sleep(50);
-            Environment.SetEnvironmentVariable("GALVIREN_COM" + Com, dir + "/A");
+            pty = PtyPair.Start(Com, dir + "/A", dir + "/B");
             display = new DisplayStandIn(dir + "/screen.txt");
             display.StartSerial(dir + "/B");
             GlobalGalviren.Config = new ConfigDriver { ConfigDevices = new List<ConfigDevice> {

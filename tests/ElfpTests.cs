@@ -73,12 +73,8 @@ namespace Tests
         [Fact]
         public void SaleOverRs232Pty_FramedLink_ConsecutiveNumbersAndEveryFrameAccepted() {
             string a = Path.Combine(Path.GetTempPath(), "elfp-" + Guid.NewGuid().ToString("N")), b = a + "-dev";
-            string dir = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(dir, "stubs", "pty", "pty-pair.sh"))) dir = Path.GetDirectoryName(dir.TrimEnd('/'));
-            ptyPair = Process.Start(new ProcessStartInfo("bash", $"\"{Path.Combine(dir, "stubs", "pty", "pty-pair.sh")}\" {a} {b}") { UseShellExecute = false });
-            for (int i = 0; i < 50 && !(File.Exists(a) && File.Exists(b)); i++) Thread.Sleep(100);
+            ptyPair = PtyPair.Start(7, a, b);
             device.StartRs232(b);
-            Environment.SetEnvironmentVariable("GALVIREN_COM7", a);
             Use(new ConfigFPTelbetec { ConnType = ElfpConnType.RS232, Port = 7, Speed = 115200 });
 
             var numbers = new[] { Send(Sale), Send(Sale) }.Select(x => x.ReturnedAnswerCollection.Single()).Select(x => x.IsError ? x.Message : x.BillNo.ToString());

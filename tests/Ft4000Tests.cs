@@ -29,11 +29,7 @@ namespace Tests
 
         public Ft4000Tests() {
             Directory.CreateDirectory(dir);
-            string repo = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(repo, "stubs", "pty", "pty-pair.sh"))) repo = Path.GetDirectoryName(repo.TrimEnd('/'));
-            pty = Process.Start(new ProcessStartInfo("bash", $"\"{repo}/stubs/pty/pty-pair.sh\" {dir}/A {dir}/B") { UseShellExecute = false });
-            for (int i = 0; i < 100 && !File.Exists($"{dir}/B"); i++) Thread.Sleep(50);
-            Environment.SetEnvironmentVariable("GALVIREN_COM" + Com, $"{dir}/A");
+            pty = PtyPair.Start(Com, dir + "/A", dir + "/B");
             device = new Ft4000StandIn(dir + "/out.txt");
             device.StartSerial(dir + "/B");
             GlobalGalviren.Embedded = true;   // no listening server here; outside embedded mode sales would be paused

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.Threading;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Xml.Linq;
@@ -39,12 +38,8 @@ namespace Tests
             var pt = new ConfigPayTermEcr { ReadCustomerText = true };
             if (serial) {
                 string a = Path.Combine(Path.GetTempPath(), "payterm-" + Guid.NewGuid().ToString("N")), b = a + "-dev";
-                string dir = AppDomain.CurrentDomain.BaseDirectory;
-                while (!File.Exists(Path.Combine(dir, "stubs", "pty", "pty-pair.sh"))) dir = Path.GetDirectoryName(dir.TrimEnd('/'));
-                ptyPair = Process.Start(new ProcessStartInfo("bash", $"\"{Path.Combine(dir, "stubs", "pty", "pty-pair.sh")}\" {a} {b}") { UseShellExecute = false });
-                for (int i = 0; i < 50 && !(File.Exists(a) && File.Exists(b)); i++) Thread.Sleep(100);
+                ptyPair = PtyPair.Start(8, a, b);
                 terminal.StartSerial(b);
-                Environment.SetEnvironmentVariable("GALVIREN_COM8", a);
                 pt.CommunicationType = PtcCommType.RS232;
                 pt.Port = 8;
             } else {

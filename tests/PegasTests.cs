@@ -28,12 +28,8 @@ namespace Tests
         readonly PegasStandIn pegas;
 
         public PegasTests() {
-            string root = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "stubs", "pty", "pty-pair.sh"))) root = Path.GetDirectoryName(root.TrimEnd('/'));
             Directory.CreateDirectory(Path.Combine(dir, "work"));
-            pty = Process.Start(new ProcessStartInfo("bash", $"\"{root}/stubs/pty/pty-pair.sh\" {dir}/A {dir}/B") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
-            for (int i = 0; i < 50 && !File.Exists(dir + "/B"); i++) Thread.Sleep(100);
-            Environment.SetEnvironmentVariable("GALVIREN_COM" + Port, dir + "/A");
+            pty = PtyPair.Start(Port, dir + "/A", dir + "/B");
             pegas = new PegasStandIn(dir + "/printed.txt");
             try { pegas.StartSerial(dir + "/B"); } catch { Dispose(); throw; }
         }

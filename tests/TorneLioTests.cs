@@ -49,11 +49,7 @@ namespace Tests
 
         // A linked pty pair: the program opens <name>A as COM<com>, a stand-in serves <name>B.
         string Pty(int com, string name) {
-            string repo = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(repo, "stubs", "pty", "pty-pair.sh"))) repo = Path.GetDirectoryName(repo.TrimEnd('/'));
-            ptys.Add(Process.Start(new ProcessStartInfo("bash", $"\"{repo}/stubs/pty/pty-pair.sh\" {dir}/{name}A {dir}/{name}B") { UseShellExecute = false }));
-            for (int i = 0; i < 100 && !File.Exists($"{dir}/{name}B"); i++) Thread.Sleep(50);
-            Environment.SetEnvironmentVariable("GALVIREN_COM" + com, $"{dir}/{name}A");
+            ptys.Add(PtyPair.Start(com, $"{dir}/{name}A", $"{dir}/{name}B"));
             return $"{dir}/{name}B";
         }
 
